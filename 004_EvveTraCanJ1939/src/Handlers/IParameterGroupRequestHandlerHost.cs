@@ -1,0 +1,23 @@
+using EvveTra.Can.J1939;
+using EvveTra.Can.J1939.Pgns;
+using EvveTra.Can.Messaging;
+using System.Collections.Generic;
+
+namespace EvveTra.Can.J1939.Handlers
+{
+    /// <summary>
+    /// Host for <see cref="IParameterGroupRequestHandler"/>
+    /// Provides actions for <see cref="IParameterGroupRequestHandler"/> to interact with host.
+    /// </summary>
+    public interface IParameterGroupRequestHandlerHost : IHandlerHost
+    {
+        /// <summary>
+        /// Handles the parameter group requested.
+        /// </summary>
+        /// <param name="pgn">The PGN.</param>
+        /// <param name="requestSource">The request source.</param>
+        /// <returns>A collection of definitions matching the request. For repeated parameter groups,
+        /// all possible identifiers must be returned.</returns>
+        IEnumerable<IParameterGroup> OnParameterGroupRequested(int pgn, IParameterGroup requestSource);
+    }
+}

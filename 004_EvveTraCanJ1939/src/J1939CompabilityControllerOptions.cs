@@ -1,0 +1,10 @@
+namespace EvveTra.Can.J1939
+{
+    /// <summary>
+    /// Currently adds nothing beyond the communicator options.
+    /// </summary>
+    public class J1939CompabilityControllerOptions : J1939CompabilityCommunicatorOptions
+    {
+       
+    }
+}

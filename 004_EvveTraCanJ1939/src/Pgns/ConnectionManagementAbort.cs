@@ -1,0 +1,45 @@
+using EvveTra.Can.Messaging;
+using EvveTra.Can.Messaging.Exceptions;
+
+namespace EvveTra.Can.J1939.Pgns
+{
+    /// <summary>
+    /// Shares one PGN with the other session control messages. The resolver picks the class,
+    /// presumably by the first byte's function code.
+    /// </summary>
+    [ParameterGroup(typeof(J1939ConditionalParameterGroupTypeResolver), (int)ParameterGroupNumber.TransportProtocolConnectionManagement)]
+    public sealed class ConnectionManagementAbort : ConnectionManagementSubParameterGroupBase
+    {
+        public ConnectionManagement.GroupFunctionCode GroupFunctionCode = ConnectionManagement.GroupFunctionCode.Abort;
+        public int PgnToAbort { get; set; } = 0;
+
+        public override byte[] GetData() =>
+            new byte[]
+            {
+                (byte) GroupFunctionCode,
+                0xFF,
+                0xFF,
+                (byte) (PgnToAbort & 0xFF),
+                (byte) ((PgnToAbort >> 8) & 0xFF),
+                (byte) ((PgnToAbort >> 16) & 0xFF),
+                0x00,
+                0x00
+            };
+
+        public override void SetData(byte[] data)
+        {
+            // Only the PGN is read. The function code in byte 0 is taken as fixed for this type.
+            PgnToAbort = (data[3]) | (data[4] << 8) | (data[5] << 16);
+        }
+
+        public override IKeyValueCollection GetKeyValues()
+        {
+            var collection = new KeyValueCollection();
+            collection.Add("GroupFunctionCode", GroupFunctionCode.ToString());
+            collection.Add("PgnToAbort", $"{PgnToAbort}");
+            return collection;
+        }
+
+        public override string GetName() => "Connection Management Abort";
+    }
+}

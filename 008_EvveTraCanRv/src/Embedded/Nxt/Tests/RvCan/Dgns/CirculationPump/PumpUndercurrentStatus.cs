@@ -1,0 +1,11 @@
+namespace Embedded.Nxt.Tests.RvCan.Dgns.CirculationPump
+{
+    /// <summary>
+    /// Two states: 0 and 1.
+    /// </summary>
+    public enum PumpUndercurrentStatus : byte
+    {
+        NoUndercurrentDetected = 0x00,
+        UndercurrentDetected = 0x01
+    }
+}

@@ -1,0 +1,23 @@
+using System;
+
+namespace EvveTra.Infrastructure.Http.Core
+{
+    /// <summary>
+    /// Describes one error reported by a service; metadata is optional and defaults to null.
+    /// </summary>
+    public class HttpError
+    {
+        public HttpError(Guid scope, int code, string message, string metadata = null)
+        {
+            Scope = scope;
+            Code = code;
+            Message = message;
+            Metadata = metadata;
+        }
+
+        public Guid Scope { get; set; }
+        public int Code { get; set; }
+        public string Message { get; set; }
+        public string Metadata { get; set; }
+    }
+}

@@ -1,0 +1,25 @@
+using Newtonsoft.Json;
+using Semver;
+using System;
+
+namespace EvveTra.Studio.IO;
+
+public class RequiresConfirmedProjectFirmwareDowngradeException : Exception
+{
+    public RequiresConfirmedProjectFirmwareDowngradeException() : base()
+    {
+    }
+
+    public RequiresConfirmedProjectFirmwareDowngradeException(string message) : base(message)
+    {
+    }
+
+    public RequiresConfirmedProjectFirmwareDowngradeException(string message, Exception inner) : base(message, inner)
+    {
+    }
+
+    /// <summary>
+    /// No constructor sets this, so it stays null unless it is assigned after construction.
+    /// </summary>
+    public SemVersion ProjectFirmwareVersion { get; set; }
+}

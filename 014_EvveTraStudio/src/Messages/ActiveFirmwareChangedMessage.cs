@@ -1,0 +1,8 @@
+namespace EvveTra.Studio.Messages;
+
+/// <summary>
+/// Carries no data; the message type alone is the signal.
+/// </summary>
+public class ActiveFirmwareChangedMessage
+{
+}

@@ -1,0 +1,12 @@
+namespace EvveTra.Studio.Model
+{
+    /// <summary>
+    /// Kind of component: node, channel or whole unit.
+    /// </summary>
+    public enum ComponentType
+    {
+        NodeComponent,
+        ChannelComponent,
+        UnitComponent
+    }
+}

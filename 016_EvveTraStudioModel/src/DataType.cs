@@ -1,0 +1,75 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+namespace EvveTra.Studio.Model
+{
+	public abstract class DataType : IEqualityComparer<DataType>, ICloneable
+	{
+		public abstract int NrBits { get; }
+		public abstract bool IsDynamicLength { get; }
+
+	    public abstract bool Validate(object value);
+		public abstract byte[] GetBytes(object o);
+		public abstract int GetByteCount(object o);
+		public abstract object ConvertValue(object value);
+		public abstract object Clone();
+
+		
+		public DataType(string name)
+		{
+			Name = name;
+		}
+
+		public string Name { get; protected set; }
+
+		/// <summary>
+		/// Types are equal when their bit widths match, regardless of Name.
+		/// </summary>
+		public virtual bool Equals(DataType x, DataType y)
+		{
+			return x.NrBits == y.NrBits;
+		}
+
+		public virtual int GetHashCode(DataType obj)
+		{
+			return obj.NrBits.GetHashCode();
+		}
+
+		private static Dictionary<string, Type> registeredTypes;
+		public static Dictionary<string, Type> RegisteredTypes { get { if (registeredTypes == null) { registeredTypes = FindRegisteredTypes(); } return registeredTypes; } }
+
+		private static Dictionary<string, Type> FindRegisteredTypes()
+		{
+			var registeredTypes = new Dictionary<string, Type>();
+
+			// Scans every loaded assembly, so concrete types in assemblies not yet loaded are not
+			// registered; UnknownDataType is left out so it can never be created by name.
+			var types = from assembly in AppDomain.CurrentDomain.GetAssemblies()
+						from t in assembly.GetTypes()
+						where !t.IsAbstract && !t.IsInterface && typeof(DataType).IsAssignableFrom(t) && t != typeof(UnknownDataType)
+						select t;
+
+			foreach (var type in types)
+			{
+				// Each concrete type needs a public parameterless constructor; a type without one
+				// makes the whole lookup throw.
+				var t2 = (DataType)Activator.CreateInstance(type);
+				// Two types reporting the same Name make Add throw, so names must be unique.
+				registeredTypes.Add(t2.Name, type);
+			}
+			return registeredTypes;
+		}
+
+		public static DataType CreateType(string name)
+		{
+			RegisteredTypes.TryGetValue(name, out Type t);
+
+			if (t == null)
+				throw new ArgumentException(string.Format("There is no DataType called \"{0}\" registeredTypes", name));
+
+			return (DataType)Activator.CreateInstance(t);
+		}
+	}
+}

@@ -1,0 +1,10 @@
+namespace EvveTra.Studio.Model
+{
+    /// <summary>
+    /// Animation styles; only a pulse exists.
+    /// </summary>
+    public enum SignalAnimationType
+    {
+        Pulse
+    }
+}

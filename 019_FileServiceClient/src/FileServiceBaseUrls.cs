@@ -1,0 +1,35 @@
+using EvveTra.Infrastructure.Cloud.Common;
+using System;
+using System.Collections.Generic;
+
+namespace FileService.Client
+{
+    /// <summary>
+    /// Maps each deployment environment to the root address of the file service; every proxy in
+    /// this library resolves its base address here once, at construction.
+    /// </summary>
+    public static class FileServiceBaseUrls
+    {
+        private static readonly Dictionary<TargetEnvironment, Uri> _baseUris = new Dictionary<TargetEnvironment, Uri>();
+
+        static FileServiceBaseUrls()
+        {
+            AddBaseUri(TargetEnvironment.Development, "https://localhost:44393");
+            AddBaseUri(TargetEnvironment.Dev, "https://fileservice-dev.example");
+            AddBaseUri(TargetEnvironment.Test, "https://fileservice-test.example");
+            AddBaseUri(TargetEnvironment.Production, "https://fileservice.example");
+        }
+
+        private static void AddBaseUri(TargetEnvironment targetEnvironment, string uri)
+        {
+            _baseUris.Add(targetEnvironment, new Uri(uri));
+        }
+
+        public static Uri GetBaseUrl(TargetEnvironment targetEnvironment)
+        {
+            // Throws KeyNotFoundException for an environment with no registered address, so a
+            // proxy constructor fails before any request is sent.
+            return _baseUris[targetEnvironment];
+        }
+    }
+}
