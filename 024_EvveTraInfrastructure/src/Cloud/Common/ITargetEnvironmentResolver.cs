@@ -1,0 +1,7 @@
+namespace EvveTra.Infrastructure.Cloud.Common
+{
+    public interface ITargetEnvironmentResolver
+    {
+        TargetEnvironment TargetEnvironment { get; }
+    }
+}
