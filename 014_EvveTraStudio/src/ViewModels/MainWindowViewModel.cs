@@ -1275,7 +1275,7 @@ namespace EvveTra.Studio.ViewModels
             if (currentFirmwareVersion != null && project.OriginalFirmwareVersion < SemVersion.Parse(project.CurrentFirmwareVersion.ToString(), SemVersionStyles.Any))
             {
                 var message = string.Format(MainWindowRes.ProjectFirmwareUpgradedText, project.OriginalFirmwareVersion, project.CurrentFirmwareVersion);
-                _eventAggregator.Publish(new NotificationMessage() { Severity = Severity.Information, Message = message });
+                _eventAggregator.Publish(new NotificationMessage() { Severity = Severity.Info, Message = message });
             }
         }
 

@@ -1,0 +1,7 @@
+namespace EvveTra.Studio.Core.Queries
+{
+    public interface IQueryExecutor
+    {
+        TResult ExecuteQuery<TResult>(Query<TResult> query);
+    }
+}
