@@ -15,7 +15,7 @@ namespace EvveTra.Can.Kvaser
 			}
 
 			// CANlib uses negative values for errors, so zero and above count as success.
-			if (status >= Canlib.canStatus.OK)
+			if (status >= Canlib.canStatus.canOK)
 			{
 				return;
 			}
