@@ -29,11 +29,12 @@ namespace EvveTra.Can.Messaging
         /// <returns></returns>
         byte[] GetData();
         /// <summary>
-        /// Gets the number of significant bits in the parameter
+        /// Gets the number of significant bits in the parameter. The field members are optional:
+        /// a parameter group without numbered fields throws NotSupportedException.
         /// </summary>
         /// <param name="fieldNumber"></param>
         /// <returns></returns>
-        int GetFieldSize(int fieldNumber);
+        int GetFieldSize(int fieldNumber) => throw new NotSupportedException();
 
 
         /// <summary>
@@ -42,7 +43,7 @@ namespace EvveTra.Can.Messaging
         /// will perform explicit (direct) conversion
         /// </summary>
         /// <param name="fieldNumber"></param>
-        object GetFieldValue(int fieldNumber);
+        object GetFieldValue(int fieldNumber) => throw new NotSupportedException();
 
         /// <summary>
         /// Sets the raw value of a parameter field. This will fail if the size of the byte array exceedes the size of the parameter field.
@@ -50,7 +51,7 @@ namespace EvveTra.Can.Messaging
         /// </summary>
         /// <param name="fieldNumber"></param>
         /// <param name="data"></param>
-        bool SetFieldValue(int fieldNumber, byte[] data);
+        bool SetFieldValue(int fieldNumber, byte[] data) => throw new NotSupportedException();
 
         /// <summary>
         ///     Parses the given byte array and assigns the relevant properties

@@ -72,11 +72,14 @@ namespace EvveTra.Can.Messaging
 
         public abstract void ParseCanIdentifier(int canIdentifier);
 
-        public abstract int GetFieldSize(int fieldNumber);
+        /// <summary>
+        /// The field members are optional; groups without numbered fields keep these, which throw.
+        /// </summary>
+        public virtual int GetFieldSize(int fieldNumber) => throw new NotSupportedException();
 
-        public abstract object GetFieldValue(int fieldNumber);
+        public virtual object GetFieldValue(int fieldNumber) => throw new NotSupportedException();
 
-        public abstract bool SetFieldValue(int fieldNumber, byte[] data);
+        public virtual bool SetFieldValue(int fieldNumber, byte[] data) => throw new NotSupportedException();
 
         public abstract IKeyValueCollection GetKeyValues();
     }
