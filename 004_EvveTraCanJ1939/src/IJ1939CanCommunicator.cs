@@ -14,7 +14,15 @@ namespace EvveTra.Can.J1939
         /// </summary>
         None,
         Bam,
-        RtsCts
+        RtsCts,
+        /// <summary>
+        /// Addressed multi-frame transfer of NMEA 2000 (fast packet).
+        /// </summary>
+        Destination,
+        /// <summary>
+        /// A plain CAN frame, like None.
+        /// </summary>
+        Can
     }
 
     /// <summary>

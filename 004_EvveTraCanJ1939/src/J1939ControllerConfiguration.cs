@@ -88,14 +88,14 @@ namespace EvveTra.Can.J1939
         }
 
         /// <summary>
-        /// Creates the communicator once and then always returns that instance; later calls ignore
-        /// their adapter argument.
+        /// Creates the communicator once per adapter and returns that instance while the adapter
+        /// stays the same.
         /// </summary>
         public virtual IJ1939CanCommunicator GetCanCommunicatorInstance(ICanAdapter canAdapter)
         {
             lock (_locker)
             {
-                if(_canCommunicator == null)
+                if(_canCommunicator == null || _canCommunicator.CanAdapter != canAdapter)
                     _canCommunicator = new J1939CanCommunicator(this, canAdapter);
 
                 return _canCommunicator;

@@ -46,6 +46,11 @@ namespace EvveTra.Can.J1939
         IsoTransportProtocolConnectionManagement = 60416,
 
         /// <summary>
+        /// The name the connection management parameter groups use.
+        /// </summary>
+        TransportProtocolConnectionManagement = IsoTransportProtocolConnectionManagement,
+
+        /// <summary>
         /// IsoAcknowledgment
         /// </summary>
         IsoAcknowledgment = 59392

@@ -37,11 +37,18 @@ namespace EvveTra.Can.J1939
             };
         }
 
+        /// <summary>
+        /// The RTS may announce a PDU2 group sent to one node; its identifier then keeps no
+        /// destination.
+        /// </summary>
         public static J1939MultiPacketCanFrameCollection FromRts(ConnectionManagementRts rts)
         {
+            var id = J1939Id.FromPgn(rts.PgnToSend, rts.SourceAddress);
+            id.Priority = rts.Priority;
+            id.DestinationAddress = rts.DestinationAddress;
             return new J1939MultiPacketCanFrameCollection(CreateCollectionId(rts))
             {
-                Id = J1939Id.FromPgn(rts.PgnToSend, rts.SourceAddress, rts.DestinationAddress, rts.Priority),
+                Id = id,
                 TotalBytes = rts.TotalMessageSize,
                 ExpectedFrameCount = rts.FrameCount,
                 _nextFrameTimeoutMs = TimeSpan.FromMilliseconds(1450),

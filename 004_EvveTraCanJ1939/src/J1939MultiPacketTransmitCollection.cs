@@ -60,10 +60,13 @@ namespace EvveTra.Can.J1939
 
             return new J1939MultiPacketTransmitCollection(collectionId)
             {
-                DataTransferParameterGroups = MultiPacketEncoder.ToDataTransferParameterGroups(parameterGroupToTransmit, connectionMethod),
+                DataTransferParameterGroups = MultiPacketEncoder.ToDataTransferParameterGroups(parameterGroupToTransmit, connectionMethod, destinationAddress),
                 ConnectionMethod = connectionMethod,
                 Id = parameterGroupToTransmit,
-                NextTransmitTime = SystemTime.Now.AddMilliseconds(50),
+                // An RTS/CTS transfer sends data only once the receiver's CTS has come, and gives
+                // up when none comes within 1250 ms.
+                NextTransmitTime = connectionMethod == ConnectionMethod.RtsCts ? DateTime.MaxValue : SystemTime.Now.AddMilliseconds(50),
+                TimeoutLimit = connectionMethod == ConnectionMethod.RtsCts ? SystemTime.Now.AddMilliseconds(1250) : DateTime.MaxValue,
                 TotalBytes = parameterGroupToTransmit.GetData().Length
             };
         }
@@ -106,8 +109,8 @@ namespace EvveTra.Can.J1939
 
 
         /// <summary>
-        /// Before the first frame is sent, TimeoutLimit is MaxValue, so only an error can expire
-        /// the collection.
+        /// Before the first frame is sent, a BAM's TimeoutLimit is MaxValue, so only an error can
+        /// expire it; an RTS/CTS transfer expires when no CTS comes in time.
         /// </summary>
         public bool IsExpired => TimeoutLimit < SystemTime.Now || _hasErrors;
 
@@ -129,6 +132,7 @@ namespace EvveTra.Can.J1939
             NextFrameNumber = cts.NextFrameNumber;
             FramesTransmitted = NextFrameNumber - 1;
             MaxFrameCount = cts.MaxFrameCount;
+            NextTransmitTime = SystemTime.Now;
             CurrentTimeoutDuration = MaxFrameCount == 0 ? TimeSpan.FromMilliseconds(500) : TimeSpan.FromMilliseconds(200);
         }
 

@@ -5,11 +5,15 @@ namespace EvveTra.Can.J1939
     public abstract class J1939ParameterGroupBase : ParameterGroupBase
     {
         /// <summary>
-        /// The casts to byte truncate addresses above 255 before the identifier is built.
+        /// The casts to byte truncate addresses above 255 before the identifier is built. A PDU2
+        /// identifier has no destination, so there the DestinationAddress is not used.
         /// </summary>
         public override int ToCanIdentifier()
         {
-            return J1939Id.FromPgn(Pgn, (byte)SourceAddress, (byte)DestinationAddress, Priority, IsExtended).ToCanIdentifier();
+            var identifier = J1939Id.FromPgn(Pgn, (byte)SourceAddress, IsExtended);
+            identifier.Priority = Priority;
+            identifier.DestinationAddress = (byte)DestinationAddress;
+            return identifier.ToCanIdentifier();
         }
 
 

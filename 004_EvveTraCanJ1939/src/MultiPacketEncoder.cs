@@ -11,7 +11,9 @@ namespace EvveTra.Can.J1939
 
         /// <param name="parameterGroup">The parameter group to be transmitted</param>
         /// 
-        public static IEnumerable< DataTransferPg> ToDataTransferParameterGroups(IParameterGroup parameterGroup, ConnectionMethod connectionMethod)
+        /// <param name="connectionMethod">Bam or RtsCts</param>
+        /// <param name="destinationAddress">The node an RTS/CTS transfer goes to</param>
+        public static IEnumerable< DataTransferPg> ToDataTransferParameterGroups(IParameterGroup parameterGroup, ConnectionMethod connectionMethod, int destinationAddress)
         {
             // The payload is split into 7-byte packets numbered from 1; e.g. 20 bytes makes
             // packets of 7, 7 and 6 bytes, with the last one padded with one 0xFF.
@@ -35,7 +37,7 @@ namespace EvveTra.Can.J1939
 
                 var multiPacketPg = new DataTransferPg
                 {
-                    DestinationAddress = connectionMethod == ConnectionMethod.Bam ?  0xFF : parameterGroup.DestinationAddress, // always 255 for BAM
+                    DestinationAddress = connectionMethod == ConnectionMethod.Bam ?  0xFF : destinationAddress, // always 255 for BAM
                     SourceAddress = parameterGroup.SourceAddress
                 };
 

@@ -66,30 +66,30 @@ namespace EvveTra.Can.J1939
         }
 
         public void Enqueue<TResponse>(IParameterGroup request, Func<TResponse, bool> acceptResponse = null,
-            TimeSpan? timeout = null, int retries = 0) where TResponse : IParameterGroup
+            TimeSpan? timeout = null, int retryCount = 0) where TResponse : IParameterGroup
         {
             // The reply is expected from the device the request was sent to.
             var responseSourceAddresses = new List<int?> { request.DestinationAddress};
             // The validator is registered before the request is written so that a fast reply still
             // finds it.
-            EnqueuRequest(request, responseSourceAddresses, acceptResponse, timeout, retries);
+            EnqueuRequest(request, responseSourceAddresses, acceptResponse, timeout, retryCount);
             _communicator.Write(request, request.DestinationAddress);
         }
 
         public void Enqueue<TResponse>(IParameterGroup request, int? responseSourceAddress, Func<TResponse, bool> acceptResponse = null,
-            TimeSpan? timeout = null, int retries = 0) where TResponse : IParameterGroup
+            TimeSpan? timeout = null, int retryCount = 0) where TResponse : IParameterGroup
         {
             var responseSourceAddresses = new List<int?> { responseSourceAddress };
-            EnqueuRequest(request, responseSourceAddresses, acceptResponse, timeout, retries);
+            EnqueuRequest(request, responseSourceAddresses, acceptResponse, timeout, retryCount);
             _communicator.Write(request, request.DestinationAddress);
         }
 
         public void EnqueueMultiResponseRequest<TResponse>(IParameterGroup request, IEnumerable<int> sourceAddresses,
-            Func<TResponse, bool> acceptResponse = null, TimeSpan? timeout = null, int retries = 0) where TResponse : IParameterGroup
+            Func<TResponse, bool> acceptResponse = null, TimeSpan? timeout = null, int retryCount = 0) where TResponse : IParameterGroup
         {
             // One validator is created per address, and the request is written once to the global
             // address 255 so every listed device can answer.
-            EnqueuRequest(request, sourceAddresses.Select(a => (int?)a), acceptResponse, timeout, retries);
+            EnqueuRequest(request, sourceAddresses.Select(a => (int?)a), acceptResponse, timeout, retryCount);
             _communicator.Write(request, 255);
         }
 

@@ -1,6 +1,5 @@
 using System;
 using EvveTra.Can.Messaging;
-using EvveTra.Can.Messaging.Exceptions;
 using EvveTra.Infrastructure.Abstractions;
 using EvveTra.Infrastructure.Logging;
 using Microsoft.Extensions.Logging;

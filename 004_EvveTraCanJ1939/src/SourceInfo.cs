@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using EvveTra.Can.Messaging;
-using EvveTra.Can.Messaging.Exceptions;
 
 namespace EvveTra.Can.J1939
 {

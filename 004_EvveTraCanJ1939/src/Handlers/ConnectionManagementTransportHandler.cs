@@ -160,11 +160,15 @@ namespace EvveTra.Can.J1939.Handlers
             }
             else
             {
-                // Throws before anything is written if a transfer with the same id is already
-                // queued.
-                var transmitCollection = GetTransmitCollection(parameterGroup, destinationAddress, connectionMethod);
-                StartConnection(parameterGroup, destinationAddress, connectionMethod, transmitCollection);                
-                AddToTransmitQueue(transmitCollection);
+                // Under the lock, so a CTS that answers the RTS at once finds the transfer queued.
+                lock (_transmitCollections)
+                {
+                    // Throws before anything is written if a transfer with the same id is already
+                    // queued.
+                    var transmitCollection = GetTransmitCollection(parameterGroup, destinationAddress, connectionMethod);
+                    StartConnection(parameterGroup, destinationAddress, connectionMethod, transmitCollection);                
+                    AddToTransmitQueue(transmitCollection);
+                }
             }
         }
         
@@ -435,8 +439,9 @@ namespace EvveTra.Can.J1939.Handlers
                     }
                 }
 
-                // ToList copies the matches so the list can be modified during the loop.
-                foreach (var finishedCollection in _transmitCollections.Where(t => t.IsComplete).ToList())
+                // ToList copies the matches so the list can be modified during the loop. An expired
+                // transfer (no CTS, or an error) is dropped as well.
+                foreach (var finishedCollection in _transmitCollections.Where(t => t.IsComplete || t.IsExpired).ToList())
                 {
                     _logger?.LogDebug("Remove finished transmitCollection {finishedCollectionId}", finishedCollection.CollectionId);
 

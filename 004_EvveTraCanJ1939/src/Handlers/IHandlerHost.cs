@@ -23,9 +23,9 @@ namespace EvveTra.Can.J1939.Handlers
         /// </summary>
         /// <param name="pg">The parameter group.</param>
         /// <param name="destinationAddress">The destination address.</param>
-        /// <param name="connectionMethod">The connection method.</param>
+        /// <param name="connectionMethod">The connection method; None lets the communicator choose.</param>
         /// <param name="sourceAddress">Custom source address</param>
-        void Write(IParameterGroup pg, int destinationAddress, ConnectionMethod connectionMethod, int? sourceAddress = null);
+        void Write(IParameterGroup pg, int destinationAddress, ConnectionMethod connectionMethod = ConnectionMethod.None, int? sourceAddress = null);
         /// <summary>
         /// Writes a message to the CAN Bus.
         /// </summary>

@@ -48,7 +48,7 @@ namespace EvveTra.Can.J1939.Handlers
         {
             // Only the address claim PGN is answered; every other PGN gives an empty result, so
             // other request handlers or the negative acknowledgement can deal with it.
-            if (requestedPgn == (int)J1939.ParameterGroupNumber.IsoAddressClaim)
+            if (requestedPgn == (int)ParameterGroupNumber.IsoAddressClaim)
             {
                 // A new claim is built on every request, so it reflects the current configuration
                 // and address.

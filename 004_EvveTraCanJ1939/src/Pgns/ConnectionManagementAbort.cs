@@ -1,5 +1,4 @@
 using EvveTra.Can.Messaging;
-using EvveTra.Can.Messaging.Exceptions;
 
 namespace EvveTra.Can.J1939.Pgns
 {

@@ -22,6 +22,8 @@ namespace EvveTra.Can.J1939.Pgns
     [ParameterGroup(ParameterGroupNumber.IsoAddressClaim)]
     public class IsoAddressClaimPg : J1939ParameterGroupBase
     {
+        public const int CommonParameterGroupNumber = (int)ParameterGroupNumber.IsoAddressClaim;
+
         public int UniqueNumber { get; set; }
         public int ManufacturerCode { get; set; }
 
