@@ -18,10 +18,16 @@ namespace AuthorizationService.Client
 
         static AuthorizationServiceBaseUrls()
         {
-            AddBaseUri(TargetEnvironment.Localhost, "https://localhost:44340");
-            AddBaseUri(TargetEnvironment.Development, "https://authorization-dev.example");
+            // The localhost names reach the local stand-in (stubs/), which speaks plain HTTP.
+            AddBaseUri(TargetEnvironment.Local, "http://localhost:44340");
+            AddBaseUri(TargetEnvironment.Localhost, "http://localhost:44340");
+            AddBaseUri(TargetEnvironment.Development, "http://localhost:44340");
+            AddBaseUri(TargetEnvironment.Dev, "https://authorization-dev.example");
+            AddBaseUri(TargetEnvironment.Test, "https://id-test.example");
+            AddBaseUri(TargetEnvironment.Staging, "https://id-test.example");
             AddBaseUri(TargetEnvironment.PreProduction, "https://id-test.example");
             AddBaseUri(TargetEnvironment.Production, "https://id.example");
+            AddBaseUri(TargetEnvironment.Live, "https://id.example");
         }
 
         private static void AddBaseUri(TargetEnvironment targetEnvironment, string uri)

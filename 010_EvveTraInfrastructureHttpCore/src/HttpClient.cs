@@ -30,6 +30,14 @@ namespace EvveTra.Infrastructure.Http.Core
             return SendAsync("GET", requestUri);
         }
 
+        /// <summary>
+        /// Sends a POST without content; the path alone says what to do.
+        /// </summary>
+        public Task<HttpResponseMessage> PostAsync(Uri requestUri)
+        {
+            return SendAsync("POST", requestUri);
+        }
+
         public Task<HttpResponseMessage> PostAsync(Uri requestUri, object body)
         {
             return SendAsync("POST", requestUri, body);

@@ -11,6 +11,7 @@ namespace EvveTra.Infrastructure.Http.Core
     {
         Task<HttpResponseMessage> DeleteAsync(System.Uri requestUri);
         Task<HttpResponseMessage> GetAsync(System.Uri requestUri);
+        Task<HttpResponseMessage> PostAsync(System.Uri requestUri);
         Task<HttpResponseMessage> PostAsync(System.Uri requestUri, object body);
         Task<HttpResponseMessage> PatchAsync(System.Uri requestUri, object body);
         Task<HttpResponseMessage> SendAsync(HttpRequestMessage requestMessage);

@@ -14,10 +14,16 @@ namespace FileService.Client
 
         static FileServiceBaseUrls()
         {
-            AddBaseUri(TargetEnvironment.Development, "https://localhost:44393");
+            // The localhost names reach the local stand-in (stubs/), which speaks plain HTTP.
+            AddBaseUri(TargetEnvironment.Local, "http://localhost:44393");
+            AddBaseUri(TargetEnvironment.Localhost, "http://localhost:44393");
+            AddBaseUri(TargetEnvironment.Development, "http://localhost:44393");
             AddBaseUri(TargetEnvironment.Dev, "https://fileservice-dev.example");
             AddBaseUri(TargetEnvironment.Test, "https://fileservice-test.example");
+            AddBaseUri(TargetEnvironment.Staging, "https://fileservice-test.example");
+            AddBaseUri(TargetEnvironment.PreProduction, "https://fileservice-test.example");
             AddBaseUri(TargetEnvironment.Production, "https://fileservice.example");
+            AddBaseUri(TargetEnvironment.Live, "https://fileservice.example");
         }
 
         private static void AddBaseUri(TargetEnvironment targetEnvironment, string uri)

@@ -17,10 +17,16 @@ namespace NotificationService.Client
 
             // Adding an environment twice throws an ArgumentException and fails type
             // initialisation.
-            AddBaseUri(TargetEnvironment.Local, "https://localhost:44363/");
+            // The localhost names reach the local stand-in (stubs/), which speaks plain HTTP.
+            AddBaseUri(TargetEnvironment.Local, "http://localhost:44363/");
+            AddBaseUri(TargetEnvironment.Localhost, "http://localhost:44363/");
+            AddBaseUri(TargetEnvironment.Development, "http://localhost:44363/");
             AddBaseUri(TargetEnvironment.Dev, "https://notifications-dev.example");
             AddBaseUri(TargetEnvironment.Test, "https://notifications-test.example");
+            AddBaseUri(TargetEnvironment.Staging, "https://notifications-test.example");
+            AddBaseUri(TargetEnvironment.PreProduction, "https://notifications-test.example");
             AddBaseUri(TargetEnvironment.Production, "https://notifications.example");
+            AddBaseUri(TargetEnvironment.Live, "https://notifications.example");
         }
 
         private static void AddBaseUri(TargetEnvironment targetEnvironment, string uri)
