@@ -1,0 +1,4 @@
+// Starts the stand-in for the notification service (see NotificationServiceStub.cs).
+using NotificationService.Stub;
+
+NotificationServiceStub.Create().Run();

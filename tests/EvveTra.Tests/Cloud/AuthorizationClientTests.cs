@@ -1,0 +1,103 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Json;
+using System.Text.Json;
+using System.Threading.Tasks;
+using AuthorizationService.Client;
+using AuthorizationService.Client.Proxies;
+using AuthorizationService.Contract;
+using EvveTra.Infrastructure.Cloud.Common;
+using EvveTra.Infrastructure.Http.Proxy;
+using EvveTra.Infrastructure.OpenIdConnect;
+using Xunit;
+
+namespace EvveTra.Tests.Cloud
+{
+    // Users, roles, organisations and licences through 001 against the authorisation stand-in.
+    public class AuthorizationClientTests : IClassFixture<AuthorizationServiceStandIn>
+    {
+        private readonly AuthorizationServiceStandIn _standIn;
+        private readonly TokenConfiguration _configuration = new TokenConfiguration();
+        private readonly OrganizationsApi _organizations;
+        private readonly UsersApi _users;
+        private readonly RolesApi _roles;
+        private readonly UserRolesApi _userRoles;
+        private readonly LicensesApi _licenses;
+        private readonly IOrganizationLicensesApi _organizationLicenses;
+        private readonly IUserLicensesApi _userLicenses;
+
+        public AuthorizationClientTests(AuthorizationServiceStandIn standIn)
+        {
+            _standIn = standIn;
+            var client = new EvveTra.Infrastructure.Http.Core.HttpClient(_configuration);
+            _organizations = new OrganizationsApi(client, TargetEnvironment.Development);
+            _users = new UsersApi(client, TargetEnvironment.Development);
+            _roles = new RolesApi(client, TargetEnvironment.Development);
+            _userRoles = new UserRolesApi(client, TargetEnvironment.Development);
+            _licenses = new LicensesApi(client, TargetEnvironment.Development);
+            _organizationLicenses = new OrganizationLicensesApi(client, TargetEnvironment.Development);
+            _userLicenses = new UserLicensesApi(client, TargetEnvironment.Development);
+        }
+
+        private async Task<(OrganizationResponseDto Organization, UserResponseDto User)> AddUser(string password = "harbour")
+        {
+            var organization = await _organizations.AddAsync(new OrganizationPostDto { Name = "Marina " + Guid.NewGuid() }).Content();
+            var user = await _users.AddAsync(organization.Id, new UserPostDto { Email = $"{Guid.NewGuid()}@yard.example", FirstName = "Ada", LastName = "Byron", Password = password }).Content();
+            return (organization, user);
+        }
+
+        [Fact]
+        public async Task ReadsUsersRolesOrganisationsAndLicences()
+        {
+            var (organization, user) = await AddUser();
+            var role = await _roles.AddAsync(new RolePostDto { Name = "Designer" }).Content();
+            (await _userRoles.AddAsync(user.Id, role.Id)).EnsureSuccessStatusCode();
+            var licence = await _licenses.AddAsync(new LicensePostDto { Name = "EvveTra.LogiX" }).Content();
+            (await _organizationLicenses.AddAsync(organization.Id, licence.Id)).EnsureSuccessStatusCode();
+
+            Assert.Equal("Ada", (await _users.GetByEmailAsync(user.Email).Content()).FirstName);
+            Assert.Equal(user.Id, Assert.Single(await _users.GetUsersAsync(organization.Id).Content()).Id);
+            Assert.Equal("Byron", (await _users.GetByIdAsync(Guid.Empty, user.Id).Content()).LastName);
+            Assert.Equal(role.Id, Assert.Single(await _userRoles.GetRolesByUserAsync(user.Id).Content()).Id);
+            Assert.Contains(organization.Id, (await _organizations.ListAsync().Content()).Select(o => o.Id));
+            Assert.Equal(licence.Id, Assert.Single(await _licenses.GetAsync(organization.Id).Content()).Id);
+            Assert.Equal("EvveTra.LogiX", (await _organizationLicenses.GetByIdAsync(organization.Id, licence.Id).Content()).Name);
+        }
+
+        [Fact]
+        public async Task ALicenceRequestIsRefused()
+        {
+            var (_, user) = await AddUser();
+            var licence = await _licenses.AddAsync(new LicensePostDto { Name = "EvveTra.LogiX" }).Content();
+
+            var request = await _userLicenses.AddAsync(user.Id, new UserLicensePostDto { LicenseId = licence.Id, Status = LicenseStatus.Approved });
+            Assert.Equal(HttpStatusCode.Forbidden, request.StatusCode);
+            Assert.False((await _userLicenses.GetValidByNameAsync(user.Id, licence.Name)).IsSuccessStatusCode);
+            Assert.Empty(await _userLicenses.GetAsync(user.Id).Content());
+        }
+
+        [Fact]
+        public async Task ARefreshedTokenReadsTheSignedInUser()
+        {
+            var (_, user) = await AddUser("harbour");
+            string refreshToken;
+            using (var signIn = new System.Net.Http.HttpClient())
+            {
+                var response = await signIn.PostAsync(new Uri(new Uri(_standIn.Url), "connect/token"), new FormUrlEncodedContent(new Dictionary<string, string>
+                {
+                    { "grant_type", "password" }, { "client_id", "studio" }, { "username", user.Email }, { "password", "harbour" }
+                }));
+                refreshToken = (await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("refresh_token").GetString();
+            }
+
+            var tokenCreator = new TokenCreator(TargetEnvironment.Development);
+            _configuration.Token = await tokenCreator.RefreshTokenAsync("studio", "secret", refreshToken);
+            Assert.Equal(user.Id, (await _users.GetCurrentUserAsync().Content()).Id);
+
+            await Assert.ThrowsAsync<CustomHttpRequestException>(() => tokenCreator.RefreshTokenAsync("studio", "secret", "unknown"));
+        }
+    }
+}
