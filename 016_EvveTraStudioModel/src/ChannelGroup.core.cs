@@ -2,6 +2,8 @@ using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Xml.Linq;
+using EvveTra.Infrastructure.Exceptions;
+using EvveTra.Infrastructure.Xml;
 using GalaSoft.MvvmLight;
 
 namespace EvveTra.Studio.Model
@@ -74,6 +76,47 @@ namespace EvveTra.Studio.Model
                     new ObservableCollection<HardwareType>(HardwareTypes.Select(x => (HardwareType) x.Clone()));
 
             return channelGroup;
+        }
+
+        /// <summary>
+        /// Reads what ToXml writes.
+        /// </summary>
+        public static ChannelGroup FromXml(XElement xml, UnitType unitType)
+        {
+            return new ChannelGroup(unitType)
+            {
+                Id = xml.GetAttributeValue<Guid>("id", false),
+                Name = xml.GetAttributeValue("name", string.Empty),
+                IsPublished = xml.GetAttributeValue<bool>("isPublished"),
+                NumberOfChannels = xml.GetAttributeValue<int>("numberOfChannels"),
+                VisibilityExpression = xml.GetAttributeValue("visibilityExpression", string.Empty),
+                Abbreviation = xml.GetAttributeValue("abbreviation", string.Empty),
+                SortOrderIndex = xml.GetAttributeValue<int>("sortOrderIndex"),
+                IsDefaultExpandedInProjectExplorer = xml.GetAttributeValue<bool>("isDefaultExpandedInProjectExplorer"),
+                InChannel = ChannelInfo.FromXml(xml.Element("inChannel").ThrowIfNull()),
+                OutChannel = ChannelInfo.FromXml(xml.Element("outChannel").ThrowIfNull()),
+                HardwareTypes = new ObservableCollection<HardwareType>(
+                    xml.Element("hardwareTypes").ThrowIfNull().Elements("hardwareType").Select(HardwareType.FromXml))
+            };
+        }
+
+        /// <summary>
+        /// The older layout, before channel groups: the unit type itself holds the in and out
+        /// channel, the channel hardware types and the number of channels, which make its physical
+        /// channels group.
+        /// </summary>
+        public static ChannelGroup CreatePhysicalChannelsGroupFromXml(XElement unitTypeXml, UnitType unitType)
+        {
+            return new ChannelGroup(unitType)
+            {
+                Id = WellKnownId.PhysicalChannels,
+                Name = ChannelGroupResources.DefaultPhysicalChannelsGroupName,
+                NumberOfChannels = unitTypeXml.GetAttributeValue<int>("numberOfChannels"),
+                InChannel = ChannelInfo.FromXml(unitTypeXml.Element("inChannel")),
+                OutChannel = ChannelInfo.FromXml(unitTypeXml.Element("outChannel")),
+                HardwareTypes = new ObservableCollection<HardwareType>(
+                    unitTypeXml.Element("channelHardwareTypes").Elements("hardwareType").Select(HardwareType.FromXml))
+            };
         }
 
         /// <summary>

@@ -12,7 +12,7 @@ namespace EvveTra.Studio.Model
         public ChannelDirection Direction { get; set; }
 
         public ChannelNode(Channel channel, ChannelDirection direction)
-            : base(direction == ChannelDirection.In ? channel.UnitChannelGroup.ChannelGroup.InChannel.Component : channel.UnitChannelGroup.ChannelGroup.OutChannel.Component)
+            : base(direction == ChannelDirection.Input ? channel.UnitChannelGroup.ChannelGroup.InChannel.Component : channel.UnitChannelGroup.ChannelGroup.OutChannel.Component)
         {
             Channel = channel;
             Direction = direction;

@@ -79,9 +79,9 @@ namespace EvveTra.Studio.Model
             ComponentInfoGroup group = null;
             // Only Unit components carry a groupId. It must match a group already loaded in the
             // firmware, or loading fails.
-            switch ((ComponentType) xml.GetAttributeValue<int>("type"))
+            switch (xml.GetAttributeValue<ComponentType>("type"))
             {
-                case ComponentType.Unit:
+                case ComponentType.UnitComponent:
                     uint groupId = xml.GetAttributeValue<uint>("groupId");
                     group = firmware.ComponentGroups.FirstOrDefault(cg => cg.Id == groupId);
                     if (group == null)
@@ -99,7 +99,7 @@ namespace EvveTra.Studio.Model
                 Description = xml.GetAttributeValue<string>("description"), 
                 Name = xml.GetAttributeValue<string>("name"),
                 Id = xml.GetAttributeValue<uint>("id"),
-                Type = (ComponentType)xml.GetAttributeValue<int>("type"),
+                Type = xml.GetAttributeValue<ComponentType>("type"),
                 Revision = xml.GetAttributeValue<byte>("revision"),
                 ShortForm = xml.GetAttributeValue<string>("shortForm"),
                 InputSignals = GetComponentInputSignals(xml.ThrowIfNull(format)),
@@ -195,7 +195,7 @@ namespace EvveTra.Studio.Model
 
             // groupId is written only for Unit components that have a group, which matches what
             // FromXml requires.
-            if (Type == ComponentType.Unit && Group != null)
+            if (Type == ComponentType.UnitComponent && Group != null)
             {
                 res.Add(new XAttribute("groupId", Group.Id));
             }

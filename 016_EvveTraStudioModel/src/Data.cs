@@ -76,7 +76,7 @@ namespace EvveTra.Studio.Model
             switch (constraint)
             {
                 case Constraint.None:
-                case Constraint.Range:
+                case Constraint.Interval:
                     Value = numericType.MinValue;
 
                     if (numericType.ForcePercentageInput)

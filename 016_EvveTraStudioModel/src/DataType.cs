@@ -45,7 +45,7 @@ namespace EvveTra.Studio.Model
 			var registeredTypes = new Dictionary<string, Type>();
 
 			// Scans every loaded assembly, so concrete types in assemblies not yet loaded are not
-			// registered; UnknownDataType is left out so it can never be created by name.
+			// registered; UnknownDataType is left out, so no display name offers it.
 			var types = from assembly in AppDomain.CurrentDomain.GetAssemblies()
 						from t in assembly.GetTypes()
 						where !t.IsAbstract && !t.IsInterface && typeof(DataType).IsAssignableFrom(t) && t != typeof(UnknownDataType)
@@ -62,9 +62,14 @@ namespace EvveTra.Studio.Model
 			return registeredTypes;
 		}
 
+		/// <summary>
+		/// Takes the display name (as RegisteredTypes lists it) or the class name, which the XML
+		/// writers store (for example "UByteType", or "UnknownDataType" for an unbound portal signal).
+		/// </summary>
 		public static DataType CreateType(string name)
 		{
 			RegisteredTypes.TryGetValue(name, out Type t);
+			t = t ?? typeof(DataType).Assembly.GetTypes().FirstOrDefault(x => x.Name == name && x.IsSubclassOf(typeof(DataType)) && !x.IsAbstract);
 
 			if (t == null)
 				throw new ArgumentException(string.Format("There is no DataType called \"{0}\" registeredTypes", name));

@@ -92,7 +92,7 @@ namespace EvveTra.Studio.Model
             
             firmware.Components = 
                 xml.Element("components").Elements("component")
-                    .Select(c => ComponentInfo.FromXml(c, firmware.ComponentGroups))
+                    .Select(c => ComponentInfo.FromXml(c, firmware))
                     .OrderBy(c => c.Id)
                     .ThenBy(c => c.Revision)
                     .ToList();

@@ -42,7 +42,7 @@ namespace EvveTra.Studio.Model {
 
         public static HardwareType FromXml(XElement xml)
         {
-            // Name and id are read with required false and abbreviation with true.
+            // Name and id must be present (not optional); abbreviation is optional.
             var hardwareType = new HardwareType {
                 Name = xml.GetAttributeValue<string>("name", false),
                 Abbreviation = xml.GetAttributeValue<string>("abbreviation", true),

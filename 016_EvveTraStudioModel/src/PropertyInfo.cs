@@ -41,6 +41,65 @@ namespace EvveTra.Studio.Model
         public string ExpressionString { get; set; }
 
         /// <summary>
+        /// Reads what ToXml writes: the data type by its class name with its constraint, set
+        /// values or length, then the default value in that type.
+        /// </summary>
+        public static PropertyInfo FromXml(XElement xml)
+        {
+            var dataType = DataType.CreateType(xml.GetAttributeValue<string>("dataType", false));
+            if (dataType is NumericType numType)
+            {
+                numType.ConstraintType = xml.GetAttributeValue<Constraint>("constraintType");
+                switch (numType.ConstraintType)
+                {
+                    case Constraint.Interval:
+                        numType.MinValue = xml.GetAttributeValue<long>("minValue");
+                        numType.MaxValue = xml.GetAttributeValue<long>("maxValue");
+                        numType.ForcePercentageInput = xml.GetAttributeValue<bool>("forcePercentageInput");
+                        break;
+                    case Constraint.Set:
+                        numType.SetValues = xml.Element("setValues").Elements("setValue").Select(sv => new SetValue
+                        {
+                            Key = sv.GetAttributeValue<long>("key"),
+                            Text = sv.GetAttributeValue("text", string.Empty),
+                            VisibilityExpression = sv.GetAttributeValue("visibilityExpression", string.Empty)
+                        }).ToList();
+                        break;
+                }
+            }
+            else if (dataType is StringType strType)
+            {
+                strType.Length = xml.GetAttributeValue<int>("length");
+            }
+            else if (dataType is StringUTF16LEType utf16Type)
+            {
+                utf16Type.MaxLength = xml.GetAttributeValue<int>("maxlength");
+            }
+
+            var defaultValue = new Data(dataType);
+            var value = xml.GetAttributeValue<string>("defaultValue");
+            if (value != null)
+            {
+                defaultValue.Value = value;
+                // As Data does for its first value: the percentage follows the value.
+                if (dataType is NumericType percentageType && percentageType.ForcePercentageInput)
+                {
+                    defaultValue.Percentage = percentageType.ConvertValueToPercentage((long)defaultValue.Value);
+                }
+            }
+
+            return new PropertyInfo
+            {
+                Id = xml.GetAttributeValue<uint>("id"),
+                Name = xml.GetAttributeValue<string>("name"),
+                DisplayName = xml.GetAttributeValue<string>("displayName"),
+                DefaultValue = defaultValue,
+                ExpressionString = xml.GetAttributeValue<string>("expressionstring"),
+                ForcedDownload = xml.GetAttributeValue<bool>("forcedDownload")
+            };
+        }
+
+        /// <summary>
         /// Throws if DefaultValue is null, because DefaultValue.DataType is read before anything
         /// else. Null or empty Name, DisplayName and ExpressionString are written as empty
         /// attributes.

@@ -42,6 +42,32 @@ namespace EvveTra.Studio.Model
 
         public SignalStatusAnimationSettings AnimationSettings { get; set; }
 
+        /// <summary>
+        /// Reads what ToXml writes. The element name gives the type ("inputSignal" or "input" is
+        /// an input, anything else an output); the data type is named by its class.
+        /// </summary>
+        public static SignalInfo FromXml(XElement xml)
+        {
+            var animationSettingsXml = xml.Element("statusAnimationSettings");
+            return new SignalInfo
+            {
+                Id = xml.GetAttributeValue<int>("id"),
+                Guid = xml.GetAttributeValue("guid", Guid.NewGuid()),
+                Name = xml.GetAttributeValue<string>("name"),
+                ShortForm = xml.GetAttributeValue<string>("shortForm"),
+                Type = xml.Name.LocalName.StartsWith("input") ? SignalType.Input : SignalType.Output,
+                DefaultValue = xml.GetAttributeValue<int>("defaultValue"),
+                DataType = DataType.CreateType(xml.GetAttributeValue<string>("dataType", false)),
+                IsHidden = xml.GetAttributeValue<bool>("isHidden"),
+                ExpressionString = xml.GetAttributeValue<string>("ExpressionString"),
+                ShortFormIsExpressionType = xml.GetAttributeValue<bool?>("shortFormIsExpressionType") ?? true,
+                NameIsExpressionType = xml.GetAttributeValue<bool?>("nameIsExpressionType") ?? true,
+                AnimationSettings = animationSettingsXml != null
+                    ? SignalStatusAnimationSettings.FromXml(animationSettingsXml)
+                    : new SignalStatusAnimationSettings()
+            };
+        }
+
         public XElement ToXml(string elementName = null)
         {
             // An explicit element name overrides the one taken from Type; any type other than

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data.Common;
 using System.Linq;
 using System.Xml.Linq;
-using EvveTra.Infrastructure.Asserts;
 using EvveTra.Infrastructure.Exceptions;
 using EvveTra.Infrastructure.Xml;
 
@@ -87,6 +86,15 @@ namespace EvveTra.Studio.Model
                 hardwareMatchSettings = new List<HardwareMatchSetting>();
 
             return new StandardUnit(variantNumber, articleNumber, modelName, addableInProject, unit, hardwareMatchSettings);
+        }
+
+        /// <summary>
+        /// Files written before the flag existed have no attribute; their standard units stay
+        /// addable.
+        /// </summary>
+        private static bool ParseAddableInProject(XElement xml)
+        {
+            return xml.GetAttributeValue<bool?>("addableInProjects") ?? true;
         }
 
         public XElement ToXml()

@@ -1,4 +1,5 @@
-using EvveTra.Studio.Core.SmartSchema.InfoClasses;
+using EvveTra.Infrastructure.Exceptions;
+using EvveTra.Infrastructure.Xml;
 using EvveTra.Studio.Model.Resources;
 using System;
 using System.Collections.Generic;
@@ -173,6 +174,38 @@ namespace EvveTra.Studio.Model
                 xml.Add(new XAttribute("maxCountInProject", MaxCountInProject));
             }
             return xml;
+        }
+
+        /// <summary>
+        /// Reads what ToXml writes; the unit component's group is looked up in the firmware, so its
+        /// component groups must be loaded first.
+        /// </summary>
+        public static UnitType FromXml(XElement xml, Firmware firmware)
+        {
+            var unitType = new UnitType(firmware)
+            {
+                Id = xml.GetAttributeValue<byte>("id", false),
+                Name = xml.GetAttributeValue<string>("name", false),
+                IsUpgradeable = xml.GetAttributeValue<bool?>("isUpgradeable") ?? true,
+                IsNotAllowedInSchema = xml.GetAttributeValue<bool>("isNotAllowedInSchema"),
+                NumberOfComponentsExpression = xml.GetAttributeValue<string>("numberOfComponentsExpression"),
+                MemoryUsageExpression = xml.GetAttributeValue<string>("memoryUsageExpression"),
+                WarnIfNotInSchema = xml.GetAttributeValue<bool>("warnIfNotInSchema"),
+                IsInGroupId = xml.GetAttributeValue<ushort?>("isInGroupId"),
+                MaxCountInProject = xml.GetAttributeValue<ushort?>("maxCountInProject"),
+                UnitComponent = ComponentInfo.FromXml(xml.Element("unitComponent").ThrowIfNull(), firmware),
+                UnitHardwareTypes = xml.Element("unitHardwareTypes")?.Elements("hardwareType").Select(HardwareType.FromXml).ToList()
+                    ?? new List<HardwareType>()
+            };
+
+            var binaryFileInfoXml = xml.Element("binaryFileInfo");
+            if (binaryFileInfoXml != null)
+            {
+                unitType.BinaryFileInfo = BinaryFileInfo.FromXml(binaryFileInfoXml);
+            }
+
+            unitType.ChannelGroups = GetChannelGroups(xml, unitType);
+            return unitType;
         }
 
         /// <summary>

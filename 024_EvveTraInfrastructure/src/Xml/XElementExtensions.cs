@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Xml.Linq;
+using Semver;
 
 namespace EvveTra.Infrastructure.Xml
 {
@@ -49,6 +50,7 @@ namespace EvveTra.Infrastructure.Xml
                 if (type.IsEnum) return (T)Enum.Parse(type, text);
                 if (type == typeof(Guid)) return (T)(object)Guid.Parse(text);
                 if (type == typeof(Version)) return (T)(object)Version.Parse(text);
+                if (type == typeof(SemVersion)) return (T)(object)SemVersion.Parse(text, SemVersionStyles.Any);
                 if (type == typeof(DateTime)) return (T)(object)DateTime.Parse(text, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
                 if (typeof(IConvertible).IsAssignableFrom(type)) return (T)System.Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
                 var converter = TypeDescriptor.GetConverter(type);
