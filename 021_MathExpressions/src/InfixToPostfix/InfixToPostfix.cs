@@ -89,13 +89,18 @@ namespace Math.Expressions.InfixToPostfix {
                             case Token.Category.TernaryOperatorTrue:
                                 throw new InfixException("Cannot have two ternary operators in a row.");
                             default:
-                                // '?' pushes nothing and emits nothing. Only its depth is
-                                // recorded, and the final ':' stands in for the whole ternary.
+                                // '?' pushes nothing. Only its depth is recorded, and the
+                                // final ':' stands in for the whole ternary.
                                 if (ternaryMiddleChildren.ContainsKey(parenthesisCounter)) {
                                     throw new InfixException("Cannot have two ternary start tokens in same parenthesis.");
                                 }
                                 ternaryMiddleChildren.Add(parenthesisCounter, true);
                                 previousCategory = Token.Category.TernaryOperatorTrue;
+                                // The condition is complete here: operators that bind tighter than
+                                // '?' are popped, so "a > 3 ? 1 : 2" tests a > 3.
+                                while (stack.Count > 0 && stack.Peek() != "(" && validOperatorsLookup[stack.Peek()].StackPrecedence >= validOperatorsLookup[token].IngoingPrecedence) {
+                                    output.Add(stack.Pop());
+                                }
                                 break;
                         }
                         break;
