@@ -216,7 +216,7 @@ namespace EvveTra.Studio
 
             // Printing needs a concrete media size; a project with no schema size or with NONE
             // prints nothing.
-            if (obj.Project?.SchemaSize == null || obj.Project.SchemaSize.MediaSize == Model.SchemaSize.PageMediaSizes.NONE)
+            if (obj.Project?.SchemaSize == null || obj.Project.SchemaSize.MediaSize == Model.SchemaSize.PageMediaSizes.Unknown)
                 return;
 
             //Make sure that all lists are empty to avoid to print several time the same document.
@@ -240,15 +240,15 @@ namespace EvveTra.Studio
         {
             System.Printing.PageMediaSizeName sizeName = mediaSizes switch
             {
-                Model.SchemaSize.PageMediaSizes.A1 => System.Printing.PageMediaSizeName.ISOA1,
-                Model.SchemaSize.PageMediaSizes.A2 => System.Printing.PageMediaSizeName.ISOA2,
-                Model.SchemaSize.PageMediaSizes.A3 => System.Printing.PageMediaSizeName.ISOA3,
-                Model.SchemaSize.PageMediaSizes.A4 => System.Printing.PageMediaSizeName.ISOA4,
-                Model.SchemaSize.PageMediaSizes.EXECUTIVE => System.Printing.PageMediaSizeName.NorthAmericaExecutive,
-                Model.SchemaSize.PageMediaSizes.LEGAL => System.Printing.PageMediaSizeName.NorthAmericaLegal,
-                Model.SchemaSize.PageMediaSizes.LETTER => System.Printing.PageMediaSizeName.NorthAmericaLetter,
-                Model.SchemaSize.PageMediaSizes.STATEMENT => System.Printing.PageMediaSizeName.NorthAmericaStatement,
-                Model.SchemaSize.PageMediaSizes.TABLOID => System.Printing.PageMediaSizeName.NorthAmericaTabloid,
+                Model.SchemaSize.PageMediaSizes.ISOA1 => System.Printing.PageMediaSizeName.ISOA1,
+                Model.SchemaSize.PageMediaSizes.ISOA2 => System.Printing.PageMediaSizeName.ISOA2,
+                Model.SchemaSize.PageMediaSizes.ISOA3 => System.Printing.PageMediaSizeName.ISOA3,
+                Model.SchemaSize.PageMediaSizes.ISOA4 => System.Printing.PageMediaSizeName.ISOA4,
+                Model.SchemaSize.PageMediaSizes.NorthAmericaExecutive => System.Printing.PageMediaSizeName.NorthAmericaExecutive,
+                Model.SchemaSize.PageMediaSizes.NorthAmericaLegal => System.Printing.PageMediaSizeName.NorthAmericaLegal,
+                Model.SchemaSize.PageMediaSizes.NorthAmericaLetter => System.Printing.PageMediaSizeName.NorthAmericaLetter,
+                Model.SchemaSize.PageMediaSizes.NorthAmericaStatement => System.Printing.PageMediaSizeName.NorthAmericaStatement,
+                Model.SchemaSize.PageMediaSizes.NorthAmericaTabloid => System.Printing.PageMediaSizeName.NorthAmericaTabloid,
                 _ => System.Printing.PageMediaSizeName.Unknown
             };
 
@@ -260,7 +260,7 @@ namespace EvveTra.Studio
         {
             // The A4 fallback is only a guard, because PrintSchemasRequest has already returned
             // when SchemaSize is null.
-            System.Printing.PageMediaSize mediaSize = FromMediaSizeEnum(printRequest.Project.SchemaSize?.MediaSize ?? Model.SchemaSize.PageMediaSizes.A4);
+            System.Printing.PageMediaSize mediaSize = FromMediaSizeEnum(printRequest.Project.SchemaSize?.MediaSize ?? Model.SchemaSize.PageMediaSizes.ISOA4);
 
             var printDialog = new System.Windows.Controls.PrintDialog
             {
@@ -271,7 +271,7 @@ namespace EvveTra.Studio
             };
             // Only an explicit PORTRAIT gives portrait; any other layout, including a null one,
             // prints landscape.
-            printDialog.PrintTicket.PageOrientation = printRequest.Project.SchemaSize?.Layout?.Layout == Model.Layout.PORTRAIT ? System.Printing.PageOrientation.Portrait : System.Printing.PageOrientation.Landscape;
+            printDialog.PrintTicket.PageOrientation = printRequest.Project.SchemaSize?.Layout?.Layout == Model.Layout.Portrait ? System.Printing.PageOrientation.Portrait : System.Printing.PageOrientation.Landscape;
 
             // Cancelling the dialog leaves the canvases collected in VirtualCanvases unprinted;
             // they are cleared at the start of the next print request.
@@ -531,7 +531,7 @@ namespace EvveTra.Studio
                 {
                     // The node matching the direction the channel was placed with supplies the
                     // description and settings.
-                    ChannelNodeViewModel channelNode = channel.PlacedChannelNode.Direction == Model.ChannelDirection.In ? channel.InChannelNode : channel.OutChannelNode;
+                    ChannelNodeViewModel channelNode = channel.PlacedChannelNode.Direction == Model.ChannelDirection.Input ? channel.InChannelNode : channel.OutChannelNode;
 
                     channelInfo.Add(GetTextWithBorder(channelNode.ComponentDescription, showLimpAndFuse ? 25 : 40));
                     channelInfo.Add(GetTextWithBorder(channelNode.MainChannelSettingString + ", " + channelNode.ChannelSettingString, showLimpAndFuse ? 25 : 40));
@@ -709,7 +709,7 @@ namespace EvveTra.Studio
         {
             switch (dataType.ConstraintType)
             {
-                case Model.Constraint.Enum:
+                case Model.Constraint.Set:
                     // For enum constraints, value must be a boxed long for the unboxing cast to
                     // succeed. The displayed text is the label of the matching key.
                     return name + ": " + dataType.SetValues.FirstOrDefault(p => p.Key == (long)value).Text;
@@ -760,7 +760,7 @@ namespace EvveTra.Studio
         {
             switch (dataType.ConstraintType)
             {
-                case Model.Constraint.Enum:
+                case Model.Constraint.Set:
                     return dataType.SetValues.FirstOrDefault(p => p.Key == (long)value).Text;
             }
 

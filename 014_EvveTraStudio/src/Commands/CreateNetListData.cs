@@ -182,7 +182,7 @@ namespace EvveTra.Studio.Commands
                             Id = 1,
                             Name = "Main Setting"
                         },
-                        new Data(new ByteType()) { Value = channelNode.Direction == ChannelDirection.In ? channelNode.Channel.InMainChannelSetting.Id : channelNode.Channel.OutMainChannelSetting.Id }));
+                        new Data(new ByteType()) { Value = channelNode.Direction == ChannelDirection.Input ? channelNode.Channel.InMainChannelSetting.Id : channelNode.Channel.OutMainChannelSetting.Id }));
 
             yield return new Communication.Messages.Netlist.PropertyData(
                     new Property(
@@ -191,7 +191,7 @@ namespace EvveTra.Studio.Commands
                             Id = 2,
                             Name = "Sub Setting"
                         },
-                        new Data(new ByteType()) { Value = channelNode.Direction == ChannelDirection.In ? channelNode.Channel.InChannelSetting.Id : channelNode.Channel.OutChannelSetting.Id }));
+                        new Data(new ByteType()) { Value = channelNode.Direction == ChannelDirection.Input ? channelNode.Channel.InChannelSetting.Id : channelNode.Channel.OutChannelSetting.Id }));
 
             yield return new Communication.Messages.Netlist.PropertyData(
                     new Property(

@@ -296,7 +296,7 @@ namespace EvveTra.Studio.Commands
             },
                 new Data(new ByteType())
                 {
-                    Value = channelNode.Direction == ChannelDirection.In
+                    Value = channelNode.Direction == ChannelDirection.Input
                         ? channelNode.Channel.InMainChannelSetting.Id
                         : channelNode.Channel.OutMainChannelSetting.Id
                 }));
@@ -308,7 +308,7 @@ namespace EvveTra.Studio.Commands
             },
                 new Data(new ByteType())
                 {
-                    Value = channelNode.Direction == ChannelDirection.In
+                    Value = channelNode.Direction == ChannelDirection.Input
                         ? channelNode.Channel.InChannelSetting.Id
                         : channelNode.Channel.OutChannelSetting.Id
                 }));

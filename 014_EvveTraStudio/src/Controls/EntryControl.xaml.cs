@@ -71,7 +71,7 @@ namespace EvveTra.Studio.Controls
             {
                 // Standard signals anchor at the left end of the line and the rest at the right
                 // end, e.g. a 40-wide line gives x = 40.
-                var leftOffset = _viewModel.Type == SignalType.Standard ? 0.0 : EntryLine.ActualWidth;
+                var leftOffset = _viewModel.Type == SignalType.Input ? 0.0 : EntryLine.ActualWidth;
                 // Places the point at the vertical centre of the stroke, e.g. a thickness of 2
                 // gives y = 0.
                 var verticalOffset = 1 - (EntryLine.StrokeThickness / 2);

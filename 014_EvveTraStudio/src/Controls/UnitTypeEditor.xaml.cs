@@ -134,7 +134,7 @@ namespace EvveTra.Studio.Controls
                 Component = new Model.ComponentInfo(null)
                 {
                     Id = _model.FirmwareManager.SelectedFirmware.GetNextComponentId(),
-                    Type = Model.ComponentType.Logic,
+                    Type = Model.ComponentType.ChannelComponent,
                 }
             };
         }

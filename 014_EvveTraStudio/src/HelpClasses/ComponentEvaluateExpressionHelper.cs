@@ -68,7 +68,7 @@ namespace EvveTra.Studio.HelpClasses
                                     // direction. If that setting is null, or the direction is
                                     // neither In nor Out, the method returns true at once and the
                                     // rest of the expression is never evaluated.
-                                    if (channelNode.Direction == ChannelDirection.In)
+                                    if (channelNode.Direction == ChannelDirection.Input)
                                     {
                                         if (channelNode.Channel.InMainChannelSetting != null)
                                         {
@@ -76,7 +76,7 @@ namespace EvveTra.Studio.HelpClasses
                                             break;
                                         }
                                     }
-                                    else if (channelNode.Direction == ChannelDirection.Out)
+                                    else if (channelNode.Direction == ChannelDirection.Output)
                                     {
                                         if (channelNode.Channel.OutMainChannelSetting != null)
                                         {
@@ -88,7 +88,7 @@ namespace EvveTra.Studio.HelpClasses
                                 case "prop2":
                                     // Same as prop1 but with the non-main setting. A missing
                                     // setting likewise makes the whole method return true.
-                                    if (channelNode.Direction == ChannelDirection.In)
+                                    if (channelNode.Direction == ChannelDirection.Input)
                                     {
                                         if (channelNode.Channel.InChannelSetting != null)
                                         {
@@ -96,7 +96,7 @@ namespace EvveTra.Studio.HelpClasses
                                             break;
                                         }
                                     }
-                                    else if (channelNode.Direction == ChannelDirection.Out)
+                                    else if (channelNode.Direction == ChannelDirection.Output)
                                     {
                                         if (channelNode.Channel.OutChannelSetting != null)
                                         {
@@ -194,7 +194,7 @@ namespace EvveTra.Studio.HelpClasses
                                     varValue = Convert.ToInt64(channelNode.Channel.PhysicalChannelIdentifier);
                                     break;
                                 case "prop1":
-                                    if (channelNode.Direction == ChannelDirection.In)
+                                    if (channelNode.Direction == ChannelDirection.Input)
                                     {
                                         if (channelNode.Channel.InMainChannelSetting != null)
                                         {
@@ -202,7 +202,7 @@ namespace EvveTra.Studio.HelpClasses
                                             break;
                                         }
                                     }
-                                    else if (channelNode.Direction == ChannelDirection.Out)
+                                    else if (channelNode.Direction == ChannelDirection.Output)
                                     {
                                         if (channelNode.Channel.OutMainChannelSetting != null)
                                         {
@@ -219,7 +219,7 @@ namespace EvveTra.Studio.HelpClasses
                                     }
                                     return default(T);
                                 case "prop2":
-                                    if (channelNode.Direction == ChannelDirection.In)
+                                    if (channelNode.Direction == ChannelDirection.Input)
                                     {
                                         if (channelNode.Channel.InChannelSetting != null)
                                         {
@@ -227,7 +227,7 @@ namespace EvveTra.Studio.HelpClasses
                                             break;
                                         }
                                     }
-                                    else if (channelNode.Direction == ChannelDirection.Out)
+                                    else if (channelNode.Direction == ChannelDirection.Output)
                                     {
                                         if (channelNode.Channel.OutChannelSetting != null)
                                         {
@@ -279,8 +279,8 @@ namespace EvveTra.Studio.HelpClasses
         public static T ValidateExpressionAndEvaluateDefaultValue<T>(string expressionString, ComponentInfoViewModel componentInfoVm)
         {
             var expression = new Expression(expressionString);
-            bool isChannel = componentInfoVm.Type == ComponentType.Channel;
-            bool isUnit = componentInfoVm.Type == ComponentType.Unit;
+            bool isChannel = componentInfoVm.Type == ComponentType.ChannelComponent;
+            bool isUnit = componentInfoVm.Type == ComponentType.UnitComponent;
 
 
             foreach (var identifier in expression.GetVariableIdentifiers())

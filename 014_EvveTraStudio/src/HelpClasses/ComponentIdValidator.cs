@@ -51,10 +51,10 @@ namespace EvveTra.Studio.HelpClasses
                 {
                     // Node ids skip the check against firmware Components, while channel and unit
                     // ids include it. Any other type passes unchecked.
-                    case (ComponentType.Node):
+                    case (ComponentType.NodeComponent):
                         return ValidateNonNodeComponent(newId, false);
-                    case (ComponentType.Channel):
-                    case (ComponentType.Unit):
+                    case (ComponentType.ChannelComponent):
+                    case (ComponentType.UnitComponent):
                         return ValidateNonNodeComponent(newId, true);
                     default:
                         return new ValidationResult(true, null);

@@ -237,7 +237,7 @@ namespace EvveTra.Studio.IO
             // This picks the highest installed bundle by version. FirstOrDefault yields null when
             // nothing is installed.
             FirmwareBundle latestInstalledFirmware = this._firmwareManager.FirmwareBundles
-                .OrderByDescending(fw => fw.Version)
+                .OrderByDescending(fw => fw.Version, SemVersion.SortOrderComparer)
                 .FirstOrDefault(f => f.Installed);
 
             // R180/R182.1-
@@ -247,7 +247,7 @@ namespace EvveTra.Studio.IO
             // A project that needs firmware newer than anything installed cannot be opened at all,
             // whatever the user confirmed. This check therefore runs before the confirmation
             // checks.
-            if (latestInstalledFirmwareWithoutPorts < projectFirmwareVersion)
+            if (latestInstalledFirmwareWithoutPorts.CompareSortOrderTo(projectFirmwareVersion) < 0)
             {
                 throw new RequiresNewerProjectFirmareInstallationException() { ProjectFirmwareVersion = projectFirmwareVersion, LatestFirmwareVersion = latestInstalledFirmware.Version };
             }
@@ -258,7 +258,7 @@ namespace EvveTra.Studio.IO
             // A project newer than the selected bundle opens only after the caller confirms a
             // downgrade. An older project needs a confirmed upgrade. When the versions are equal,
             // neither confirmation is needed.
-            if (projectFirmwareVersion.CompareTo(selectedFirmwareBundleWithoutPorts) > 0 && !confirmedFirmwareDowngrade)
+            if (projectFirmwareVersion.CompareSortOrderTo(selectedFirmwareBundleWithoutPorts) > 0 && !confirmedFirmwareDowngrade)
             {
                 throw new RequiresConfirmedProjectFirmwareDowngradeException()
                 {
@@ -266,7 +266,7 @@ namespace EvveTra.Studio.IO
                 };
             }
 
-            if (projectFirmwareVersion.CompareTo(selectedFirmwareBundleWithoutPorts) < 0 && !confirmedFirmwareUpgrade)
+            if (projectFirmwareVersion.CompareSortOrderTo(selectedFirmwareBundleWithoutPorts) < 0 && !confirmedFirmwareUpgrade)
             {
                 throw new RequiresConfirmedProjectFirmwareUpgradeException()
                 {
@@ -438,13 +438,13 @@ namespace EvveTra.Studio.IO
                 ComponentNode newComponent;
                 switch (component.Type)
                 {
-                    case ComponentType.NormalComponentNode:
+                    case ComponentType.NodeComponent:
                         newComponent = GetComponentNode(component, xmlComponent);
                         break;
-                    case ComponentType.ChannelComponentNode:
+                    case ComponentType.ChannelComponent:
                         newComponent = GetChannelComponentNode(newProject, xmlComponent);
                         break;
-                    case ComponentType.UnitComponentNode:
+                    case ComponentType.UnitComponent:
                         newComponent = GetUnitComponentNode(newProject, xmlComponent);
                         break;
                     default:
@@ -514,7 +514,7 @@ namespace EvveTra.Studio.IO
 
             // The same Channel object supplies both directional nodes, so a saved in-node and
             // out-node for one channel map onto that channel's existing pair.
-            ComponentNode newComponent = direction == ChannelDirection.In ? channel.InChannelNode : channel.OutChannelNode;
+            ComponentNode newComponent = direction == ChannelDirection.Input ? channel.InChannelNode : channel.OutChannelNode;
 
             LoadComponentProperties(xmlComponent, newComponent);
             return newComponent;

@@ -221,8 +221,8 @@ public static class ProjectSaver
             new XAttribute("groupId", channelNode.Channel.UnitChannelGroup.ChannelGroupId),
             new XAttribute("direction",
                 channelNode.Channel.OutChannelNode != null && channelNode.Channel.OutChannelNode.IsPlacedInSchema
-                    ? ChannelDirection.Out
-                    : ChannelDirection.In)
+                    ? ChannelDirection.Output
+                    : ChannelDirection.Input)
         );
 
         // The chosen setting follows the node's own direction, so it can differ from the
@@ -307,11 +307,11 @@ public static class ProjectSaver
         // ReSharper disable once SwitchStatementHandlesSomeKnownEnumValuesWithDefault
         switch (channelNode.Direction)
         {
-            case ChannelDirection.In:
+            case ChannelDirection.Input:
                 return channelNode.Channel.InChannelSetting;
 
-            case ChannelDirection.Out:
-            case ChannelDirection.ExtendedInOut:
+            case ChannelDirection.Output:
+            case ChannelDirection.Both:
                 return channelNode.Channel.OutChannelSetting;
 
             default:
@@ -592,7 +592,7 @@ public static class ProjectSaver
             // Unlike GetCurrentChannelSetting, this path never throws.
             propertiesElement.Add(
                 GetPropertyElement((uint)Info.ComponentInfoId.ChannelMainSetting,
-                    channelNode.Direction == ChannelDirection.In
+                    channelNode.Direction == ChannelDirection.Input
                         ? channel.InMainChannelSetting.Id
                         : channel.OutMainChannelSetting.Id
                 )
@@ -600,7 +600,7 @@ public static class ProjectSaver
 
             propertiesElement.Add(
                 GetPropertyElement((uint)Info.ComponentInfoId.ChannelSetting,
-                    channelNode.Direction == ChannelDirection.In
+                    channelNode.Direction == ChannelDirection.Input
                         ? channel.InChannelSetting.Id
                         : channel.OutChannelSetting.Id
                 )

@@ -16,7 +16,7 @@ namespace EvveTra.Studio.Queries
         public override void Execute()
         {
             //Switches can always be connected to multiple source signals
-            if (Entry.Type == SignalType.Switch)
+            if (Entry.Type == SignalType.Output)
             {
                 Result = true;
                 return;

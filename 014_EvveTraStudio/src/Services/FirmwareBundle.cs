@@ -85,7 +85,7 @@ namespace EvveTra.Studio.Services
 
                 // Only newer formats fail; equal or older ones pass, e.g. a file at 1.1.0 throws
                 // while 1.0.0 loads.
-                if (_supportedFirmwareFileFormatVersion < firmwareFileFormatVersion)
+                if (_supportedFirmwareFileFormatVersion.CompareSortOrderTo(firmwareFileFormatVersion) < 0)
                 {
                     string message = string.Format(FirmwareManagerResources.FirmwareRequiresNewerStudio, _supportedFirmwareFileFormatVersion, Version, firmwareFileFormatVersion);
                     throw new FileFormatException(message);

@@ -282,7 +282,7 @@ namespace EvveTra.Studio.Services
         // replaces the start value.
         if (new SemVersion(entryVersion.Major, entryVersion.Minor, entryVersion.Patch) == new SemVersion(version.Major, version.Minor, version.Patch) &&
             entryVersion.Prerelease.StartsWith(preReleaseName) &&
-            entryVersion > maxPreReleaseVersion)
+            entryVersion.CompareSortOrderTo(maxPreReleaseVersion) > 0)
         {
           maxPreReleaseVersion = entryVersion;
         }
@@ -290,7 +290,7 @@ namespace EvveTra.Studio.Services
 
       // With no matching pre-release in storage the first number is 1, e.g. "beta.1".
       var preReleaseNumber = 1;
-      if (maxPreReleaseVersion > new SemVersion(0))
+      if (maxPreReleaseVersion.CompareSortOrderTo(new SemVersion(0)) > 0)
       {
         // The number is whatever follows the last dot of the pre-release tag, so "rc.4" gives 4
         // and the result is 5. A tag without a dot, or with a non-numeric tail, falls back to 1.

@@ -232,7 +232,7 @@ namespace EvveTra.Studio.Services
             // Sorting by SemVersion puts 2.0.0 before 1.9.0. Pre-releases are skipped, so the
             // automatic install never chooses a beta or rc.
             var latestReleasedFirmware = _firmwareBundles
-                .OrderByDescending(fw => fw.Version)
+                .OrderByDescending(fw => fw.Version, SemVersion.SortOrderComparer)
                 .FirstOrDefault(f => string.IsNullOrWhiteSpace(f.Version.Prerelease));
 
             if (latestReleasedFirmware != null && !latestReleasedFirmware.Installed)
@@ -258,7 +258,7 @@ namespace EvveTra.Studio.Services
         private FirmwareBundle GetLatestInstalledFirmware(bool includePrereleases = false)
         {
             return _firmwareBundles
-                .OrderByDescending(fw => fw.Version)
+                .OrderByDescending(fw => fw.Version, SemVersion.SortOrderComparer)
                 .FirstOrDefault(f => f.Installed && (string.IsNullOrWhiteSpace(f.Version.Prerelease) || includePrereleases));
         }
     }

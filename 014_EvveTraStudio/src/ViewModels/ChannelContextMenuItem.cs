@@ -14,7 +14,7 @@ namespace EvveTra.Studio.ViewModels
         /// </summary>
         public string HeaderText =>
             ChannelSettingGroup?.CurrentCultureName
-            ?? (ChannelNode.Direction == ChannelDirection.Out
+            ?? (ChannelNode.Direction == ChannelDirection.Output
                 ? CommonRes.OutChannel
                 : CommonRes.InChannel);
 

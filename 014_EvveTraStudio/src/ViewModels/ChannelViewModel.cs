@@ -88,7 +88,7 @@ namespace EvveTra.Studio.ViewModels
                     return string.Empty;
                 }
 
-                return GetChannelSettingGroupText(PlacedDirection == ChannelDirection.In
+                return GetChannelSettingGroupText(PlacedDirection == ChannelDirection.Input
                         ? _inChannelSetting
                         : _outChannelSetting, PlacedDirection.Value);
             }
@@ -100,20 +100,20 @@ namespace EvveTra.Studio.ViewModels
             {
                 var groupNames = new List<string>();
 
-                if (ActiveDirection == ChannelDirection.In ||
-                    ActiveDirection == ChannelDirection.InOut)
+                if (ActiveDirection == ChannelDirection.Input ||
+                    ActiveDirection == ChannelDirection.Both)
                 {
                     groupNames.AddRange(InMainChannelSettings
                         .SelectMany(mcs => mcs.ChannelSettings)
-                        .Select(cs => GetChannelSettingGroupText(cs, ChannelDirection.In)));
+                        .Select(cs => GetChannelSettingGroupText(cs, ChannelDirection.Input)));
                 }
 
-                if (ActiveDirection == ChannelDirection.Out ||
-                    ActiveDirection == ChannelDirection.InOut)
+                if (ActiveDirection == ChannelDirection.Output ||
+                    ActiveDirection == ChannelDirection.Both)
                 {
                     groupNames.AddRange(OutMainChannelSettings
                         .SelectMany(mcs => mcs.ChannelSettings)
-                        .Select(cs => GetChannelSettingGroupText(cs, ChannelDirection.Out)));
+                        .Select(cs => GetChannelSettingGroupText(cs, ChannelDirection.Output)));
                 }
 
                 return groupNames.Distinct().OrderBy(n => n).ToArray();
@@ -313,7 +313,7 @@ namespace EvveTra.Studio.ViewModels
             }
 
             // Anything other than In, InOut included, takes the out channel info.
-            ChannelInfo = Direction == ChannelDirection.In ? unitChannelGroup.InChannel : unitChannelGroup.OutChannel;
+            ChannelInfo = Direction == ChannelDirection.Input ? unitChannelGroup.InChannel : unitChannelGroup.OutChannel;
 
             InitHardwareSupport();
             InitSettings();
@@ -327,8 +327,8 @@ namespace EvveTra.Studio.ViewModels
 
         private void InitNodes(ProjectViewModel project, Func<Model.Connection, ConnectionViewModel> getConnectionVm)
         {
-            InChannelNode = new ChannelNodeViewModel(project.DefaultSchemaDesigner, this, ChannelDirection.In, getConnectionVm);
-            OutChannelNode = new ChannelNodeViewModel(project.DefaultSchemaDesigner, this, ChannelDirection.Out, getConnectionVm);
+            InChannelNode = new ChannelNodeViewModel(project.DefaultSchemaDesigner, this, ChannelDirection.Input, getConnectionVm);
+            OutChannelNode = new ChannelNodeViewModel(project.DefaultSchemaDesigner, this, ChannelDirection.Output, getConnectionVm);
         }
 
         private void InitSettings()
@@ -566,9 +566,9 @@ namespace EvveTra.Studio.ViewModels
         {
             switch (direction)
             {
-                case ChannelDirection.In: return EvveTra.Studio.ViewModels.Resources.CommonRes.InChannel;
-                case ChannelDirection.Out: return EvveTra.Studio.ViewModels.Resources.CommonRes.OutChannel;
-                case ChannelDirection.InOut: return EvveTra.Studio.ViewModels.Resources.CommonRes.InOutChannel;
+                case ChannelDirection.Input: return EvveTra.Studio.ViewModels.Resources.CommonRes.InChannel;
+                case ChannelDirection.Output: return EvveTra.Studio.ViewModels.Resources.CommonRes.OutChannel;
+                case ChannelDirection.Both: return EvveTra.Studio.ViewModels.Resources.CommonRes.InOutChannel;
             }
 
             return string.Empty;
@@ -578,11 +578,11 @@ namespace EvveTra.Studio.ViewModels
         {
             if (InChannelNode.IsPlacedInSchema)
             {
-                return ChannelDirection.In;
+                return ChannelDirection.Input;
             }
             if (OutChannelNode.IsPlacedInSchema)
             {
-                return ChannelDirection.Out;
+                return ChannelDirection.Output;
             }
 
             return null;

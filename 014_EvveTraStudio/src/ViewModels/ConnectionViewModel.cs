@@ -173,7 +173,7 @@ namespace EvveTra.Studio.ViewModels
 
             InitBreakpoints();
 
-            if (signal.Type == SignalType.Exit)
+            if (signal.Type == SignalType.Input)
             {
                 EndSignal = signal;
                 model.EndSignal = signal.Model;

@@ -98,12 +98,12 @@ namespace EvveTra.Studio.ViewModels
             // items do not outlive a rebuild.
             AvailableFirmwares.Clear();
 
-            var bundles = _firmwareManager.FirmwareBundles.OrderByDescending(x => x.Version);
+            var bundles = _firmwareManager.FirmwareBundles.OrderByDescending(x => x.Version, Semver.SemVersion.SortOrderComparer);
 
             // Only a bundle with an empty or whitespace prerelease tag counts as an official
             // release, so with versions 2.1.0-beta and 2.0.0 the marker goes to 2.0.0. If every
             // bundle is a prerelease, none is marked.
-            var firstOfficialRelease = _firmwareManager.FirmwareBundles.OrderByDescending(fw => fw.Version)
+            var firstOfficialRelease = _firmwareManager.FirmwareBundles.OrderByDescending(fw => fw.Version, Semver.SemVersion.SortOrderComparer)
                                      .FirstOrDefault(f => string.IsNullOrWhiteSpace(f.Version.Prerelease));
 
             foreach (var firmware in bundles)

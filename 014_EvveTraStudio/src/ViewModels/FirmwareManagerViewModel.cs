@@ -288,7 +288,7 @@ namespace EvveTra.Studio.ViewModels
                 Name = fvm.GetNewComponentName(),
                 Id = fvm.GetNextComponentId(),
                 IsNewComponent = true,
-                Type = ComponentType.Normal
+                Type = ComponentType.NodeComponent
             };
 
             // This lookup lets the component view model map group models back to this firmware's

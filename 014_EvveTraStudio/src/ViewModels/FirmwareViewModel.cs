@@ -97,7 +97,7 @@ namespace EvveTra.Studio.ViewModels
         {
             get {
                 // Versions at or below 0.0.0 are treated as unset and shown as "unknown".
-                return firmware.OriginatesFromVersion > new SemVersion(0)
+                return firmware.OriginatesFromVersion.CompareSortOrderTo(new SemVersion(0)) > 0
                     ? firmware.OriginatesFromVersion.ToString()
                     : "unknown";
             }

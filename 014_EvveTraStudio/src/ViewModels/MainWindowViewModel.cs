@@ -537,7 +537,7 @@ namespace EvveTra.Studio.ViewModels
                     var relevantChannelEntriesWithAnimation = new List<EntryViewModel>();
                     // Input and bidirectional channels react only to analogue or digital input
                     // reports, and they animate the output entries of the channel's input node.
-                    if (channel.Direction == ChannelDirection.InOut || channel.Direction == ChannelDirection.In)
+                    if (channel.Direction == ChannelDirection.Both || channel.Direction == ChannelDirection.Input)
                     {
                         if (report is AnalogueDcInputReport || report is DigitalDcInputReport)
                         {
@@ -547,7 +547,7 @@ namespace EvveTra.Studio.ViewModels
                     }
                     // Bidirectional channels animate their output node for every report kind,
                     // while output-only channels animate it only for digital output reports.
-                    if (channel.Direction == ChannelDirection.InOut || (channel.Direction == ChannelDirection.Out && report is DigitalDcOutputReport))
+                    if (channel.Direction == ChannelDirection.Both || (channel.Direction == ChannelDirection.Output && report is DigitalDcOutputReport))
                     {
                         relevantChannelEntriesWithAnimation.AddRange(channel.OutChannelNode.OutputEntries.Where(e => e.Signals.Single().Info.AnimationSettings.IsEnabled));
                     }
@@ -565,11 +565,11 @@ namespace EvveTra.Studio.ViewModels
             // An entry only reacts to the report kind it was set up for: analogue input reports
             // drive value-type animations, and digital input or output reports drive state-type
             // animations. Any other pairing leaves the entry untouched.
-            if (report is AnalogueDcInputReport && signalInfoVm.AnimationSettings.ReportType != SignalStatusReportType.Value)
+            if (report is AnalogueDcInputReport && signalInfoVm.AnimationSettings.ReportType != SignalStatusReportType.Analog)
             {
                 return;
             }
-            if ((report is DigitalDcInputReport || report is DigitalDcOutputReport) && signalInfoVm.AnimationSettings.ReportType != SignalStatusReportType.State)
+            if ((report is DigitalDcInputReport || report is DigitalDcOutputReport) && signalInfoVm.AnimationSettings.ReportType != SignalStatusReportType.Digital)
             {
                 return;
             }
@@ -1272,7 +1272,7 @@ namespace EvveTra.Studio.ViewModels
             var currentFirmwareVersion = project.CurrentFirmwareVersion;
             // The notice appears only when the project's original firmware version is older than
             // its current one. The current version is parsed leniently with SemVersionStyles.Any.
-            if (currentFirmwareVersion != null && project.OriginalFirmwareVersion < SemVersion.Parse(project.CurrentFirmwareVersion.ToString(), SemVersionStyles.Any))
+            if (currentFirmwareVersion != null && project.OriginalFirmwareVersion.CompareSortOrderTo(SemVersion.Parse(project.CurrentFirmwareVersion.ToString(), SemVersionStyles.Any)) < 0)
             {
                 var message = string.Format(MainWindowRes.ProjectFirmwareUpgradedText, project.OriginalFirmwareVersion, project.CurrentFirmwareVersion);
                 _eventAggregator.Publish(new NotificationMessage() { Severity = Severity.Info, Message = message });

@@ -214,7 +214,7 @@ namespace EvveTra.Studio.ViewModels
 
             switch (numericType.ConstraintType)
             {
-                case Constraint.Range:
+                case Constraint.Interval:
                     // Convert.ToInt64 accepts any convertible numeric value here, unlike the
                     // direct long cast in TriggerDefaultValueValidation.
                     if (Convert.ToInt64(DefaultValue) > numericType.MaxValue)
@@ -228,7 +228,7 @@ namespace EvveTra.Studio.ViewModels
                     }
                         
                     break;
-                case Constraint.OneOf:
+                case Constraint.Set:
                     // Switching to OneOf picks the first set value, so SetValues must not be empty
                     // or this throws.
                     DefaultValue = numericType.SetValues[0].Key;
@@ -271,7 +271,7 @@ namespace EvveTra.Studio.ViewModels
             var defaultValue = (long) DefaultValue;
             switch (numericType.ConstraintType)
             {
-                case Constraint.OneOf:
+                case Constraint.Set:
                 {
                     if (numericType.SetValues
                         .Select(sv => sv.Key)
@@ -282,7 +282,7 @@ namespace EvveTra.Studio.ViewModels
                     break;
                 }
                 case Constraint.None:
-                case Constraint.Range:
+                case Constraint.Interval:
                 {
                     // Constraint.None is also checked against Min and Max; a value outside the
                     // range is reset to MinValue, not clamped to the nearer bound.

@@ -163,7 +163,7 @@ namespace EvveTra.Studio.ViewModels
         {
             var numericType = DataType as NumericTypeViewModel;
             if (numericType == null ||
-                numericType.ConstraintType != Constraint.OneOf) return;
+                numericType.ConstraintType != Constraint.Set) return;
 
             // Single throws unless exactly one set value has the current key, and Value must be a
             // boxed long.
@@ -188,7 +188,7 @@ namespace EvveTra.Studio.ViewModels
             }
 
             if (DataType is NumericTypeViewModel numericType && 
-                numericType.ConstraintType == Constraint.OneOf)
+                numericType.ConstraintType == Constraint.Set)
             {
                 foreach (var setValue in numericType.SetValues)
                 {

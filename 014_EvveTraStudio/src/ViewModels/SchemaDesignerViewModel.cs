@@ -1453,7 +1453,7 @@ namespace EvveTra.Studio.ViewModels
         {
             // Groups are ordered with the null group first, then by culture name. Distinct removes
             // repeats and keeps the first occurrence.
-            return (channelNode.Direction == Model.ChannelDirection.In
+            return (channelNode.Direction == Model.ChannelDirection.Input
                         ? channelNode.Channel.InMainChannelSettings
                         : channelNode.Channel.OutMainChannelSettings)
                 .SelectMany(mcs => mcs.ChannelSettings)

@@ -570,8 +570,8 @@ public class UnitViewModel : InfrastructureViewModel
         var physicalChannels = GetPhysicalChannelsGroup().Channels.ToArray();
         // InOut channels count toward both totals, so a unit with 2 In, 1 Out and 1 InOut shows 3
         // in and 2 out.
-        NrOfInChannels = physicalChannels.Count(c => c.ActiveDirection == ChannelDirection.In || c.ActiveDirection == ChannelDirection.InOut);
-        NrOfOutChannels = physicalChannels.Count(c => c.ActiveDirection == ChannelDirection.Out || c.ActiveDirection == ChannelDirection.InOut);
+        NrOfInChannels = physicalChannels.Count(c => c.ActiveDirection == ChannelDirection.Input || c.ActiveDirection == ChannelDirection.Both);
+        NrOfOutChannels = physicalChannels.Count(c => c.ActiveDirection == ChannelDirection.Output || c.ActiveDirection == ChannelDirection.Both);
     }
 
     public void SetSubTitle()

@@ -457,7 +457,7 @@ public partial class SchemaDesigner : ExtendedUserControl
 					// Without channel settings, only the node for the channel's own direction is
 					// placed. Otherwise both nodes get the drop position, and the choice is left
 					// to a context menu.
-					ChannelNodeViewModel channelNode = channel.Direction == ChannelDirection.In ? channel.InChannelNode : channel.OutChannelNode;
+					ChannelNodeViewModel channelNode = channel.Direction == ChannelDirection.Input ? channel.InChannelNode : channel.OutChannelNode;
 					channelNode.Position = dropPosition;
 					ViewModel.AddChannelNode(channelNode);
 				}
@@ -564,7 +564,7 @@ public partial class SchemaDesigner : ExtendedUserControl
 
 	private MenuItem GetChannelNodeContextMenuItem(ChannelNodeViewModel channelNode)
 	{
-		var menuItem = new MenuItem { Header = channelNode.Direction == ChannelDirection.In ? CommonRes.InChannels : CommonRes.OutChannels };
+		var menuItem = new MenuItem { Header = channelNode.Direction == ChannelDirection.Input ? CommonRes.InChannels : CommonRes.OutChannels };
 		var channelContextMenuItems = ViewModel.GetChannelContextMenuItems(channelNode);
 
 		foreach (var channelSubItem in channelContextMenuItems)

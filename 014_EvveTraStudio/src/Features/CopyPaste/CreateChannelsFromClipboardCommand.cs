@@ -55,7 +55,7 @@ namespace EvveTra.Studio.Features.CopyPaste
                 }
                 // Each project channel exposes separate in and out nodes; the clipboard direction
                 // picks which one is reused.
-                ChannelNodeViewModel channelNodeToAdd = channel.Direction==Model.ChannelDirection.In? foundChannel.InChannelNode: foundChannel.OutChannelNode;
+                ChannelNodeViewModel channelNodeToAdd = channel.Direction==Model.ChannelDirection.Input? foundChannel.InChannelNode: foundChannel.OutChannelNode;
                 
                 // Reassigns the existing node to this designer, so the shared view model moves
                 // here.

@@ -40,7 +40,7 @@ namespace EvveTra.Studio.Features.FirmwareManager
         /// <summary>
         /// Group controls are shown only for Core components, matching the group command guards.
         /// </summary>
-        public Visibility GroupManagementVisibility => CurrentComponent.Type != ComponentType.Core ? Visibility.Collapsed : Visibility.Visible;
+        public Visibility GroupManagementVisibility => CurrentComponent.Type != ComponentType.UnitComponent ? Visibility.Collapsed : Visibility.Visible;
         public bool ForceIsEditable { get; set; }
         #endregion
 
@@ -61,7 +61,7 @@ namespace EvveTra.Studio.Features.FirmwareManager
         public ICommand AddSignalCommand => _addSignalCommand ?? (_addSignalCommand = new RelayCommand<SignalType>(AddSignal));
         
         private RelayCommand _addComponentGroupCommand;
-        public ICommand AddComponentGroupCommand => _addComponentGroupCommand ?? (_addComponentGroupCommand = new RelayCommand(AddComponentGroup, () => CurrentComponent.Type == ComponentType.Core));
+        public ICommand AddComponentGroupCommand => _addComponentGroupCommand ?? (_addComponentGroupCommand = new RelayCommand(AddComponentGroup, () => CurrentComponent.Type == ComponentType.UnitComponent));
 
         private RelayCommand<PropertyInfoEditorViewModel> _deletePropertyCommand;
         public ICommand DeletePropertyCommand => _deletePropertyCommand ?? (_deletePropertyCommand = new RelayCommand<PropertyInfoEditorViewModel>(DeleteProperty, editor => editor != null));
@@ -73,7 +73,7 @@ namespace EvveTra.Studio.Features.FirmwareManager
         public ICommand DeleteSignalCommand => _deleteSignalCommand ?? (_deleteSignalCommand = new RelayCommand<SignalInfoEditorViewModel>(DeleteSignal, editor => editor != null));
 
         private RelayCommand _editComponentGroupCommand;
-        public ICommand EditComponentGroupCommand => _editComponentGroupCommand ?? (_editComponentGroupCommand = new RelayCommand(EditComponentGroup, () => CurrentComponent.Type == ComponentType.Core && ComponentGroup != null));
+        public ICommand EditComponentGroupCommand => _editComponentGroupCommand ?? (_editComponentGroupCommand = new RelayCommand(EditComponentGroup, () => CurrentComponent.Type == ComponentType.UnitComponent && ComponentGroup != null));
 
         private RelayCommand<PropertyInfoEditorViewModel> _moveDownPropertyCommand;
         /// <summary>
@@ -146,7 +146,7 @@ namespace EvveTra.Studio.Features.FirmwareManager
 
             RequiredMasterUnitTypeChoices = GetRequiredMasterUnitTypeChoices();
 
-            if (CurrentComponent.Type == ComponentType.Core)
+            if (CurrentComponent.Type == ComponentType.UnitComponent)
             {
                 // Single throws if the component's group id is not present in the firmware's
                 // groups, or appears more than once.
@@ -199,7 +199,7 @@ namespace EvveTra.Studio.Features.FirmwareManager
         private bool CheckError(string name, Expression exp)
         {
             var hasError = false;
-            var isChannel = _currentComponent.Type == ComponentType.Channel;
+            var isChannel = _currentComponent.Type == ComponentType.ChannelComponent;
             foreach (var identifier in exp.GetVariableIdentifiers())
             {
                 if (identifier.StartsWith("hw"))
@@ -520,7 +520,7 @@ namespace EvveTra.Studio.Features.FirmwareManager
         /// <summary>
         /// Group 1 cannot be removed; the other conditions mirror the edit command.
         /// </summary>
-        public ICommand RemoveComponentGroupCommand => _removeComponentGroupCommand ?? (_removeComponentGroupCommand = new RelayCommand(RemoveComponentGroup, () => CurrentComponent.Type == ComponentType.Core && ComponentGroup != null && ComponentGroup.Id != 1));
+        public ICommand RemoveComponentGroupCommand => _removeComponentGroupCommand ?? (_removeComponentGroupCommand = new RelayCommand(RemoveComponentGroup, () => CurrentComponent.Type == ComponentType.UnitComponent && ComponentGroup != null && ComponentGroup.Id != 1));
 
         public void RemoveComponentGroup()
         {

@@ -82,12 +82,12 @@ namespace EvveTra.Studio.Features.ProjectExplorer
 
         private void RefreshInputsSummary()
         {
-            InputsSummary = GetChannelDirectionSummary(ViewModels.Resources.CommonRes.Inputs, ChannelDirection.In);
+            InputsSummary = GetChannelDirectionSummary(ViewModels.Resources.CommonRes.Inputs, ChannelDirection.Input);
         }
 
         private void RefreshOutputsSummary()
         {
-            OutputsSummary = GetChannelDirectionSummary(ViewModels.Resources.CommonRes.Outputs, ChannelDirection.Out);
+            OutputsSummary = GetChannelDirectionSummary(ViewModels.Resources.CommonRes.Outputs, ChannelDirection.Output);
         }
 
         /// <summary>
@@ -99,7 +99,7 @@ namespace EvveTra.Studio.Features.ProjectExplorer
             // only get the unit's physical channels
             var channels = Unit.ChannelGroups
                 .Where(x => x.ChannelGroupId == ChannelGroup.WellKnownId.PhysicalChannels)
-                .SelectMany(cg => cg.Channels.Where(c => c.Direction == direction || c.Direction == ChannelDirection.InOut))
+                .SelectMany(cg => cg.Channels.Where(c => c.Direction == direction || c.Direction == ChannelDirection.Both))
                 .ToArray();
 
             // Null or empty group names are dropped. Sorting here fixes the order of the summary

@@ -62,7 +62,7 @@ namespace EvveTra.Studio.Features.SchemaHandling
       // Directions other than In and Out leave the settings unchanged.
       switch (_command.ChannelNode.Direction)
       {
-        case ChannelDirection.In:
+        case ChannelDirection.Input:
           // First throws InvalidOperationException when no channel setting carries the group Id.
           // With a null group, it matches settings whose group Id is null.
           var inChannelSetting = _command.ChannelNode.Channel.InMainChannelSettings
@@ -78,7 +78,7 @@ namespace EvveTra.Studio.Features.SchemaHandling
           _command.ChannelNode.Channel.InChannelSetting = inChannelSetting;
 
           break;
-        case ChannelDirection.Out:
+        case ChannelDirection.Output:
           // Same lookup as the In branch, over the Out settings.
           var outChannelSetting = _command.ChannelNode.Channel.OutMainChannelSettings
             .SelectMany(mcs => mcs.ChannelSettings)

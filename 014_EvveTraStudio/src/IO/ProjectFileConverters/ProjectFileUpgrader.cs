@@ -40,7 +40,7 @@ namespace EvveTra.Studio.IO.ProjectFileConverters
 
             // Deferred query, so reflection and converter creation run again on each enumeration,
             // including the Any check below.
-            var converters = GetConverters().Where(c => c.ToVersion > projectFormatVersion).OrderBy(c => c.ToVersion);
+            var converters = GetConverters().Where(c => c.ToVersion.CompareSortOrderTo(projectFormatVersion) > 0).OrderBy(c => c.ToVersion, SemVersion.SortOrderComparer);
 
             foreach (var converter in converters)
             {
@@ -72,7 +72,7 @@ namespace EvveTra.Studio.IO.ProjectFileConverters
             {
                 // The highest ToVersion among all converters defines the current format; Max
                 // throws if none are found.
-                _currenVersion = GetConverters().Max(c => c.ToVersion);
+                _currenVersion = GetConverters().Select(c => c.ToVersion).Max(SemVersion.SortOrderComparer);
             }
 
             return _currenVersion;

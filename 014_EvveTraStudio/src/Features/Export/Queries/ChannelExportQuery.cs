@@ -102,7 +102,7 @@ namespace EvveTra.Studio.Features.Export.Queries
                     Name = projectChannel.Name
                 };
 
-                if (projectChannel.PlacedDirection is ChannelDirection.In)
+                if (projectChannel.PlacedDirection is ChannelDirection.Input)
                 {
                     if (projectChannel.InMainChannelSetting is not null)
                     {
@@ -124,7 +124,7 @@ namespace EvveTra.Studio.Features.Export.Queries
 
                 }
 
-                if (projectChannel.PlacedDirection is ChannelDirection.Out)
+                if (projectChannel.PlacedDirection is ChannelDirection.Output)
                 {
                     if (projectChannel.OutMainChannelSetting is not null)
                     {
