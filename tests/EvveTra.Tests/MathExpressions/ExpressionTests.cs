@@ -31,5 +31,33 @@ namespace EvveTra.Tests.MathExpressions
 
             Assert.Throws<VariableNotBoundException>(() => expression.Evaluate());
         }
+
+        // Token.cs ranks '?' below every operator but '=': the condition is all that stands
+        // before it.
+        [Fact]
+        public void TheTernaryConditionIsTheWholeExpressionBeforeTheQuestionMark()
+        {
+            var expression = new Expression("a > 3 ? 1 : 2");
+            expression.SetVariableValue("a", 5L);
+            Assert.Equal(1L, expression.Evaluate());
+            expression.SetVariableValue("a", 2L);
+            Assert.Equal(2L, expression.Evaluate());
+
+            Assert.Equal(8L, Expression.Evaluate("1 == 2 || 2 > 1 ? 4 * 2 : 16"));
+        }
+
+        // '=' is allowed only after the variable that opens the expression: it assigns the value
+        // of the right side to that (bound) variable.
+        [Fact]
+        public void AssignmentSetsTheLeadingVariable()
+        {
+            var expression = new Expression("x = y * 2 + 1");
+            expression.SetVariableValue("x", 0L);
+            expression.SetVariableValue("y", 4L);
+
+            Assert.Equal(9L, expression.Evaluate());
+            Assert.Equal(9L, expression.GetVariableValue("x"));
+            Assert.Throws<Math.Expressions.InfixToPostfix.InfixException>(() => new Expression("y * 2 = x"));
+        }
     }
 }
