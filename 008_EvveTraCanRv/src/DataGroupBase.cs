@@ -74,7 +74,9 @@ namespace EvveTra.Can.Rv
         /// </summary>
         public virtual int Pgn => _pgn ?? LoadDgnFromAttribute();
 
-        public virtual Priority Priority { get; set; }
+        private Priority? _priority;
+
+        public virtual Priority Priority { get => _priority ?? DefaultPriority; set => _priority = value; }
 
         public virtual Priority DefaultPriority => Priority.Sixth;
 
@@ -106,7 +108,12 @@ namespace EvveTra.Can.Rv
             throw new MultiPacketException(ToCanIdentifier(), "No multipacket encoder is present and the given data group states it is a multi frame");
         }
 
-        public int ToCanIdentifier() => RvCanId.FromDgn(Pgn, SourceAddress, isExtended: IsExtended).ToCanIdentifier();
+        public int ToCanIdentifier()
+        {
+            var id = RvCanId.FromDgn(Pgn, SourceAddress, isExtended: IsExtended);
+            id.Priority = Priority;
+            return id.ToCanIdentifier();
+        }
 
         public void ParseCanIdentifier(int canIdentifier)
         {

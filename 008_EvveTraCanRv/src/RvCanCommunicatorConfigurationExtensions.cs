@@ -13,14 +13,10 @@ namespace EvveTra.Can.Rv
         /// <param name="configuration">
         /// The configuration.
         /// </param>
-        /// <typeparam name="T">
-        /// The type of configuration
-        /// </typeparam>
         /// <returns>
-        /// The <see cref="T"/>.
+        /// The <see cref="J1939CommunicatorConfiguration"/>.
         /// </returns>
-        public static T UseRvCanCompability<T>(this T configuration)
-            where T : J1939CommunicatorConfiguration
+        public static J1939CommunicatorConfiguration UseRvCanCompability(this J1939CommunicatorConfiguration configuration)
         {
             // Only J1939 compatibility is applied; the configuration is returned so that calls can
             // be chained.

@@ -1,6 +1,6 @@
 using System;
 using EvveTra.Can.Messaging;
-using Priority = EvveTra.Can.J1939.Priority;
+using Priority = EvveTra.Can.Messaging.Priority;
 
 namespace EvveTra.Can.Rv.Dgns
 {

@@ -1,4 +1,4 @@
-namespace Embedded.Nxt.Tests.RvCan.Dgns.CirculationPump
+namespace EvveTra.Can.Rv.Dgns.CirculationPump
 {
     /// <summary>
     /// TestForcedOn uses 0x05, the same value as OutputStatus.TestForcedOn.

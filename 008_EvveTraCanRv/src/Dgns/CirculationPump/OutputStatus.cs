@@ -1,4 +1,4 @@
-namespace Embedded.Nxt.Tests.RvCan.Dgns.CirculationPump
+namespace EvveTra.Can.Rv.Dgns.CirculationPump
 {
     /// <summary>
     /// Off and On use 0 and 1, and a forced test reports 0x05.

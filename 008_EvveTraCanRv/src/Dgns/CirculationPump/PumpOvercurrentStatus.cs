@@ -1,4 +1,4 @@
-namespace Embedded.Nxt.Tests.RvCan.Dgns.CirculationPump
+namespace EvveTra.Can.Rv.Dgns.CirculationPump
 {
     /// <summary>
     /// Two states: 0 and 1.

@@ -1,4 +1,4 @@
-namespace Embedded.Nxt.Tests.RvCan.Dgns
+namespace EvveTra.Can.Rv.Dgns
 {
     using EvveTra.Can.Messaging;
     using EvveTra.Can.Rv;
@@ -36,12 +36,12 @@ namespace Embedded.Nxt.Tests.RvCan.Dgns
         ///  </returns>
         public override byte[] GetData()
         {
-            // Byte 0 is the instance and byte 1 carries the command in its two low bits; the
+            // Byte 0 is the instance and byte 1 carries the command in its four low bits; the
             // remaining six bytes are filled with 0xFF, giving a fixed 8-byte frame.
             return new byte[]
             {
                 this.Instance,
-                (byte)((byte)this.OutputMode & 0x03),
+                (byte)((byte)this.OutputMode & 0x0F),
                 0xFF,
                 0xFF,
                 0xFF,
@@ -60,8 +60,6 @@ namespace Embedded.Nxt.Tests.RvCan.Dgns
             // Reads at least indexes 0 and 1, so a shorter payload throws
             // IndexOutOfRangeException.
             this.Instance = data[0];
-            // The mask here is 0x0F while GetData writes only two bits, so a received value of
-            // 0x0C decodes to 12 but would be re-encoded as 0 (12 & 0x03).
             this.OutputMode = (CirculationPump.OutputMode)(data[1] & 0x0F);
         }
 
