@@ -50,6 +50,7 @@ namespace EvveTra.Can.Nmea2000
                 .UseConfigurationInformationRequestHandler()
                 .UseCommandGroupFunctionReceivedHandler()
                 .UsePgnListRequestHandler();
+            configuration.AddParameterGroupUpdateHandler(new ProductInformationUpdateHandler(configuration));
             return configuration;
         }
 

@@ -20,10 +20,8 @@ namespace EvveTra.Can.Nmea2000
             // 0xFF00-0xFFFF (65280-65535) is the global single-frame proprietary range.
             if (pgn >= 0xff00 && pgn <= 0xffff)
                 return true;
-            // 0x1FD00-0x1FEFF (130304-130815) is the global fast-packet proprietary range. Table
-            // entries here such as 130306 or 130585 never reach the switch, so this range decides
-            // them as multi-frame.
-            if (pgn >= 0x1fd00 && pgn <= 0x1feff)
+            // 0x1FF00-0x1FFFF (130816-131071) is the global fast-packet proprietary range.
+            if (pgn >= 0x1ff00 && pgn <= 0x1ffff)
                 return false;
 
             // The first block of cases returns true and the second returns false. The default at
@@ -201,14 +199,13 @@ namespace EvveTra.Can.Nmea2000
             return true;
         }
         /// <summary>
-        /// Names follow the same range-first order as IsSingleFrame. Range entries shadow table
-        /// entries in the same span, for example 130306.
+        /// Names follow the same range-first order as IsSingleFrame.
         /// </summary>
         public override string GetPgnName(int pgn)
         {
             if (pgn >= 0xff00 && pgn <= 0xffff)
                 return "Single frame proprietary, Destination Global";
-            if (pgn >= 0x1fd00 && pgn <= 0x1feff)
+            if (pgn >= 0x1ff00 && pgn <= 0x1ffff)
                 return "Fast-packet proprietary, Destination Global";
             switch (pgn)
             {

@@ -48,5 +48,14 @@ namespace EvveTra.Can.Nmea2000
         IsoTransportProtocolDataTransfer = 60160,
         IsoTransportProtocolConnectionManagement = 60416,
         IsoAcknowledgement = 59392,
+        Rudder = 127245,
+        InverterStatus = 127509,
+        InverterConfigurationStatus = 127511,
+        WaterDepth = 128267,
+        GpsRapidUpdate = 129025,
+        CogAndSog = 129026,
+        WindData = 130306,
+        Temperature = 130312,
+        ExtendedTemperature = 130316,
     }
 }

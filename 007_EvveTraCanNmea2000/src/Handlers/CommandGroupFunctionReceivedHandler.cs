@@ -159,9 +159,9 @@ namespace EvveTra.Can.Nmea2000.Handlers
 
         private static IEnumerable<ParameterErrorCode> ApplyCommandedFieldValues(CommandGroupFunctionPg command, IParameterGroup commandedPgn)
         {
-            if (command.PrioritySetting <= PrioritySetting.LowestPriority)
+            if (command.PrioritySetting <= PrioritySetting.Priority7)
             {
-                commandedPgn.Priority = (int)command.PrioritySetting;
+                commandedPgn.Priority = (Priority)command.PrioritySetting;
             }
             else if (command.PrioritySetting == PrioritySetting.ReturnPriorityToDefault)
             {
@@ -189,7 +189,7 @@ namespace EvveTra.Can.Nmea2000.Handlers
                 }
                 else
                 {
-                    errors.Add(ParameterErrorCode.AttemptToWriteReadOnlyField);
+                    errors.Add(ParameterErrorCode.ReadOrWriteNotSupported);
                 }
 
                 marker += data.Length + 1;

@@ -40,11 +40,11 @@ namespace EvveTra.Can.Nmea2000.Handlers
 
             var receivePgnListPg = new PgnListGroupFunctionPg();
             receivePgnListPg.AddPgnRange(_controllerConfiguration.PgnReceiveList());
-            receivePgnListPg.FunctionCode = PgnList.GroupFunctionCode.ReceivePgnList;
+            receivePgnListPg.FunctionCode = Pgns.PgnList.GroupFunctionCode.ReceivePgnList;
 
             var transmitPgnListPg = new PgnListGroupFunctionPg();
             transmitPgnListPg.AddPgnRange(_controllerConfiguration.PgnTransmitList());
-            transmitPgnListPg.FunctionCode = PgnList.GroupFunctionCode.TransmitPgnList;
+            transmitPgnListPg.FunctionCode = Pgns.PgnList.GroupFunctionCode.TransmitPgnList;
 
             return new List<IParameterGroup>
             {

@@ -2,6 +2,7 @@ using System.Linq;
 using EvveTra.Can.J1939;
 using EvveTra.Can.J1939.Handlers;
 using EvveTra.Can.Messaging;
+using EvveTra.Can.Nmea2000.Pgns;
 using EvveTra.Infrastructure.Logging;
 using Microsoft.Extensions.Logging;
 
@@ -53,7 +54,7 @@ namespace EvveTra.Can.Nmea2000.Handlers
                 {
                     DestinationAddress = parameterGroup.SourceAddress,
                     RequestedPgn = requestedPgn,
-                    TransmissionIntervalErrorCode = ComplexRequest
+                    TransmissionIntervalErrorCode = Pgns.ComplexRequest
                         .TransmissionIntervalErrorCode.TransmitIntervalisLessThanMeasurement
                 };
 
@@ -73,7 +74,7 @@ namespace EvveTra.Can.Nmea2000.Handlers
                 {
                     DestinationAddress = parameterGroup.SourceAddress,
                     RequestedPgn = request.RequestedPgn,
-                    PgnErrorCode = ComplexRequest.PgnErrorCode.PgnNotSupported
+                    PgnErrorCode = Pgns.ComplexRequest.PgnErrorCode.PgnNotSupported
                 };
 
                 Write(acknowledgePg, request.SourceAddress, _host, connectionMethod);

@@ -77,4 +77,35 @@ namespace EvveTra.Can.Nmea2000.Pgns
             throw new NotImplementedException();
         }
     }
+
+    [ParameterGroup(PgnValue)]
+    public class AcVoltageFrequencyPhaseAPg : AcVoltageFrequencyPgBase
+    {
+        public const int PgnValue = 127747;
+
+        public override string GetName()
+        {
+            return "AC Voltage / Frequency Phase A";
+        }
+    }
+
+    [ParameterGroup(PgnValue)]
+    public class AcVoltageFrequencyPhaseBPg : AcVoltageFrequencyPgBase
+    {
+        public const int PgnValue = 127748;
+        public override string GetName()
+        {
+            return "AC Voltage / Frequency Phase B";
+        }
+    }
+
+    [ParameterGroup(PgnValue)]
+    public class AcVoltageFrequencyPhaseCPg : AcVoltageFrequencyPgBase
+    {
+        public const int PgnValue = 127749;
+        public override string GetName()
+        {
+            return "AC Voltage / Frequency Phase C";
+        }
+    }
 }

@@ -26,7 +26,7 @@ namespace EvveTra.Can.Nmea2000.Pgns
         public ushort EqualizeTime { get; set; }
 
         public override Priority DefaultPriority { get; } = Priority.OverrideControl;
-        public override bool IsSingleFrame { get; } = true;
+        public override bool IsSingleFrame { get; }
 
         public override byte[] GetData()
         {

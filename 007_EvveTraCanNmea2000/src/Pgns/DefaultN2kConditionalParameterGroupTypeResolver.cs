@@ -13,8 +13,8 @@ namespace EvveTra.Can.Nmea2000.Pgns
         public byte Priority => 1;
         public Type Resolve(int pgn, ConditionalParameterGroupTypeResolverContext context)
         {
-            // 0x1FD00-0x1FEFF (130304-130815): global fast-packet proprietary range.
-            if (pgn >= 0x1FD00 && pgn <= 0x1FeFF)
+            // 0x1FF00-0x1FFFF (130816-131071): global fast-packet proprietary range.
+            if (pgn >= 0x1FF00 && pgn <= 0x1FFFF)
                 return typeof(ProprietaryFastpacketGenericPg);
 
             if (pgn == 126720)

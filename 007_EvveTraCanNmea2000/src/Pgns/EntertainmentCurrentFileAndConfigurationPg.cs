@@ -1,6 +1,6 @@
 using EvveTra.Can.J1939;
 using EvveTra.Can.Messaging;
-using static EvveTra.Can.Nmea2000.Pgns.Entertainment;
+using EvveTra.Can.Nmea2000.Pgns.Entertainment;
 
 namespace EvveTra.Can.Nmea2000.Pgns
 {
@@ -52,7 +52,7 @@ namespace EvveTra.Can.Nmea2000.Pgns
 
         public override byte[] GetData()
         {
-            return new[]
+            return new byte[]
             {
                 (byte)(((byte)TunerRegion)<<4 | (((byte)DefaultSetting & 0x03)<<2) | (byte) Power & 0x3), Favorites, 0,0,0,0,0,0
             };

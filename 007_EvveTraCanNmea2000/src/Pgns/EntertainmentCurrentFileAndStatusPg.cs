@@ -1,12 +1,11 @@
 using EvveTra.Can.J1939;
 using EvveTra.Can.Messaging;
-using static EvveTra.Can.Nmea2000.Pgns.Entertainment;
+using EvveTra.Can.Nmea2000.Pgns.Entertainment;
 
 namespace EvveTra.Can.Nmea2000.Pgns
 {
     /// <summary>
-    /// Status report for one entertainment zone, 22 bytes long. There is no SetData override here,
-    /// so decoding goes through the base class.
+    /// Status report for one entertainment zone, 22 bytes long.
     /// </summary>
     [ParameterGroup(130569)]
     public class EntertainmentCurrentFileAndStatusPg : J1939ParameterGroupBase
@@ -149,6 +148,28 @@ namespace EvveTra.Can.Nmea2000.Pgns
             {
                 (byte) ZoneNumber, (byte) AudioVideoSourceType, AudioVideoSourceNumber, (byte)FileId,(byte)(FileId>>8),(byte)(FileId>>16),(byte)(FileId>>24), (byte) PlayStatus,(byte)ElapsedTrackChapterTime,(byte)(ElapsedTrackChapterTime>>8),(byte)TrackChapterTime, (byte)(TrackChapterTime>>8),  (byte)(((byte) ShuffleStatus)<<4 | ((byte) RepeatStatus ) & 0x0F),
                 SaveFavoriteNumber, PlayFavoriteNumber, (byte) ThumbsUpDownStatus,  SignalStrength, (byte)_radioFrequency,(byte)(_radioFrequency>>8),(byte)(_radioFrequency>>16),(byte)(_radioFrequency>>24), HdFrequencyMulticast};
+        }
+
+        /// <summary>
+        /// Reads the layout that GetData writes.
+        /// </summary>
+        public override void SetData(byte[] data)
+        {
+            ZoneNumber = (ZoneNumber)data[0];
+            AudioVideoSourceType = (AudioVideoSourceType)data[1];
+            AudioVideoSourceNumber = data[2];
+            FileId = (uint)(data[6] << 24 | data[5] << 16 | data[4] << 8 | data[3]);
+            PlayStatus = (PlayStatus)data[7];
+            ElapsedTrackChapterTime = (ushort)(data[9] << 8 | data[8]);
+            TrackChapterTime = (ushort)(data[11] << 8 | data[10]);
+            ShuffleStatus = (ShuffleStatus)(data[12] >> 4);
+            RepeatStatus = (RepeatStatus)(data[12] & 0x0F);
+            SaveFavoriteNumber = data[13];
+            PlayFavoriteNumber = data[14];
+            ThumbsUpDownStatus = (ThumbsUpDownStatus)data[15];
+            SignalStrength = data[16];
+            _radioFrequency = (uint)(data[20] << 24 | data[19] << 16 | data[18] << 8 | data[17]);
+            HdFrequencyMulticast = data[21];
         }
 
         public override IKeyValueCollection GetKeyValues()

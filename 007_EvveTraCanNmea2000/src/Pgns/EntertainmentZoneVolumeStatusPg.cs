@@ -1,6 +1,6 @@
 using EvveTra.Can.J1939;
 using EvveTra.Can.Messaging;
-using static EvveTra.Can.Nmea2000.Pgns.Entertainment;
+using EvveTra.Can.Nmea2000.Pgns.Entertainment;
 
 namespace EvveTra.Can.Nmea2000.Pgns
 {
@@ -51,7 +51,7 @@ namespace EvveTra.Can.Nmea2000.Pgns
         {
             // Byte 2 holds relative volume in bits 0-1, mute in bits 2-3, and Reserved in the
             // upper nibble. Reserved 0xFF becomes 0xF after the byte cast.
-            return new[] { (byte) ZoneNumber, ZoneVolumeAbsolute,(byte)((Reserved<<4)| (((byte)Mute & 0x03)<<2) | ((byte)ZoneVolumeRelative & 0x03)),0,0,0,0,0 };
+            return new byte[] { (byte) ZoneNumber, ZoneVolumeAbsolute,(byte)((Reserved<<4)| (((byte)Mute & 0x03)<<2) | ((byte)ZoneVolumeRelative & 0x03)),0,0,0,0,0 };
         }
 
         public override void SetData(byte[] data)

@@ -134,7 +134,7 @@ namespace EvveTra.Can.Nmea2000.Pgns
 
                 if (isMatchError)
                 {
-                    parameterErrors.Add(ParameterErrorCode.NoMatchingParameterFoundOrDataWasOutOfRange);
+                    parameterErrors.Add(ParameterErrorCode.RequestOutOfRange);
                 }
                 else
                 {

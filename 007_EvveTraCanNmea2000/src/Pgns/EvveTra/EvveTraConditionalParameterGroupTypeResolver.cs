@@ -1,6 +1,5 @@
 using System;
 using EvveTra.Can.Messaging;
-using EvveTra.Can.Nmea2000.Messaging;
 using EvveTra.Can.Nmea2000.Pgns.EvveTra;
 
 namespace EvveTra.Can.Nmea2000.Pgns.EvveTra

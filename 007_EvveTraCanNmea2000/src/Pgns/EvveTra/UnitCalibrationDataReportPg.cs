@@ -10,6 +10,7 @@ namespace EvveTra.Can.Nmea2000.Pgns.EvveTra
     /// Decodes a unit's calibration values as fixed three-byte entries after the module type and
     /// count bytes.
     /// </summary>
+    [ParameterGroup(typeof(EvveTraConditionalParameterGroupTypeResolver), 126720)]
     public class UnitCalibrationDataReportPg : ProductionParametersPgBase
     {
         public ModuleType ModuleType { get; set; }

@@ -1,0 +1,7 @@
+namespace EvveTra.Can.Nmea2000.Pgns.Dorleren
+{
+    public enum FastPacketManufacturerCode
+    {
+        Dorleren = ManufacturingCodes.Dorleren
+    }
+}
