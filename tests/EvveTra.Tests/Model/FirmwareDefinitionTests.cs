@@ -52,6 +52,26 @@ namespace EvveTra.Tests.Model
             Assert.Equal("UByteType", written.Descendants("property").Last().Attribute("dataType").Value);
         }
 
+        // Files written before channel groups hold the channels on the unit type itself.
+        [Fact]
+        public void ReadsTheOlderLayoutAsThePhysicalChannelsGroup()
+        {
+            var xml = LoadFixture();
+            var unitTypeXml = xml.Element("unitTypes").Element("unitType");
+            var groupXml = unitTypeXml.Element("channelGroups").Element("channelGroup");
+            unitTypeXml.Element("channelGroups").Remove();
+            unitTypeXml.Add(groupXml.Element("inChannel"), groupXml.Element("outChannel"),
+                new XElement("channelHardwareTypes", groupXml.Element("hardwareTypes").Elements()));
+            unitTypeXml.SetAttributeValue("numberOfChannels", 2);
+
+            var group = Firmware.FromXml(xml).UnitTypes[0].GetPhysicalChannelsGroup();
+
+            Assert.Equal("Physical Channels", group.Name);
+            Assert.Equal(2, group.NumberOfChannels);
+            Assert.Equal(3u, group.HardwareTypes.Single().Id);
+            Assert.Equal("Output channel", group.OutChannel.Component.Name);
+        }
+
         [Fact]
         public void AFirmwareWithoutItsVersionIsRefused()
         {
