@@ -34,7 +34,7 @@ namespace EvveTra.Installer.UpdateManager
             _updateManager = new Squirrel.UpdateManager(Configuration.PackageUri);
             // Handles Squirrel install, uninstall and run events at construction time, so the
             // instance must be created early in startup.
-            SquirrelAwareApp.HandleEvents(OnAppInstall, onAppUninstall: OnAppUninstall, onAppRun: OnAppRun);
+            SquirrelAwareApp.HandleEvents(OnAppInstall, onAppUninstall: OnAppUninstall, onEveryRun: OnAppRun);
         }
 
         public Task ApplyUpdate()

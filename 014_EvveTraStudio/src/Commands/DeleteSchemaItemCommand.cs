@@ -48,7 +48,7 @@ namespace EvveTra.Studio.Commands
                         Title = SchemaDesignerRes.CannotRemoveConnectionSplitterTooManyConnectionsTitle,
                         Text = SchemaDesignerRes.CannotRemoveConnectionSplitterTooManyConnectionsText,
                         Image = WpfMessageBoxImage.Information,
-                        Button = WpfMessageBoxButton.Ok,
+                        Button = WpfMessageBoxButton.OK,
                         DefaultResult = WpfMessageBoxResult.Cancel
                     });
                     // Nothing has been removed or deselected yet, so returning here leaves the

@@ -8,7 +8,7 @@ using EvveTra.Studio.ViewModels;
 using EvveTra.Studio.ViewModels.Resources;
 using EvveTra.Studio.Windows;
 using EvveTra.Studio.Windows.FirmwareManager;
-using EvveTra.Wpf.Controls.Dialogs;
+using EvveTra.Wpf.Controls.Dialogs.WpfMessageBox;
 using Microsoft.Extensions.DependencyInjection;
 using System;
 using System.Collections.ObjectModel;

@@ -249,7 +249,7 @@ namespace EvveTra.Studio.ViewModels
 
             var conDeleteResult = WpfMessageBox.Show("At least one connection exist.\n\nDelete?", "Delete",
                     WpfMessageBoxButton.OkCancel);
-            if (conDeleteResult == WpfMessageBoxResult.Ok)
+            if (conDeleteResult == WpfMessageBoxResult.OK)
             {
                 RemoveConnections(invalidConnections);
             }

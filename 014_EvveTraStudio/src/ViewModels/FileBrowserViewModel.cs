@@ -133,8 +133,8 @@ namespace EvveTra.Studio.ViewModels
         /// default type gets the "open recent or local" message.
         /// </summary>
         public Alert NoInternetAlert => _settings.Type != default(FileBrowserType)
-            ? new Alert(AlertType.Info, CommonRes.NoInternetAccessSaveLocal)
-            : new Alert(AlertType.Info, CommonRes.NoInternetAccessOpenRecentOrLocal);
+            ? new Alert(AlertType.Information, CommonRes.NoInternetAccessSaveLocal)
+            : new Alert(AlertType.Information, CommonRes.NoInternetAccessOpenRecentOrLocal);
 
         public FileBrowserSettings Settings
         {

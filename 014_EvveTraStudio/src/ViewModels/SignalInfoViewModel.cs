@@ -3,7 +3,6 @@ using EvveTra.Studio.Model;
 
 using System.Windows;
 using EvveTra.Studio.Queries;
-using EvveTra.Windows.Core.ViewModel;
 using System.Drawing;
 
 namespace EvveTra.Studio.ViewModels

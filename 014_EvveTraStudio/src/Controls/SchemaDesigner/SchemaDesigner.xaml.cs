@@ -29,7 +29,6 @@ using EvveTra.Studio.ViewModels.SelectOrCreateSignalWindow;
 using EvveTra.Studio.ViewModels.SetColorWindowViewModel;
 using EvveTra.Wpf.Controls;
 using EvveTra.Wpf.Controls.Gestures;
-using EvveTra.Wpf.Controls.Gestures.Rendering;
 using GalaSoft.MvvmLight.Messaging;
 using EvveTra.Studio.Events;
 using EvveTra.Studio.HelpClasses;

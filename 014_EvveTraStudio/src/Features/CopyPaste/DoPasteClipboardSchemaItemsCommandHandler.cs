@@ -182,7 +182,7 @@ namespace EvveTra.Studio.Features.CopyPaste
             catch (ContainsBannedComponentException exc)
             {
                 EvveTra.Wpf.Controls.Dialogs.WpfMessageBox.WpfMessageBox.Show(exc.Message, DoPasteClipboardSchemaItemsCommandResources.ContainsBannedComponentException_MessageTitle,
-                    EvveTra.Wpf.Controls.Dialogs.WpfMessageBox.WpfMessageBoxButton.Ok, EvveTra.Wpf.Controls.Dialogs.WpfMessageBox.WpfMessageBoxImage.Warning, EvveTra.Wpf.Controls.Dialogs.WpfMessageBox.WpfMessageBoxResult.Ok);
+                    EvveTra.Wpf.Controls.Dialogs.WpfMessageBox.WpfMessageBoxButton.OK, EvveTra.Wpf.Controls.Dialogs.WpfMessageBox.WpfMessageBoxImage.Warning, EvveTra.Wpf.Controls.Dialogs.WpfMessageBox.WpfMessageBoxResult.OK);
             }
         }
 
@@ -473,8 +473,8 @@ namespace EvveTra.Studio.Features.CopyPaste
                 Title = warningTitle,
                 Text = warningText,
                 Image = EvveTra.Wpf.Controls.Dialogs.WpfMessageBox.WpfMessageBoxImage.Warning,
-                Button = EvveTra.Wpf.Controls.Dialogs.WpfMessageBox.WpfMessageBoxButton.Ok,
-                DefaultResult = EvveTra.Wpf.Controls.Dialogs.WpfMessageBox.WpfMessageBoxResult.Ok
+                Button = EvveTra.Wpf.Controls.Dialogs.WpfMessageBox.WpfMessageBoxButton.OK,
+                DefaultResult = EvveTra.Wpf.Controls.Dialogs.WpfMessageBox.WpfMessageBoxResult.OK
             });
         }
 
@@ -654,8 +654,8 @@ namespace EvveTra.Studio.Features.CopyPaste
                 Title = MainWindowRes.PasteErrorTitle,
                 Text = MainWindowRes.ComponentNotFoundErrorMessage,
                 Image = EvveTra.Wpf.Controls.Dialogs.WpfMessageBox.WpfMessageBoxImage.Error,
-                Button = EvveTra.Wpf.Controls.Dialogs.WpfMessageBox.WpfMessageBoxButton.Ok,
-                DefaultResult = EvveTra.Wpf.Controls.Dialogs.WpfMessageBox.WpfMessageBoxResult.Ok
+                Button = EvveTra.Wpf.Controls.Dialogs.WpfMessageBox.WpfMessageBoxButton.OK,
+                DefaultResult = EvveTra.Wpf.Controls.Dialogs.WpfMessageBox.WpfMessageBoxResult.OK
             });
         }
 
@@ -678,8 +678,8 @@ namespace EvveTra.Studio.Features.CopyPaste
                     Title = GeneralRes.IncompatibleComponentsBoxTitle,
                     Text = ex.Message,
                     Image = EvveTra.Wpf.Controls.Dialogs.WpfMessageBox.WpfMessageBoxImage.Warning,
-                    Button = EvveTra.Wpf.Controls.Dialogs.WpfMessageBox.WpfMessageBoxButton.Ok,
-                    DefaultResult = EvveTra.Wpf.Controls.Dialogs.WpfMessageBox.WpfMessageBoxResult.Ok
+                    Button = EvveTra.Wpf.Controls.Dialogs.WpfMessageBox.WpfMessageBoxButton.OK,
+                    DefaultResult = EvveTra.Wpf.Controls.Dialogs.WpfMessageBox.WpfMessageBoxResult.OK
                 });
             }
         }

@@ -6,7 +6,7 @@ using EvveTra.Studio.Core.Queries;
 using System.Windows;
 using EvveTra.Studio.Features.CopyPaste;
 using EvveTra.Studio.Features.CopyPaste.PasteIssues;
-using EvveTra.Wpf.Controls.Dialogs;
+using WpfMessageBox = EvveTra.Wpf.Controls.Dialogs.WpfMessageBox;
 
 namespace EvveTra.Studio.Features.InsertSnippet
 {

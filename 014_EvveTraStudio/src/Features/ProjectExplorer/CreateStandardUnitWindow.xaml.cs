@@ -4,7 +4,6 @@ using EvveTra.Studio.Core.App;
 using EvveTra.Studio.HelpClasses;
 using EvveTra.Studio.Infrastructure;
 using EvveTra.Studio.ViewModels;
-using EvveTra.Windows.Core.App;
 using GalaSoft.MvvmLight.Messaging;
 
 namespace EvveTra.Studio.Features.ProjectExplorer

@@ -5,7 +5,7 @@ using EvveTra.Studio.ViewModels;
 using EvveTra.Studio.ViewModels.Resources;
 using GalaSoft.MvvmLight.Messaging;
 using System.Windows;
-using EvveTra.Wpf.Controls.Dialogs;
+using WpfMessageBox = EvveTra.Wpf.Controls.Dialogs.WpfMessageBox;
 
 namespace EvveTra.Studio.Features.SchemaHandling
 {
@@ -67,8 +67,8 @@ namespace EvveTra.Studio.Features.SchemaHandling
                 Title = SchemaDesignerRes.CannotPlaceUnit,
                 Text = SchemaDesignerRes.UnitIsNotAllowedInSchema,
                 Image = WpfMessageBox.WpfMessageBoxImage.Warning,
-                Button = WpfMessageBox.WpfMessageBoxButton.Ok,
-                DefaultResult = WpfMessageBox.WpfMessageBoxResult.Ok
+                Button = WpfMessageBox.WpfMessageBoxButton.OK,
+                DefaultResult = WpfMessageBox.WpfMessageBoxResult.OK
             });
         }
 
@@ -105,8 +105,8 @@ namespace EvveTra.Studio.Features.SchemaHandling
                 Title = SchemaDesignerRes.CannotPlaceUnit,
                 Text = SchemaDesignerRes.UnitHasAlreadyBeenPlacedInSchema,
                 Image = WpfMessageBox.WpfMessageBoxImage.Warning,
-                Button = WpfMessageBox.WpfMessageBoxButton.Ok,
-                DefaultResult = WpfMessageBox.WpfMessageBoxResult.Ok
+                Button = WpfMessageBox.WpfMessageBoxButton.OK,
+                DefaultResult = WpfMessageBox.WpfMessageBoxResult.OK
             });
         }
 

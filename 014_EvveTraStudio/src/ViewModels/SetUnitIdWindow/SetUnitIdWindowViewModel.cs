@@ -209,7 +209,7 @@ public class SetUnitIdWindowViewModel : ViewModelBase, IDialogViewModel, IDispos
             else
             {
                 unit.ActionStep.Status = new ActionStepStatusViewModel(ActionStepStatus.Failed);
-                Messages.Add(new Alert(AlertType.Failed, string.Format(Resources.SetUnitIdWindowRes.Failed, unit.UnitName)));
+                Messages.Add(new Alert(AlertType.Failure, string.Format(Resources.SetUnitIdWindowRes.Failed, unit.UnitName)));
             }
         }, Array.Empty<object>());
 

@@ -3,7 +3,6 @@ using EvveTra.Communication.Messages;
 using EvveTra.Studio.Services;
 using EvveTra.Studio.ViewModels.Addons.Addon;
 using EvveTra.Switching.Services.Configuration;
-using EvveTra.Windows.Core.Threading;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Generic;
