@@ -19,6 +19,7 @@ using EvveTra.Studio.Core.Extensions;
 using EvveTra.Studio.Model;
 using DeviceInfo = EvveTra.Switching.Services.Devices.DeviceInfo;
 using IDialogViewModel = EvveTra.Windows.Core.DialogService.IDialogViewModel;
+using DialogCloseRequested = EvveTra.Windows.Core.DialogService.DialogCloseRequested;
 using UnitType = EvveTra.Studio.Model.UnitType;
 using EvveTra.Infrastructure.Threading;
 using EvveTra.Wpf.Controls.Alerts;
