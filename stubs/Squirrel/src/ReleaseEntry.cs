@@ -11,7 +11,7 @@ namespace Squirrel
 {
     public class ReleaseEntry
     {
-        private static readonly Regex FileName = new Regex(@"^(?<id>.+?)-(?<version>\d+(\.\d+){1,3}(-[0-9A-Za-z.]+?)?)(-(?<kind>full|delta))?\.nupkg$", RegexOptions.IgnoreCase);
+        private static readonly Regex FileName = new Regex(@"^(?<id>.+?)-(?<version>\d+(\.\d+){1,3}(-(?!(full|delta)\.nupkg$)[0-9A-Za-z.]+?)?)(-(?<kind>full|delta))?\.nupkg$", RegexOptions.IgnoreCase);
 
         private ReleaseEntry(string sha1, string filename, long filesize)
         {
