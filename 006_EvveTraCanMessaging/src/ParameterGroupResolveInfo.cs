@@ -54,9 +54,11 @@ namespace EvveTra.Can.Messaging
                 return;
             }
 
-            // Inserted before the first same-assembly resolver with lower priority; otherwise at
-            // the front. Example: existing [A(1)] from one assembly and new B(3) from it gives
-            // [B(3), A(1)], so higher values are asked first.
+            // Inserted before the first same-assembly resolver with lower priority; otherwise
+            // after the last one of its assembly, or at the front when it is the first of its
+            // assembly. Example: existing [A(1)] from one assembly and new B(3) from it gives
+            // [B(3), A(1)], and so does [B(3)] and new A(1): higher values are asked first,
+            // whichever type registers first.
             var index = _conditionalTypeResolvers.FindIndex(c => c.AssemblyName == conflicResolver.AssemblyName && c.ConditionalTypeResolver.Priority < conflicResolver.ConditionalTypeResolver.Priority);
             if (index != -1)
             {
@@ -64,7 +66,7 @@ namespace EvveTra.Can.Messaging
                 return;
             }
 
-            _conditionalTypeResolvers.Insert(0, conflicResolver);
+            _conditionalTypeResolvers.Insert(_conditionalTypeResolvers.FindLastIndex(c => c.AssemblyName == conflicResolver.AssemblyName) + 1, conflicResolver);
         }
 
         private readonly List<ConditionalTypeResolverInfo> _conditionalTypeResolvers = new List<ConditionalTypeResolverInfo>();

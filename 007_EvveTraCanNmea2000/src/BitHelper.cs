@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Text;
 
 namespace EvveTra.Can.Nmea2000
 {
@@ -10,13 +11,18 @@ namespace EvveTra.Can.Nmea2000
     public static class BitHelper
     {
         /// <summary>
-        /// The field value (a number, an enum or bytes) as ceil(sizeInBits / 8) bytes, least
-        /// significant byte first, with the bits above sizeInBits cleared.
+        /// The field value (a number, an enum, text or bytes) as ceil(sizeInBits / 8) bytes, least
+        /// significant byte first (text as its ASCII bytes), with the bits above sizeInBits
+        /// cleared.
         /// </summary>
         public static byte[] GetBytes(object fieldValue, int sizeInBits)
         {
             var length = sizeInBits / 8 + (sizeInBits % 8 > 0 ? 1 : 0);
             var bytes = new byte[length];
+            if (fieldValue is string text)
+            {
+                fieldValue = Encoding.ASCII.GetBytes(text);
+            }
             if (fieldValue is byte[] array)
             {
                 Array.Copy(array, bytes, Math.Min(array.Length, length));

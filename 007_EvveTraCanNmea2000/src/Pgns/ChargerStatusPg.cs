@@ -28,7 +28,7 @@ namespace EvveTra.Can.Nmea2000.Pgns
                 ChargerInstance, //0
                 BatteryInstance, //1
                 (byte) (((byte) ChargeMode << 4) | ((byte)OperatingState & 0x0F)), //2
-                (byte) ((NmeaReserved & 0xF00) | ((byte) EqualizationPending & 0x30) | ((byte) ChargerEnableDisable & 0x03)), //3
+                (byte) ((NmeaReserved & 0xF00) | (((byte) EqualizationPending & 0x03) << 2) | ((byte) ChargerEnableDisable & 0x03)), //3
                 (byte)EqualizationTimeRemaining, //NB!!! Two bytes Minutes(0-65,535) 
                 (byte)(EqualizationTimeRemaining >> 8), //NB!!! Two bytes Minutes(0-65,535),
                 0xFF, 0xFF //Reserved, Fill with “1” to ensure Preferred Length

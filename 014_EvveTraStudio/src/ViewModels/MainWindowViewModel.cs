@@ -1595,12 +1595,12 @@ namespace EvveTra.Studio.ViewModels
 
         public ICommand SetTestModeCommand => _setTestModeCommand ?? (_setTestModeCommand = new RelayCommand(() =>
         {
-            SetTestMode(NetworkMode.Standby);
+            SetTestMode(NetworkMode.InstallationTestMode);
         },()=>Communicator.Interfaces.Any()));
 
         public ICommand SetNormalModeCommand => _setNormalModeCommand ?? (_setNormalModeCommand = new RelayCommand(() =>
         {
-            SetTestMode(NetworkMode.Normal);
+            SetTestMode(NetworkMode.NormalNetworkMode);
         },()=>Communicator.Interfaces.Any()));
 
         private void SetTestMode(NetworkMode mode)
@@ -1623,7 +1623,7 @@ namespace EvveTra.Studio.ViewModels
                 EvveTraDestination = destination
             };
 
-            // Test and normal mode share this path; Standby is the test mode.
+            // Test and normal mode share this path; InstallationTestMode is the test mode.
             Communicator.Communicator.Write(message, networkAddress);
         }
 

@@ -78,7 +78,7 @@ public class EvveTraIdConfigurator
                     NumberOfPairsOfCommandedParametersToFollow = 2
                 };
 
-                responseManager.Enqueue<AcknowledgeGroupFunctionPg>(pg, r => r.PgnErrorCode == PgnErrorCode.Acknowledge);
+                responseManager.Enqueue<AcknowledgeGroupFunctionPg>(pg, r => r.PgnErrorCode == PgnErrorCode.NoError);
             }
             else
             {
@@ -91,7 +91,7 @@ public class EvveTraIdConfigurator
                     EvveTraDestination = (byte) 255,
                     Parameters = new List<UnitConfigurationParameter>
                     {
-                        new UnitConfigurationParameter(UnitConfigurationParameterIdType.BusAddress, new[] { unit.EvveTraId })
+                        new UnitConfigurationParameter(UnitConfigurationParameterIdType.EvveTraCanBusId, new[] { unit.EvveTraId })
                     },
                     UnitSerial = unit.SerialNumber,
                     ConfigurationType = unit.TypeId

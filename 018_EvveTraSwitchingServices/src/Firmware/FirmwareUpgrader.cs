@@ -168,7 +168,7 @@ namespace EvveTra.Switching.Services.Firmware
             {
                 // Only units that did not report running the application get an abort request.
                 // This clears an earlier, unfinished bootloading session.
-                if (state.LastReceivedProgramType != ProgramType.Application)
+                if (state.LastReceivedProgramType != ProgramType.UserApplication)
                 {
                     BootloadingAbortPg abortProgramming = new BootloadingAbortPg
                     {
@@ -180,7 +180,7 @@ namespace EvveTra.Switching.Services.Firmware
 
                     _logger?.LogInformation("Send bootloading abort to {unit}", state);
                     responseManager.Enqueue<BootloadingAcknowledgePg>(abortProgramming,
-                                                                      r => r.AckType == AcknowledgeType.PositiveAck &&
+                                                                      r => r.AckType == AcknowledgeType.Acknowledge &&
                                                                            r.GroupFunctionAck == abortProgramming.GroupFunction &&
                                                                            r.SocketId == abortProgramming.SocketId,
                                                                       TimeSpan.FromSeconds(10));
@@ -207,7 +207,7 @@ namespace EvveTra.Switching.Services.Firmware
 
                 _logger?.LogInformation("Send BootloadingJumpToPrimaryBootloaderPg to {unit}", state);
                 responseManager.Enqueue<BootloadingAcknowledgePg>(request,
-                                                                  r => r.AckType == AcknowledgeType.PositiveAck &&
+                                                                  r => r.AckType == AcknowledgeType.Acknowledge &&
                                                                        r.GroupFunctionAck == request.GroupFunction &&
                                                                        r.SocketId == request.SocketId,
                                                                   TimeSpan.FromSeconds(15));
@@ -222,12 +222,12 @@ namespace EvveTra.Switching.Services.Firmware
                 // The reconnect has to happen before the units are marked as running the
                 // bootloader. It is given the whole collection, so it may change which states
                 // count as active.
-                await _interfaceReconnector.Reconnect(_parameters.ProductCode, _stateCollection, ProgramType.Bootloader);
+                await _interfaceReconnector.Reconnect(_parameters.ProductCode, _stateCollection, ProgramType.PrimaryBootloader);
             }
 
             foreach (FirmwareUpgradeState state in _stateCollection.ActiveStates)
             {
-                state.LastReceivedProgramType = ProgramType.Bootloader;
+                state.LastReceivedProgramType = ProgramType.PrimaryBootloader;
             }
         }
 
@@ -242,11 +242,11 @@ namespace EvveTra.Switching.Services.Firmware
                 BootloadingSetupPg request = new BootloadingSetupPg
                 {
                     SocketId = state.ProducCode,
-                    Access = AccessType.WriteToFlash,
-                    FileType = BootloaderFileType.ApplicationSoftware,
-                    TargetUC = BootloaderTargetUC.STM32,
+                    Access = AccessType.ApplicationData,
+                    FileType = BootloaderFileType.EvveTraEncryptedFileFormatV10,
+                    TargetUC = BootloaderTargetUC.STArmCortexM3STM32F107,
                     BootloaderFileProductCode = state.ProducCode,
-                    TransferProtocol = BootloaderTransferProtocol.STM32Protocol,
+                    TransferProtocol = BootloaderTransferProtocol.DeviceSpecific,
                     TimeOut = 0,
                     ApplicationStart = _flashPageCollection.StartAddress,
                     TotalFlashFileSize = _flashPageCollection.FlashDataSize,
@@ -260,7 +260,7 @@ namespace EvveTra.Switching.Services.Firmware
                 };
 
                 responseManager.Enqueue<BootloadingAcknowledgePg>(request,
-                                                                  r => r.AckType == AcknowledgeType.PositiveAck &&
+                                                                  r => r.AckType == AcknowledgeType.Acknowledge &&
                                                                        r.GroupFunctionAck == request.GroupFunction &&
                                                                        r.SocketId == request.SocketId,
                                                                   TimeSpan.FromSeconds(5),
@@ -295,7 +295,7 @@ namespace EvveTra.Switching.Services.Firmware
             IEnumerable<int> sourceAddresses = _stateCollection.GetActiveStates().Select(v => v.NmeaDestinationAddress);
             responseManager.EnqueueMultiResponseRequest<BootloadingAcknowledgePg>(eraseRange,
                                                                                   sourceAddresses,
-                                                                                  r => r.AckType == AcknowledgeType.PositiveAck &&
+                                                                                  r => r.AckType == AcknowledgeType.Acknowledge &&
                                                                                        r.GroupFunctionAck == eraseRange.GroupFunction &&
                                                                                        r.SocketId == eraseRange.SocketId,
                                                                                   TimeSpan.FromSeconds(25));
@@ -325,7 +325,7 @@ namespace EvveTra.Switching.Services.Firmware
                     BootloadingApplicationDataTransferHeaderPg applicationDataTransferHeader = new BootloadingApplicationDataTransferHeaderPg
                     {
                         SocketId = _parameters.ProductCode,
-                        Access = AccessType.WriteToFlash,
+                        Access = AccessType.ApplicationData,
                         FlashPageStartAddress = flashPage.StartAddress,
                         AccessSecurityCode = 0,
 
@@ -340,7 +340,7 @@ namespace EvveTra.Switching.Services.Firmware
                     IEnumerable<int> sourceAddresses = _stateCollection.GetActiveStates().Select(v => v.NmeaDestinationAddress);
                     responseManager.EnqueueMultiResponseRequest<BootloadingAcknowledgePg>(applicationDataTransferHeader,
                                                                                           sourceAddresses,
-                                                                                          r => r.AckType == AcknowledgeType.PositiveAck &&
+                                                                                          r => r.AckType == AcknowledgeType.Acknowledge &&
                                                                                                r.GroupFunctionAck == applicationDataTransferHeader.GroupFunction &&
                                                                                                r.SocketId == applicationDataTransferHeader.SocketId,
                                                                                           TimeSpan.FromSeconds(10),
@@ -402,7 +402,7 @@ namespace EvveTra.Switching.Services.Firmware
 
                     responseManager.EnqueueMultiResponseRequest<BootloadingAcknowledgePg>(writePage,
                                                                                           sourceAddresses,
-                                                                                          r => r.AckType == AcknowledgeType.PositiveAck &&
+                                                                                          r => r.AckType == AcknowledgeType.Acknowledge &&
                                                                                                r.GroupFunctionAck == writePage.GroupFunction &&
                                                                                                r.SocketId == writePage.SocketId,
                                                                                           TimeSpan.FromSeconds(5));
@@ -430,11 +430,11 @@ namespace EvveTra.Switching.Services.Firmware
                 BootloadingProgrammingCompletePg programmingComplete = new BootloadingProgrammingCompletePg
                 {
                     SocketId = _parameters.ProductCode,
-                    Access = AccessType.WriteToFlash,
-                    FileType = BootloaderFileType.ApplicationSoftware,
-                    TargetUC = BootloaderTargetUC.STM32,
+                    Access = AccessType.ApplicationData,
+                    FileType = BootloaderFileType.EvveTraEncryptedFileFormatV10,
+                    TargetUC = BootloaderTargetUC.STArmCortexM3STM32F107,
                     BootloaderFileProductCode = state.ProducCode,
-                    TransferProtocol = BootloaderTransferProtocol.STM32Protocol,
+                    TransferProtocol = BootloaderTransferProtocol.DeviceSpecific,
                     TimeOut = 0,
                     ApplicationStart = _flashPageCollection.StartAddress,
                     TotalFlashFileSize = _flashPageCollection.FlashDataSize,
@@ -448,7 +448,7 @@ namespace EvveTra.Switching.Services.Firmware
                 };
 
                 responseManager.Enqueue<BootloadingAcknowledgePg>(programmingComplete,
-                                                                  r => r.AckType == AcknowledgeType.PositiveAck &&
+                                                                  r => r.AckType == AcknowledgeType.Acknowledge &&
                                                                        r.GroupFunctionAck == programmingComplete.GroupFunction &&
                                                                        r.SocketId == programmingComplete.SocketId,
                                                                   TimeSpan.FromSeconds(10),
@@ -485,7 +485,7 @@ namespace EvveTra.Switching.Services.Firmware
                 else
                 {
                     responseManager.Enqueue<BootloadingAcknowledgePg>(runApplication,
-                                                                      r => r.AckType == AcknowledgeType.PositiveAck &&
+                                                                      r => r.AckType == AcknowledgeType.Acknowledge &&
                                                                            r.GroupFunctionAck == runApplication.GroupFunction &&
                                                                            r.SocketId == runApplication.SocketId,
                                                                       TimeSpan.FromSeconds(10),
@@ -505,7 +505,7 @@ namespace EvveTra.Switching.Services.Firmware
             {
                 try
                 {
-                    await _interfaceReconnector.Reconnect(_parameters.ProductCode, _stateCollection, ProgramType.Application);
+                    await _interfaceReconnector.Reconnect(_parameters.ProductCode, _stateCollection, ProgramType.UserApplication);
                 }
                 catch
                 {

@@ -96,7 +96,7 @@ public class FlashPageCollectionFactory
 
             var type = (IntelHexRecordType) HexHelper.ToByte(record.Substring(recordMarkOffset + 7, 2));
 
-            if (type == IntelHexRecordType.Data)
+            if (type == IntelHexRecordType.DataRecord)
             {
                 // A 32-bit address is the last extended linear address in the upper 16 bits and
                 // the offset below, e.g. upper 0x0800 and offset 0x1234 give 0x08001234.
@@ -110,7 +110,7 @@ public class FlashPageCollectionFactory
                 flashPage.InitializeData();
                 flashPage.InsertData(physicalAddress, data);
             }
-            else if (type == IntelHexRecordType.ExtendedLinearAddress)
+            else if (type == IntelHexRecordType.ExtendedLinearAddressRecord)
             {
                 upperAddress = (uint) data[0] << 8 | data[1];
             }

@@ -168,7 +168,7 @@ namespace EvveTra.Switching.Services.NetList
             };
 
             // Setup gets a 15 second timeout against 5 seconds for every later packet.
-            responseManager.Enqueue<NetlistAcknowledgementPg>(pg, x => x.AckType == Can.Nmea2000.Pgns.EvveTra.Netlist.AcknowledgeType.Ack, TimeSpan.FromSeconds(15));
+            responseManager.Enqueue<NetlistAcknowledgementPg>(pg, x => x.AckType == Can.Nmea2000.Pgns.EvveTra.Netlist.AcknowledgeType.Acknowledge, TimeSpan.FromSeconds(15));
 
             // WaitAll is awaited before the progress reaches 100, so a failed acknowledgement
             // stops the transfer before the signals are sent.
@@ -195,7 +195,7 @@ namespace EvveTra.Switching.Services.NetList
             {
                 // Only one packet is enqueued before each WaitAll, so a packet is never sent
                 // before the previous one has been acknowledged.
-                responseManager.Enqueue<NetlistAcknowledgementPg>(pg, x => x.AckType == Can.Nmea2000.Pgns.EvveTra.Netlist.AcknowledgeType.Ack, TimeSpan.FromSeconds(5));
+                responseManager.Enqueue<NetlistAcknowledgementPg>(pg, x => x.AckType == Can.Nmea2000.Pgns.EvveTra.Netlist.AcknowledgeType.Acknowledge, TimeSpan.FromSeconds(5));
 
                 ValidateResponses(await responseManager.WaitAll());
 
@@ -223,7 +223,7 @@ namespace EvveTra.Switching.Services.NetList
 
             foreach (var pg in _propertiesDataTransferPgs)
             {
-                responseManager.Enqueue<NetlistAcknowledgementPg>(pg, x => x.AckType == Can.Nmea2000.Pgns.EvveTra.Netlist.AcknowledgeType.Ack, TimeSpan.FromSeconds(5));
+                responseManager.Enqueue<NetlistAcknowledgementPg>(pg, x => x.AckType == Can.Nmea2000.Pgns.EvveTra.Netlist.AcknowledgeType.Acknowledge, TimeSpan.FromSeconds(5));
 
                 ValidateResponses(await responseManager.WaitAll());
 
@@ -256,7 +256,7 @@ namespace EvveTra.Switching.Services.NetList
                 PropertyTransferPacketCount = (ushort)_propertiesDataTransferPgs.Count()
             };
 
-            responseManager.Enqueue<NetlistAcknowledgementPg>(pg, x => x.AckType == Can.Nmea2000.Pgns.EvveTra.Netlist.AcknowledgeType.Ack, TimeSpan.FromSeconds(5));
+            responseManager.Enqueue<NetlistAcknowledgementPg>(pg, x => x.AckType == Can.Nmea2000.Pgns.EvveTra.Netlist.AcknowledgeType.Acknowledge, TimeSpan.FromSeconds(5));
 
             ValidateResponses(await responseManager.WaitAll());
 

@@ -46,26 +46,26 @@ namespace EvveTra.Studio.ViewModels.LogViewer.StatusReports
 
             switch (analogueDcInputReport.SignalType)
             {
-                case ChannelStatus.AnalogSignalType.Mv0_2000:
+                case ChannelStatus.AnalogSignalType.AbsoluteVoltageMilliVolt:
                     sb.AppendFormat("{0} mV", analogueDcInputReport.MilliVolt);
                     break;
 
-                case ChannelStatus.AnalogSignalType.UA0_20000:
+                case ChannelStatus.AnalogSignalType.AbsoluteVoltageMicroAmpere:
                     sb.AppendFormat("{0} µA", analogueDcInputReport.MicroAmpere);
                     break;
 
                 // AbsoluteOhm counts tenths of an ohm, so 1234 shows as "123.4 Ω".
-                case ChannelStatus.AnalogSignalType.Ohm:
+                case ChannelStatus.AnalogSignalType.AbsoluteOhm:
                     sb.AppendFormat("{0:0.0} Ω", analogueDcInputReport.AbsoluteOhm / 10.0);
                     break;
 
-                case ChannelStatus.AnalogSignalType.SwitchPercent:
+                case ChannelStatus.AnalogSignalType.Multiswitch:
                     sb.AppendFormat("{0}: {1}", LogViewerRes.ChannelReportSwitchNumberHeaderText, analogueDcInputReport.SwitchNumber);
                     break;
 
                 // Set flags are listed in this fixed order, separated by ", ". With no flag set,
                 // the channel off text is shown instead.
-                case ChannelStatus.AnalogSignalType.SwitchFireAlarm:
+                case ChannelStatus.AnalogSignalType.FireAlarm:
                     if (analogueDcInputReport.FireAlarm.IsFireAlarmActive)
                     {
                         AddSeparatorIfNotEmpty(sb);
@@ -104,8 +104,8 @@ namespace EvveTra.Studio.ViewModels.LogViewer.StatusReports
                 break;
 
 
-                // None and any unlisted signal type show Unknown.
-                case ChannelStatus.AnalogSignalType.None:
+                // Unknown and any unlisted signal type show Unknown.
+                case ChannelStatus.AnalogSignalType.Unknown:
                 default:
                     sb.Append(CommonRes.Unknown);
                     break;

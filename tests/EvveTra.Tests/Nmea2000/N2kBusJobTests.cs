@@ -1,0 +1,121 @@
+using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using EvveTra.Can.J1939;
+using EvveTra.Can.J1939.Pgns;
+using EvveTra.Can.Messaging;
+using EvveTra.Can.Nmea2000;
+using EvveTra.Can.Nmea2000.Pgns;
+using EvveTra.Tests.Can;
+using Xunit;
+using PgnListCode = EvveTra.Can.Nmea2000.Pgns.PgnList.GroupFunctionCode;
+
+namespace EvveTra.Tests.Nmea2000
+{
+    /// <summary>
+    /// The NMEA 2000 node jobs, with two controllers joined as the program joins them: the N2k
+    /// factory and controller configuration with UseNmea2000Compability, then a controller on a
+    /// Kvaser adapter of the stand-in bus.
+    /// </summary>
+    [Collection(StandInBus.Name)]
+    public class N2kBusJobTests
+    {
+        private static readonly N2kParameterGroupFactory Factory = new N2kParameterGroupFactory();
+
+        [Fact]
+        public void AFastPacketParameterGroupIsSentAndReceived()
+        {
+            RunWithTwoControllers((receiver, sender, received, sourceInfos) =>
+            {
+                sender.Write(new ProductInformationPg { DatabaseVersion = 2101, ProductCode = 107, ModelId = "Programming interface", SoftwareVersion = "3.2.1", ModelVersion = "B", ModelSerialCode = "40123" });
+
+                Assert.True(StandInBus.WaitFor(() => received.OfType<ProductInformationPg>().Any()));
+                var product = received.OfType<ProductInformationPg>().Single();
+                Assert.Equal((2101, 107, "Programming interface", "3.2.1", "B", "40123", (int)sender.Address),
+                    (product.DatabaseVersion, product.ProductCode, product.ModelId, product.SoftwareVersion, product.ModelVersion, product.ModelSerialCode, product.SourceAddress));
+                // 134 bytes: 6 in the first frame and 7 in each of 19 more.
+                Assert.Equal(ConnectionMethod.Destination, sourceInfos[product].ConnectionMethod);
+                Assert.Equal(20, sourceInfos[product].CanFrames.Count());
+            });
+        }
+
+        [Fact]
+        public void ProductInformationConfigurationInformationAndThePgnListsAreAnswered()
+        {
+            RunWithTwoControllers((requester, responder, received, _) =>
+            {
+                requester.Write(new IsoRequestPg { RequestedPgn = 126996 }, responder.Address);
+                requester.Write(new IsoRequestPg { RequestedPgn = 126998 }, responder.Address);
+                requester.Write(new RequestGroupFunctionPg { RequestedPgn = 126464, TransmissionInterval = 0, RequestFieldsData = new byte[0] }, responder.Address);
+
+                Assert.True(StandInBus.WaitFor(() => received.OfType<ProductInformationPg>().Any()
+                                                     && received.OfType<ConfigurationInformationPg>().Any()
+                                                     && received.OfType<PgnListGroupFunctionPg>().Count() == 2));
+                var product = received.OfType<ProductInformationPg>().Single();
+                Assert.Equal(("Responder", 304, (int)responder.Address), (product.ModelId, product.ProductCode, product.SourceAddress));
+                var configuration = received.OfType<ConfigurationInformationPg>().Single();
+                Assert.Equal(("Engine room", "N/A"), (configuration.InstallationDescription1, configuration.InstallationDescription2));
+                var lists = received.OfType<PgnListGroupFunctionPg>().ToDictionary(l => l.FunctionCode);
+                Assert.Equal(N2kControllerConfiguration.DefaultPgnTransmitList(), lists[PgnListCode.TransmitPgnList].Pgns);
+                Assert.Equal(N2kControllerConfiguration.DefaultPgnReceiveList(), lists[PgnListCode.ReceivePgnList].Pgns);
+            });
+        }
+
+        [Fact]
+        public void TheHeartbeatIsSentAtItsInterval()
+        {
+            RunWithTwoControllers((receiver, sender, received, _) =>
+            {
+                Assert.True(StandInBus.WaitFor(() => received.OfType<HeartbeatPg>().Count(h => h.SourceAddress == sender.Address) >= 2));
+                var beats = received.OfType<HeartbeatPg>().Where(h => h.SourceAddress == sender.Address).Take(2).ToArray();
+                Assert.Equal(0.2, beats[0].UpdateRate, 3);
+                Assert.Equal(beats[0].SequenceCounter + 1, beats[1].SequenceCounter);
+                Assert.Equal(255, beats[0].DestinationAddress);
+            }, senderHeartbeat: TimeSpan.FromMilliseconds(200));
+        }
+
+        private static J1939Controller Start(int channel, int uniqueNumber, TimeSpan heartbeat, Action<N2kControllerConfiguration> setup = null)
+        {
+            var configuration = new N2kControllerConfiguration(Factory) { UniqueNumber = uniqueNumber };
+            setup?.Invoke(configuration);
+            configuration.UseNmea2000Compability(o => o.HeartBeatInterval = heartbeat);
+            var controller = new J1939Controller(configuration, StandInBus.Adapter(channel));
+            controller.Start();
+            return controller;
+        }
+
+        /// <summary>
+        /// Controller 1 receives; controller 2 (model "Responder", installed in the engine room)
+        /// sends its heartbeat at the given interval.
+        /// </summary>
+        private static void RunWithTwoControllers(Action<J1939Controller, J1939Controller, ConcurrentQueue<IParameterGroup>, ConcurrentDictionary<IParameterGroup, SourceInfo>> job,
+            TimeSpan? senderHeartbeat = null)
+        {
+            var first = Start(0, uniqueNumber: 1, TimeSpan.FromMinutes(1));
+            var second = Start(1, uniqueNumber: 2, senderHeartbeat ?? TimeSpan.FromMinutes(1), c =>
+            {
+                c.ModelId = "Responder";
+                c.InstallationDescription1 = "Engine room";
+            });
+            try
+            {
+                var received = new ConcurrentQueue<IParameterGroup>();
+                var sourceInfos = new ConcurrentDictionary<IParameterGroup, SourceInfo>();
+                first.ParameterGroupReceived += (pg, sourceInfo) =>
+                {
+                    sourceInfos[pg] = sourceInfo;
+                    received.Enqueue(pg);
+                };
+                Assert.True(StandInBus.WaitFor(() => first.IsAddressClaimed && second.IsAddressClaimed && first.Address != second.Address));
+                received.Clear();
+
+                job(first, second, received, sourceInfos);
+            }
+            finally
+            {
+                second.Stop();
+                first.Stop();
+            }
+        }
+    }
+}
