@@ -10,6 +10,8 @@ namespace EvveTra.Can.Nmea2000.Pgns {
 	/// </summary>
 	[ParameterGroup(ParameterGroupNumber.ProductInformation)]
 	public class ProductInformationPg : J1939ParameterGroupBase {
+		public const int CommonParameterGroupNumber = (int)ParameterGroupNumber.ProductInformation;
+
 		public override bool IsSingleFrame { get { return false; } }
 
 		public override int DestinationAddress { get { return 255; } }
