@@ -30,7 +30,7 @@ namespace EvveTra.Can.Nmea2000.Pgns
             data[1] = (byte) CommandedPgn;
             data[2] = (byte) (CommandedPgn >> 8);
             data[3] = (byte) (CommandedPgn >> 16);
-            data[4] = (byte) ((byte) (NmeaReserved >> 4) | (byte) PrioritySetting & 0x07);
+            data[4] = (byte) ((NmeaReserved << 4) | (byte) PrioritySetting & 0x0F);
             data[5] = NumberOfPairsOfCommandedParametersToFollow;
             CommandFieldsData.CopyTo(data, 6);
             return data;

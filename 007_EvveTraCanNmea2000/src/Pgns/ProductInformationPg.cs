@@ -154,5 +154,25 @@ namespace EvveTra.Can.Nmea2000.Pgns {
 				default: throw new ArgumentException($"FieldNumber: {fieldNumber} does not exists");
 			}
 		}
+
+		/// <summary>
+		/// Sets a field from commanded bytes: numbers least significant byte first, text as ASCII.
+		/// Returns false for any other field number.
+		/// </summary>
+		public override bool SetFieldValue(int fieldNumber, byte[] data)
+		{
+			switch (fieldNumber)
+			{
+				case 1: DatabaseVersion = (data[1] << 8) | data[0]; return true;
+				case 2: ProductCode = (data[1] << 8) | data[0]; return true;
+				case 3: ModelId = Encoding.ASCII.GetString(data); return true;
+				case 4: SoftwareVersion = Encoding.ASCII.GetString(data); return true;
+				case 5: ModelVersion = Encoding.ASCII.GetString(data); return true;
+				case 6: ModelSerialCode = Encoding.ASCII.GetString(data); return true;
+				case 7: CertificationLevel = data[0]; return true;
+				case 8: LoadEquivalency = data[0]; return true;
+				default: return false;
+			}
+		}
 	}
 }

@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
+using System.Text;
 using EvveTra.Can.J1939;
 using EvveTra.Can.J1939.Pgns;
 using EvveTra.Can.Messaging;
 using EvveTra.Can.Nmea2000;
 using EvveTra.Can.Nmea2000.Pgns;
+using EvveTra.Can.Nmea2000.Pgns.ComplexRequest;
 using EvveTra.Tests.Can;
 using Xunit;
 using PgnListCode = EvveTra.Can.Nmea2000.Pgns.PgnList.GroupFunctionCode;
@@ -58,6 +60,29 @@ namespace EvveTra.Tests.Nmea2000
                 var lists = received.OfType<PgnListGroupFunctionPg>().ToDictionary(l => l.FunctionCode);
                 Assert.Equal(N2kControllerConfiguration.DefaultPgnTransmitList(), lists[PgnListCode.TransmitPgnList].Pgns);
                 Assert.Equal(N2kControllerConfiguration.DefaultPgnReceiveList(), lists[PgnListCode.ReceivePgnList].Pgns);
+            });
+        }
+
+        [Fact]
+        public void CommandedProductInformationIsAcknowledgedKeptAndBroadcast()
+        {
+            RunWithTwoControllers((commander, node, received, _) =>
+            {
+                // Field 3 is the model id; its size is that of the current one ("Responder").
+                var modelId = Encoding.ASCII.GetBytes("Bow panel");
+                commander.Write(new CommandGroupFunctionPg { CommandedPgn = 126996, NumberOfPairsOfCommandedParametersToFollow = 1, CommandFieldsData = new byte[] { 3 }.Concat(modelId).ToArray() }, node.Address);
+
+                Assert.True(StandInBus.WaitFor(() => received.OfType<AcknowledgeGroupFunctionPg>().Any() && received.OfType<ProductInformationPg>().Any()));
+                var acknowledge = received.OfType<AcknowledgeGroupFunctionPg>().Single();
+                Assert.Equal((126996, PgnErrorCode.NoError, ParameterErrorCode.NoError),
+                    (acknowledge.RequestedPgn, acknowledge.PgnErrorCode, acknowledge.RequestFieldsErrorCodes.Single()));
+                var broadcast = received.OfType<ProductInformationPg>().Single();
+                Assert.Equal(("Bow panel", (int)node.Address), (broadcast.ModelId, broadcast.SourceAddress));
+
+                // The node answers with the commanded value from now on.
+                commander.Write(new IsoRequestPg { RequestedPgn = 126996 }, node.Address);
+                Assert.True(StandInBus.WaitFor(() => received.OfType<ProductInformationPg>().Count() == 2));
+                Assert.All(received.OfType<ProductInformationPg>(), p => Assert.Equal("Bow panel", p.ModelId));
             });
         }
 
