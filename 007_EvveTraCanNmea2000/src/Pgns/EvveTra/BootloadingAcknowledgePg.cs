@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using EvveTra.Can.Messaging;
 using EvveTra.Can.Nmea2000.Pgns.EvveTra.Bootloading;
 
@@ -52,6 +53,13 @@ namespace EvveTra.Can.Nmea2000.Pgns.EvveTra
                 start += 2;
             }
             return start;
+        }
+
+        protected override IEnumerable<byte> ToBytes()
+        {
+            return base.ToBytes()
+                .Concat(new[] { GroupFunctionAck, (byte)AckType, (byte)Parameters.Count })
+                .Concat(Parameters.SelectMany(p => new[] { p.Id, (byte)p.ErrorCode }));
         }
 
         public override IKeyValueCollection GetKeyValues()
