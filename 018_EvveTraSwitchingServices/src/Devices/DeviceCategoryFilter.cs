@@ -8,6 +8,17 @@ namespace EvveTra.Switching.Services.Devices
         EvvetraSwithing,
         EvveTraWdu,
         RMK6,
-        EvvetraProgrammingInterfaces
+        EvvetraProgrammingInterfaces,
+
+        // The Studio's names for these categories: the switching units, and the display units
+        // (product 200) beside them.
+        Units = EvvetraSwithing,
+        Switch = EvvetraSwithing,
+        Device = EvvetraSwithing,
+        PowerDistribution = EvvetraSwithing,
+        SmartBreaker = EvvetraSwithing,
+        SmartStream = EvvetraSwithing,
+        Console = EvveTraWdu,
+        Sensor = EvveTraWdu
     }
 }

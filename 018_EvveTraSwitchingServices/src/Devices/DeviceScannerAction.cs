@@ -9,6 +9,11 @@ namespace EvveTra.Switching.Services.Devices
         /// Raised for a device not reported before in the scan.
         /// </summary>
         Added,
-        Updated
+        Updated,
+
+        // The Studio's names for the same actions.
+        Add = Added,
+        AddedOrUpdated = Added,
+        Update = Updated
     }
 }

@@ -11,6 +11,11 @@ namespace EvveTra.Switching.Services.Firmware
         TransferData,
         RestartApplication,
         Done,
-        Error
+        Error,
+
+        // The Studio's names for the same steps.
+        Preparing = PrepareBootloading,
+        Success = Done,
+        TimedOutOperation = Error
     }
 }

@@ -12,6 +12,7 @@ using EvveTra.Can.Nmea2000.Pgns.EvveTra;
 using EvveTra.Can.Nmea2000.Pgns.EvveTra.Bootloading;
 
 using Microsoft.Extensions.Logging;
+using EvveTra.Switching.Core;
 
 namespace EvveTra.Switching.Services.Firmware
 {
@@ -477,7 +478,7 @@ namespace EvveTra.Switching.Services.Firmware
                 _logger?.LogInformation($"Send Run user application {state}");
                 // Product codes 101 and 102 get their request sent with no expected reply. Waiting
                 // for one would make these units count as failed.
-                if (state.ProducCode == 101 || state.ProducCode == 102)
+                if (state.ProducCode == ProductCodes.MCU || state.ProducCode == ProductCodes.ProgrammingInterface)
                 {
                     // Do not wait. The Store doesn't reply to this message and will then time out
                     responseManager.Enqueue(runApplication);
