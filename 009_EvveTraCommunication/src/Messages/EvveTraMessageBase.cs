@@ -3,7 +3,6 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using EvveTra.Can.Nmea2000;
-using EvveTra.Studio.Core.Security.Cryptography;
 using EvveTra.Infrastructure.Text;
 
 namespace EvveTra.Communication.Messages
@@ -18,7 +17,7 @@ namespace EvveTra.Communication.Messages
         {
         }
 
-        public const int EvveTraManufacturerCode = 304;
+        public const int EvveTraManufacturerCode = Switching.Core.ManufacturingCodes.EvveTra;
         public const IndustryGroupType EvveTraIndustryGroup = IndustryGroupType.Marine;
 
         public EvveTraMessageBase(uint evveTraPgn)

@@ -6,6 +6,7 @@ using EvveTra.Can.Nmea2000.Pgns.EvveTra.Bootloading;
 using EvveTra.Communication.Services;
 using EvveTra.Infrastructure.Threading;
 using EvveTra.Studio.Core;
+using EvveTra.Switching.Core;
 using Microsoft.Extensions.Logging;
 using System.Collections.Generic;
 using System.Threading;
@@ -45,16 +46,16 @@ namespace EvveTra.Communication.Ports
         {
             if (interfaceInfo is HidInterfaceInfo)
             {
-                if (productCode == 102u
-                 || productCode == 101u)
+                if (productCode == ProductCodes.ProgrammingInterface
+                 || productCode == ProductCodes.MCU)
                 {
                     return true;
                 }
             }
             if (interfaceInfo is ComInterfaceInfo)
             {
-                if (productCode == 107u
-                 || productCode == 105u)
+                if (productCode == ProductCodes.ProgrammingInterfacev2
+                 || productCode == ProductCodes.MCUv2)
                 {
                     return true;
                 }
