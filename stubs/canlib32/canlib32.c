@@ -8,7 +8,8 @@
  * bus keeps what it writes and sends it when it goes on the bus.
  *
  * Built as libcanlib32.so by build.sh beside this file (.ci/run runs it). Set
- * CANLIB32_STANDIN_CHANNELS to change the number of channels (default 2).
+ * CANLIB32_STANDIN_CHANNELS to change the number of channels (default 2); canEnumHardwareEx
+ * reads it again, as the driver looks for interfaces again.
  */
 #include <errno.h>
 #include <pthread.h>
@@ -221,8 +222,16 @@ EXPORT int canGetNumberOfChannels(int *channelCount)
     return status;
 }
 
+/* Looks for interfaces again, as the driver does: the number of channels is read from
+ * CANLIB32_STANDIN_CHANNELS again, so channels can be plugged in and out while the library is
+ * loaded. */
 EXPORT int canEnumHardwareEx(int *channelCount)
 {
+    pthread_mutex_lock(&lock);
+    const char *channels = getenv("CANLIB32_STANDIN_CHANNELS");
+    if (channels && atoi(channels) > 0)
+        channel_count = atoi(channels);
+    pthread_mutex_unlock(&lock);
     return canGetNumberOfChannels(channelCount);
 }
 

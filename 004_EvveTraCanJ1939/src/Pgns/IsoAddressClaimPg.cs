@@ -186,12 +186,11 @@ namespace EvveTra.Can.J1939.Pgns
                     ManufacturerCode = data[1] << 8 | data[0];
                     break;
                 case 3:
-                    // This ORs into the existing value, so bits already set, including the default
-                    // 1, are never cleared. Setting field 3 twice combines both values.
-                    DeviceInstance |= data[0];
+                    // The lower 3 bits of the device instance; field 4 holds the upper 5.
+                    DeviceInstance = (byte)((DeviceInstance & 0xF8) | (data[0] & 0x07));
                     break;
                 case 4:
-                    DeviceInstance |= (byte)(data[0] << 3);
+                    DeviceInstance = (byte)((DeviceInstance & 0x07) | (data[0] << 3));
                     break;
                 case 5:
                     DeviceFunction = data[0];
