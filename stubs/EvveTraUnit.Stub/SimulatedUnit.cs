@@ -44,31 +44,6 @@ namespace EvveTraUnit.Stub
         internal ushort AnnouncedPropertyPackets { get; set; }
     }
 
-    /// <summary>
-    /// The bootloader's acknowledgement as a unit sends it (the project reads it as
-    /// BootloadingAcknowledgePg, which only reads): the acknowledged group function, the
-    /// acknowledge type and no parameters.
-    /// </summary>
-    [ParameterGroup(typeof(EvveTraConditionalParameterGroupTypeResolver), 126720)]
-    internal sealed class BootloadingAcknowledgement : BootloadingPgBase
-    {
-        public BootloadingAcknowledgement()
-        {
-            GroupFunction = 2;
-        }
-
-        public byte GroupFunctionAck { get; set; }
-
-        public BootloadingAcknowledge AckType { get; set; }
-
-        protected override IEnumerable<byte> ToBytes()
-        {
-            return base.ToBytes().Concat(new[] { GroupFunctionAck, (byte)AckType, (byte)0 });
-        }
-
-        public override string GetName() => "EvveTra Bootloading: Acknowledge";
-    }
-
     public class SimulatedUnit : IDisposable
     {
         private const int PageSize = FlashPage.FlashPageSize;
@@ -343,9 +318,9 @@ namespace EvveTraUnit.Stub
             return new ConfigurationAcknowledgementPg { AckType = known ? ConfigurationAcknowledge.Acknowledge : ConfigurationAcknowledge.NegativeAcknowledge };
         }
 
-        private static BootloadingAcknowledgement Acknowledge(BootloadingPgBase request, bool positive)
+        private static BootloadingAcknowledgePg Acknowledge(BootloadingPgBase request, bool positive)
         {
-            return new BootloadingAcknowledgement
+            return new BootloadingAcknowledgePg
             {
                 SocketId = request.SocketId,
                 GroupFunctionAck = request.GroupFunction,
