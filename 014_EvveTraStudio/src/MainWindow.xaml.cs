@@ -12,7 +12,6 @@ using EvveTra.Studio.Properties;
 using EvveTra.Studio.Services;
 using EvveTra.Studio.ViewModels;
 using EvveTra.Studio.ViewModels.InfoWindow;
-using EvveTra.Studio.ViewModels.Messages;
 using EvveTra.Studio.ViewModels.Resources;
 using EvveTra.Studio.Windows.InfoWindow;
 using EvveTra.Wpf.Controls.AnimatedImage;

@@ -11,6 +11,7 @@ using System.Windows.Media;
 
 namespace EvveTra.Studio.Commands
 {
+    using Math = System.Math;
     /// <summary>
     /// Splits the selected connection at Position by inserting a splitter node and reconnecting
     /// both halves to it. With no connection selected, it only creates the node.

@@ -14,6 +14,7 @@ using WpfMessageBoxResult = EvveTra.Wpf.Controls.Dialogs.WpfMessageBox.WpfMessag
 
 namespace EvveTra.Studio.Commands
 {
+    using Math = System.Math;
     public class DeleteSchemaItemCommand : Command
     {
         public SchemaItemViewModel Item { get; set; }

@@ -7,6 +7,7 @@ using EvveTra.Studio.ViewModels;
 
 namespace EvveTra.Studio.Commands
 {
+    using Math = System.Math;
     /// <summary>
     /// Moves the selected diagram items so their common top-left corner lands on NewOrigo while
     /// keeping their positions relative to each other.

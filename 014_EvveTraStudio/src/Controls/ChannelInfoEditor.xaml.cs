@@ -2,7 +2,6 @@ using System;
 using System.Net.NetworkInformation;
 using System.Windows;
 using System.Windows.Controls;
-using EvveTra.Studio.MessageBoxModel;
 using EvveTra.Studio.Validators.ChannelSettings;
 using EvveTra.Studio.ViewModels;
 using EvveTra.Studio.ViewModels.Resources;

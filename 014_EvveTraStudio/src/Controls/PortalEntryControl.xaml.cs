@@ -7,6 +7,7 @@ using Size = System.Windows.Size;
 
 namespace EvveTra.Studio.Controls
 {
+    using Math = System.Math;
     /// <summary>
     /// Interaction logic for PortalEntryControl.xaml
     /// </summary>

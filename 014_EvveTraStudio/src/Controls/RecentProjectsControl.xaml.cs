@@ -7,6 +7,7 @@ using System.Windows.Media;
 
 namespace EvveTra.Studio.Controls
 {
+    using Math = System.Math;
     /// <summary>
     /// Interaction logic for RecentProjectsControl.xaml
     /// </summary>

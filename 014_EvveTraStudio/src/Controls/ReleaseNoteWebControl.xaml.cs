@@ -7,6 +7,7 @@ using System.Windows.Navigation;
 
 namespace EvveTra.Studio.Controls
 {
+    using Math = System.Math;
     /// <summary>
     /// Interaction logic for ReleaseNoteWebControl.xaml
     /// </summary>

@@ -1,6 +1,5 @@
 using EvveTra.Studio.Core;
 using EvveTra.Studio.Core.AutoMapper;
-using EvveTra.Studio.Core.FileAccess;
 using EvveTra.Studio.HelpClasses;
 using EvveTra.Studio.Infrastructure;
 using EvveTra.Studio.Infrastructure.Helpers;
@@ -15,7 +14,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using FileResources = EvveTra.Studio.Resource.Resources;
 
 namespace EvveTra.Studio.Controls
 {

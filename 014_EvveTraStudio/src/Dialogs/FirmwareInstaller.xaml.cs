@@ -6,6 +6,7 @@ using EvveTra.Windows.Core.DialogService;
 
 namespace EvveTra.Studio.Dialogs
 {
+    using Math = System.Math;
     /// <summary>
     /// Interaction logic for FirmwareInstaller.xaml
     /// </summary>

@@ -5,7 +5,6 @@ using EvveTra.Studio.Features;
 using EvveTra.Studio.Properties;
 using EvveTra.Studio.ViewModels;
 using EvveTra.Studio.ViewModels.SetColorWindowViewModel;
-using EvveTra.Studio.ViewModels.SetColorWindowViewModel.Resources;
 using EvveTra.Studio.HelpClasses;
 
 namespace EvveTra.Studio.Dialogs

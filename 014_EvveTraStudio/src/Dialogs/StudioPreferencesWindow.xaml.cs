@@ -5,7 +5,6 @@ using EvveTra.Studio.HelpClasses;
 using EvveTra.Studio.ViewModels;
 using EvveTra.Studio.Properties;
 using EvveTra.Studio.ViewModels.StudioPreferencesWindow;
-using EvveTra.Studio.ViewModels.StudioPreferencesWindow.Resources;
 using EvveTra.Studio.ViewModels.Resources;
 using EvveTra.Wpf.Controls.Dialogs.WpfMessageBox;
 using System.Windows.Forms;

@@ -1,4 +1,3 @@
-using AuthorizationService.Contract.Models;
 using EvveTra.Infrastructure.Cloud.Common;
 using System;
 using System.Collections.Generic;
@@ -15,7 +14,6 @@ using EvveTra.Studio.Core.Commands;
 using EvveTra.Studio.Core.EventAggregator;
 using EvveTra.Studio.IO.ProjectFileConverters;
 using EvveTra.Studio.Model;
-using EvveTra.Studio.Model.Enums;
 using EvveTra.Studio.Services;
 using Semver;
 

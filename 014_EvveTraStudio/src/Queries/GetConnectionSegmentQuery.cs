@@ -4,6 +4,7 @@ using EvveTra.Studio.ViewModels;
 
 namespace EvveTra.Studio.Queries
 {
+    using Math = System.Math;
     /// <summary>
     /// Result is the index i of the path segment between points i and i+1 that lies nearest the
     /// click.

@@ -1,8 +1,6 @@
 using EvveTra.Communication;
 using EvveTra.Communication.Ports;
 using EvveTra.Communication.Services;
-using EvveTra.Studio.Features.Communication;
-using EvveTra.Studio.Features.FirmwareImage;
 using EvveTra.Windows.Core;
 using EvveTra.Windows.Core.Commands;
 using GalaSoft.MvvmLight.Threading;

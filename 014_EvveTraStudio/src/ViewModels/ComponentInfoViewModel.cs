@@ -10,13 +10,12 @@ using EvveTra.Studio.Features.ComponentToolbox.Handlers;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
-using EvveTra.Studio.Matrix.Messages;
 using EvveTra.Studio.Model;
-using EvveTra.Studio.Model.Translators;
 using EvveTra.Studio.ViewModels.Resources;
 
 namespace EvveTra.Studio.ViewModels
 {
+	using Math = System.Math;
 	/// <summary>
 	/// Wraps a ComponentInfo model; setters write into the model and raise notifications for every
 	/// dependent display property.

@@ -9,6 +9,7 @@ using System.Windows.Media;
 
 namespace EvveTra.Studio.ViewModels
 {
+    using Math = System.Math;
     /// <summary>
     /// View model for one wire between two signals, with an ordered list of breakpoints;
     /// ConnectionPath is start point, then breakpoints in order, then end point.

@@ -3,7 +3,6 @@ using System;
 using System.Linq;
 using EvveTra.Communication;
 using EvveTra.Studio.Features.UpgradeFirmware;
-using EvveTra.Studio.Features.UseCase;
 using EvveTra.Studio.Infrastructure;
 using EvveTra.Studio.Model;
 using EvveTra.Studio.ViewModels.Resources;

@@ -5,7 +5,6 @@ using EvveTra.Studio.Services;
 using EvveTra.Windows.Core.Commands;
 using GalaSoft.MvvmLight;
 using System.Windows.Input;
-using EvveTra.Studio.Backup;
 using EvveTra.Studio.Infrastructure;
 using EvveTra.Studio.Validators;
 using System.ComponentModel;
@@ -14,11 +13,8 @@ using EvveTra.Studio.Contexts;
 using EvveTra.Studio.Core.EventAggregator;
 using EvveTra.Studio.Messages;
 using EvveTra.Studio.Model;
-using EvveTra.Studio.Services.FieldDeviceConfiguration;
-using EvveTra.Studio.UndoRedo;
 using EvveTra.Studio.Validators.ModelValidators;
 using NotificationService.Contract;
-using EvveTra.Studio.Views.Dialogs;
 
 namespace EvveTra.Studio.ViewModels
 {

@@ -1,7 +1,4 @@
 using AutoMapper;
-using EvveTra.ASE.Desktop.Infrastructure;
-using EvveTra.ASE.Desktop.Installer;
-using EvveTra.ASE.Desktop.Services;
 using EvveTra.Can.J1939;
 using EvveTra.Can.Messaging;
 using EvveTra.Can.Nmea2000.Pgns.EvveTra;
@@ -13,35 +10,26 @@ using EvveTra.Installer.UpdateManager;
 using EvveTra.Studio.Commands;
 using EvveTra.Studio.Commands.Projects;
 using EvveTra.Studio.Contexts;
-using EvveTra.Studio.Controls.GraphicalBrowser;
 using EvveTra.Studio.Core.Commands;
 using EvveTra.Studio.Core.EventAggregator;
 using EvveTra.Studio.Core.Extensions;
 using EvveTra.Studio.Events;
-using EvveTra.Studio.Exceptions;
 using EvveTra.Studio.Features.ComponentToolbox;
 using EvveTra.Studio.Features.CopyPaste;
 using EvveTra.Studio.Features.Export.Commands;
 using EvveTra.Studio.Features.ProjectExplorer;
 using EvveTra.Studio.Features.SchemaHandling;
 using EvveTra.Studio.Features.SendConfiguration;
-using EvveTra.Studio.Features.SetConnectionParametersManually;
-using EvveTra.Studio.Files;
 using EvveTra.Studio.HelpClasses;
 using EvveTra.Studio.Infrastructure;
-using EvveTra.Studio.Infrastructure.Extensions;
 using EvveTra.Studio.Messages;
 using EvveTra.Studio.Model;
-using EvveTra.Studio.Model.Commands;
-using EvveTra.Studio.Model.Commands.Export;
 using EvveTra.Studio.Models;
 using EvveTra.Studio.Properties;
 using EvveTra.Studio.Services;
 using EvveTra.Studio.ViewModels.ComponentToolbox;
-using EvveTra.Studio.ViewModels.ImportView;
 using EvveTra.Studio.ViewModels.InfoWindow;
 using EvveTra.Studio.ViewModels.LogViewer;
-using EvveTra.Studio.ViewModels.Messages;
 using EvveTra.Studio.ViewModels.Print;
 using EvveTra.Studio.ViewModels.Resources;
 using EvveTra.Studio.ViewModels.SearchResult;
@@ -71,6 +59,7 @@ using System.Windows.Threading;
 
 namespace EvveTra.Studio.ViewModels
 {
+    using Math = System.Math;
     public class MainWindowViewModel : InfrastructureViewModel, IDisposable
     {
         private readonly ProjectManager _projectManager;

@@ -1,5 +1,4 @@
 using EvveTra.Studio.Commands;
-using EvveTra.Studio.Core.EventAggregator.Messages;
 using EvveTra.Studio.Messages;
 using EvveTra.Studio.Model;
 using EvveTra.Studio.ViewModels.Resources;

@@ -1,11 +1,9 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 using EvveTra.Studio.Core.EventAggregator;
-using EvveTra.Studio.Delegates;
 using EvveTra.Studio.Infrastructure;
 using EvveTra.Studio.Messages;
 using EvveTra.Studio.Model;
-using EvveTra.Studio.ViewModels.Annotations;
 using EvveTra.Windows.Core;
 using GalaSoft.MvvmLight.Messaging;
 

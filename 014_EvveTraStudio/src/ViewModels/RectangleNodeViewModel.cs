@@ -1,10 +1,7 @@
 using System.ComponentModel.DataAnnotations;
 using EvveTra.Studio.Core.EventAggregator;
-using EvveTra.Studio.Delegates;
 using EvveTra.Studio.Messages;
 using EvveTra.Studio.Model;
-using EvveTra.Studio.Model.EcuOutput;
-using EvveTra.Studio.ViewModels.Annotations;
 using EvveTra.Windows.Core;
 using GalaSoft.MvvmLight.Messaging;
 

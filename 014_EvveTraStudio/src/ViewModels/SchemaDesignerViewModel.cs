@@ -3,11 +3,9 @@ using System.Linq;
 using GalaSoft.MvvmLight;
 using System.Windows;
 using System.Collections.ObjectModel;
-using EvveTra.Studio.ViewModels.PortalEditorWindow;
 using EvveTra.Studio.Model;
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using EvveTra.Studio.Core.Services.ReferenceIdentifierGenerator;
 using System.Windows.Input;
 using EvveTra.Wpf.Controls.Gestures;
 using EvveTra.Studio.ViewModels.EditTextBoxWindow;
@@ -18,24 +16,19 @@ using EvveTra.Studio.Messages;
 using EvveTra.Studio.ViewModels.Resources;
 using System.Windows.Media;
 using EvveTra.Windows.Core.Commands;
-using EvveTra.Studio.Core.Plugins;
 using EvveTra.Studio.Core.Commands;
 using EvveTra.Studio.Core;
 using EvveTra.Studio.Commands;
-using EvveTra.Studio.Commands.Schemata;
 using EvveTra.Studio.Features.SchemaHandling;
 using EvveTra.Studio.Features.CopyPaste;
 using EvveTra.Studio.HelpClasses;
 using EvveTra.Studio.ViewModels.SetColorWindowViewModel;
-using EvveTra.Studio.Domains.Hardware;
-using EvveTra.Studio.Commands.HardwareSupport;
 using EvveTra.Studio.Queries;
-using EvveTra.Studio.ViewModels.HardwareConfigManagerWindow;
 using EvveTra.Studio.Commands.Connections;
-using EvveTra.Studio.Commands.ConnectionSplitterNode;
 
 namespace EvveTra.Studio.ViewModels
 {
+    using Math = System.Math;
     public class SchemaDesignerViewModel : SelectorToolWindowViewModel, IComparable<SchemaDesignerViewModel>, IComparable
     {
         #region Fields

@@ -1,8 +1,6 @@
 using EvveTra.Studio.Commands;
 using EvveTra.Studio.Commands.StandardUnits;
 using EvveTra.Studio.Core;
-using EvveTra.Studio.Features.Appearance;
-using EvveTra.Studio.Features.FirmwareUpload;
 using EvveTra.Studio.Features.ProjectExplorer;
 using EvveTra.Studio.Features.SchemaHandling;
 using EvveTra.Studio.Infrastructure;

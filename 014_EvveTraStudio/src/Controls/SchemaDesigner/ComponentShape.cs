@@ -8,6 +8,7 @@ using EvveTra.Wpf.Controls;
 
 namespace EvveTra.Studio.Controls.SchemaDesigner
 {
+    using Math = System.Math;
     internal class ComponentShape : NodeShape
     {
         public ComponentNodeViewModel ComponentNode => Item as ComponentNodeViewModel;

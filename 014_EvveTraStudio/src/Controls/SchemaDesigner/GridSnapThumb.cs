@@ -4,6 +4,7 @@ using System.Windows.Controls.Primitives;
 
 namespace EvveTra.Studio.Controls.SchemaDesigner
 {
+    using Math = System.Math;
     /// <summary>
     /// Thumb whose measured size is rounded up to whole units, so its size stays on a grid of
     /// integers.

@@ -41,6 +41,8 @@ using Size = System.Windows.Size;
 
 namespace EvveTra.Studio.Controls.SchemaDesigner;
 
+using Math = System.Math;
+
 /// <summary>
 ///     Interaction logic for SchemaDesigner.xaml
 /// </summary>

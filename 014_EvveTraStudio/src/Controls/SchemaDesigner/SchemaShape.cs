@@ -9,6 +9,7 @@ using EvveTra.Wpf.Controls;
 
 namespace EvveTra.Studio.Controls.SchemaDesigner
 {
+    using Math = System.Math;
     /// <summary>
     /// Base for every drawn schema item: keeps Bounds in step with the view model and creates its
     /// visual lazily, one per shape until DisposeVisual clears it.

@@ -1,4 +1,3 @@
-using EvveTra.Studio.Bundled;
 using EvveTra.Studio.Core.Commands;
 using EvveTra.Studio.Events;
 using EvveTra.Studio.Features.CopyPaste.Models;
@@ -14,7 +13,6 @@ using System.Windows.Media;
 using EvveTra.Studio.Commands;
 using System.Linq;
 using System.Windows;
-using EvveTra.Studio.Commands.Channel;
 
 namespace EvveTra.Studio.Features.CopyPaste
 {

@@ -11,7 +11,6 @@ using EvveTra.Can.J1939;
 using EvveTra.Windows.Core;
 using EvveTra.Windows.Core.Commands;
 using EvveTra.Studio.ViewModels.LogViewer.StatusReports;
-using EvveTra.Studio.ViewModels.Properties;
 using EvveTra.Studio.ViewModels.Resources;
 using EvveTra.Wpf.Controls;
 

@@ -596,6 +596,15 @@ namespace EvveTra.Studio.ViewModels.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Information.
+        /// </summary>
+        public static string Information {
+            get {
+                return ResourceManager.GetString("Information", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Uses input.
         /// </summary>
         public static string Input {

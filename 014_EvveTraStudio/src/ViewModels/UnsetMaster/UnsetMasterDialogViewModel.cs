@@ -1,7 +1,6 @@
 using EvveTra.Communication;
 using EvveTra.Communication.Messages;
 using EvveTra.Studio.Services;
-using EvveTra.Studio.ViewModels.Addons.Addon;
 using EvveTra.Switching.Services.Configuration;
 using Microsoft.Extensions.Logging;
 using System;
@@ -12,7 +11,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using EvveTra.Can.Protocol.Enums;
 using EvveTra.Switching.Services.Devices;
 using EvveTra.Studio.Core;
 using EvveTra.Studio.Core.Extensions;

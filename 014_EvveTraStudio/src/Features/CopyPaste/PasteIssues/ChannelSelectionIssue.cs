@@ -1,7 +1,5 @@
 namespace EvveTra.Studio.Features.CopyPaste.PasteIssues;
 
-using EvveTra.Studio.Client.Common;
-using EvveTra.Studio.Common;
 using EvveTra.Studio.Core.Commands;
 using EvveTra.Studio.Core.Queries;
 using EvveTra.Studio.Features.CopyPaste.Models;

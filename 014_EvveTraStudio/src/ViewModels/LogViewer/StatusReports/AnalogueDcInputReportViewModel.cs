@@ -1,7 +1,6 @@
 using System;
 using EvveTra.Can.Nmea2000.Pgns.EvveTra;
 using System.Text;
-using EvveTra.Xml.Extensions;
 using EvveTra.Studio.ViewModels.Resources;
 
 namespace EvveTra.Studio.ViewModels.LogViewer.StatusReports

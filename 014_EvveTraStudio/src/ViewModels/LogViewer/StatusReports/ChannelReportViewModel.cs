@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using EvveTra.Can.Nmea2000.Pgns.EvveTra;
 using GalaSoft.MvvmLight;
-using EvveTra.Xml.Extensions;
 using EvveTra.Studio.ViewModels.Resources;
 
 namespace EvveTra.Studio.ViewModels.LogViewer.StatusReports

@@ -1,6 +1,5 @@
 using EvveTra.Can.Nmea2000.Pgns.EvveTra;
 using System.Text;
-using EvveTra.Xml.Extensions;
 using EvveTra.Studio.ViewModels.Resources;
 
 namespace EvveTra.Studio.ViewModels.LogViewer.StatusReports

@@ -1,6 +1,5 @@
 using System.Text;
 using EvveTra.Can.Nmea2000.Pgns.EvveTra;
-using EvveTra.Xml.Extensions;
 using EvveTra.Studio.ViewModels.Resources;
 
 namespace EvveTra.Studio.ViewModels.LogViewer.StatusReports
