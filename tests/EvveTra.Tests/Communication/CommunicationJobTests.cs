@@ -53,6 +53,28 @@ namespace EvveTra.Tests.Communication
         }
 
         [Fact]
+        public void WithoutAUsableInterfaceTheStudioStaysOfflineAndSaysWhy()
+        {
+            StandInBus.Adapter(0);
+            using var communicator = new Communicator();
+            var connectRequests = 0;
+            var errors = new ConcurrentQueue<Exception>();
+            communicator.SetConnectRequiredCallback(() => connectRequests++);
+            communicator.CommunicationErrorOccurred += (message, ex) => errors.Enqueue(ex);
+
+            communicator.Start();
+            communicator.Write(new IsoRequestPg { RequestedPgn = IsoAddressClaimPg.CommonParameterGroupNumber });
+            Assert.Equal(2, connectRequests);
+
+            // A channel the driver does not have.
+            communicator.SetCurrentInterface(new KvaserInterfaceInfo(7, "Unplugged"));
+            communicator.Start();
+
+            Assert.False(communicator.IsStarted);
+            Assert.IsType<EvveTra.Can.Kvaser.KvaserException>(Assert.Single(errors));
+        }
+
+        [Fact]
         public void InterfacesPluggedOutAndInAreReported()
         {
             StandInBus.Adapter(0);
