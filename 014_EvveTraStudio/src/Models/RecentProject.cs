@@ -29,7 +29,7 @@ namespace EvveTra.Studio.Models
         public FileService.Contract.Dtos.NodePermission NodePermission { get; set; }
 
         /// <summary>
-        /// Example: a cloud project with Version 3 last stored LOCAL shows "3+", Version -1 or null
+        /// Example: a cloud project with Version 3 last stored Unversioned shows "3+", Version -1 or null
         /// shows "+", and a local project shows "".
         /// </summary>
         private string GetVersionString()
@@ -37,7 +37,7 @@ namespace EvveTra.Studio.Models
             if (!IsCloudStorage)
                 return "";
 
-            var localstring = LastStorageStrategy == FileService.Contract.Dtos.StorageStrategy.LOCAL ? "+" : "";
+            var localstring = LastStorageStrategy == FileService.Contract.Dtos.StorageStrategy.Unversioned ? "+" : "";
             if (Version.HasValue && Version.Value == -1)
                 return "+";
 

@@ -5,7 +5,6 @@ using AuthorizationService.Client;
 using AuthorizationService.Contract;
 using EvveTra.Infrastructure.Cloud.Common;
 using EvveTra.Studio.Contexts;
-using EvveTra.Studio.Extensions;
 using EvveTra.Studio.Models;
 
 namespace EvveTra.Studio.Services

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Text;
 using EvveTra.Infrastructure.Abstractions;
 using EvveTra.Studio.Core;
-using EvveTra.Studio.Extensions;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 

@@ -605,7 +605,7 @@ namespace EvveTra.Studio.ViewModels
 
                 // The node's concurrency token is passed along with the content. The final
                 // argument asks for an existing unversioned node to become versioned.
-                var response = await _contentsApi.SetContentAsync(node.Id.Value, content, StorageStrategy.Direct, node.Concurrency, versionDescription, true);
+                var response = await _contentsApi.SetContentAsync(node.Id.Value, content, StorageStrategy.Versioned, node.Concurrency, versionDescription, true);
 
                 response.EnsureSuccessStatusCode();
 
@@ -764,7 +764,7 @@ namespace EvveTra.Studio.ViewModels
             // The whole file is loaded into memory before upload.
             var content = File.ReadAllBytes(pendingNode.FullOriginalPath);
 
-            var response = await _contentsApi.SetContentAsync(nodeId.Value, content, StorageStrategy.Direct, nodeConcurrency, VersionDescription, assureUnversionedIsVersioned);
+            var response = await _contentsApi.SetContentAsync(nodeId.Value, content, StorageStrategy.Versioned, nodeConcurrency, VersionDescription, assureUnversionedIsVersioned);
 
             response.EnsureSuccessStatusCode();
 
@@ -1032,7 +1032,7 @@ namespace EvveTra.Studio.ViewModels
                 // created above. The last argument versions the existing file only when
                 // overwriting.
                 var response = await _contentsApi.SetContentAsync(nodeId.Value, _settings.ContentToSave,
-                    StorageStrategy.Indirect, nodeConcurrency, null, OverwriteExistingFile);
+                    StorageStrategy.Unversioned, nodeConcurrency, null, OverwriteExistingFile);
 
                 response.EnsureSuccessStatusCode();
 

@@ -60,7 +60,7 @@ namespace EvveTra.Studio.ViewModels
 
         public bool IsPendingApproval
         {
-            get { return _userContext.LicenseInfo?.Status == LicenseStatus.Pending; }
+            get { return _userContext.LicenseInfo?.Status == LicenseStatus.Requested; }
         }
 
         public bool IsRejected

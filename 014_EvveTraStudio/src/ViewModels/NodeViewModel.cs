@@ -136,7 +136,7 @@ namespace EvveTra.Studio.ViewModels
 					}
 					else
 					{
-						return _currentVersion + (LastStorageStrategy == StorageStrategy.Blob ? "+" : "");
+						return _currentVersion + (LastStorageStrategy == StorageStrategy.Unversioned ? "+" : "");
 					}
 				}
 				else

@@ -79,13 +79,13 @@ namespace EvveTra.Studio.ViewModels
             if (_projectManager.CurrentProject != null)
             {
                 // A cloud project gets a version suffix: -1 shows only "+"; otherwise the number
-                // is followed by "+" when the last storage strategy was Overwrite, for example
+                // is followed by "+" when the last storage strategy was Unversioned, for example
                 // "path, ver: 4+".
                 return _projectManager.StoragePath + (!_projectManager.IsCloudProject ? "" : ", ver: " +
                  (
                     _projectManager.CurrentNode.CurrentVersion == -1 ? "+"
                         : _projectManager.CurrentNode.CurrentVersion
-                             + (_projectManager.CurrentNode.LastStorageStrategy == FileService.Contract.Dtos.StorageStrategy.Overwrite
+                             + (_projectManager.CurrentNode.LastStorageStrategy == FileService.Contract.Dtos.StorageStrategy.Unversioned
                              ? "+"
                              : "")));
             }

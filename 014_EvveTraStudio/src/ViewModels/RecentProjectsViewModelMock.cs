@@ -22,7 +22,7 @@ namespace EvveTra.Studio.ViewModels
                     NodeId = Guid.NewGuid(),
                     Name = "Cloud 1",
                     Path = "Home>Projects",
-                    LastStorageStrategy = StorageStrategy.Cloud,
+                    LastStorageStrategy = StorageStrategy.Versioned,
                     Version = 3
                 },
                 new RecentProject
@@ -38,7 +38,7 @@ namespace EvveTra.Studio.ViewModels
                     NodeId = Guid.NewGuid(),
                     Name = "Cloud 2 Error",
                     Path = "Home>Projects>SubFolder1>SubFolder2",
-                    LastStorageStrategy = StorageStrategy.AzureFile,
+                    LastStorageStrategy = StorageStrategy.Unversioned,
                     Version = 3
                 }
             };

@@ -915,6 +915,12 @@ namespace EvveTra.Studio.ViewModels.Resources {
         /// <summary>
         ///   Looks up a localized string similar to No internet access.
         /// </summary>
+        public static string NewProjectName {
+            get {
+                return ResourceManager.GetString("NewProjectName", resourceCulture);
+            }
+        }
+        
         public static string NoInternetAcess {
             get {
                 return ResourceManager.GetString("NoInternetAcess", resourceCulture);

@@ -119,6 +119,18 @@ namespace EvveTra.Studio.ViewModels.Resources {
             }
         }
         
+        public static string ConfirmProjectFirmwareDowngrade {
+            get {
+                return ResourceManager.GetString("ConfirmProjectFirmwareDowngrade", resourceCulture);
+            }
+        }
+        
+        public static string ConfirmProjectFirmwareDowngradeHeader {
+            get {
+                return ResourceManager.GetString("ConfirmProjectFirmwareDowngradeHeader", resourceCulture);
+            }
+        }
+        
         public static string ConfirmProjectFirmwareUpgrade {
             get {
                 return ResourceManager.GetString("ConfirmProjectFirmwareUpgrade", resourceCulture);

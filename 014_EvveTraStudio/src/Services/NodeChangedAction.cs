@@ -1,0 +1,8 @@
+namespace EvveTra.Studio.Services
+{
+    public enum NodeChangedAction
+    {
+        Synced,
+        SyncFailed
+    }
+}

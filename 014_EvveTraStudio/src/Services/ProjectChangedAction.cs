@@ -1,0 +1,10 @@
+namespace EvveTra.Studio.Services
+{
+    public enum ProjectChangedAction
+    {
+        BeginOpen,
+        EndOpen,
+        BeginClose,
+        EndClose
+    }
+}
