@@ -16,6 +16,34 @@ namespace EvveTra.Studio.Controls
         public ReleaseNoteWebControl()
         {
             InitializeComponent();
+            DataContextChanged += ReleaseNoteWebControl_DataContextChanged;
+        }
+
+        /// <summary>
+        /// The browser shows the view model's release-note HTML, and again each time it is
+        /// reloaded (for example after "view all").
+        /// </summary>
+        private void ReleaseNoteWebControl_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            if (e.NewValue is ReleaseNoteWebViewModel viewModel)
+            {
+                viewModel.PropertyChanged += (s, args) =>
+                {
+                    if (args.PropertyName == nameof(ReleaseNoteWebViewModel.ReleaseNoteContent))
+                    {
+                        Dispatcher.Invoke(() => ShowReleaseNotes(viewModel));
+                    }
+                };
+                ShowReleaseNotes(viewModel);
+            }
+        }
+
+        private void ShowReleaseNotes(ReleaseNoteWebViewModel viewModel)
+        {
+            if (viewModel.ReleaseNoteContent != null)
+            {
+                ReleaseNoteBrowser.NavigateToString(viewModel.ReleaseNoteContent);
+            }
         }
 
 

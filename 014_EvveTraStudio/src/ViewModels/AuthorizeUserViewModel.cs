@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using System.Windows.Input;
 using EvveTra.Infrastructure.Cloud.Common;
 using EvveTra.Studio.HelpClasses;
+using EvveTra.Studio.Infrastructure;
 using EvveTra.Studio.Resources;
 using EvveTra.Studio.Services;
 using EvveTra.Wpf.Controls.Alerts;
@@ -15,7 +16,7 @@ namespace EvveTra.Studio.ViewModels
     /// <summary>
     /// Sign-in dialog state; closes itself through CloseRequested only after a successful sign-in.
     /// </summary>
-    public class AuthorizeUserViewModel : ViewModelBase, IDialogViewModel
+    public class AuthorizeUserViewModel : InfrastructureViewModel, IDialogViewModel
     {
         public event DialogCloseRequested? CloseRequested;
 

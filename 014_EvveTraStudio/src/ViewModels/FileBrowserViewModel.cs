@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
-using EvveTra.Infrastructure.Cloud.Common.Results;
 using EvveTra.Infrastructure.Http.Proxy;
 using EvveTra.Studio.Contexts;
 using EvveTra.Studio.Core.EventAggregator;

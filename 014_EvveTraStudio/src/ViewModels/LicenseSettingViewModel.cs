@@ -6,15 +6,14 @@ using EvveTra.Windows.Core.Commands;
 using GalaSoft.MvvmLight;
 using System.Windows.Input;
 using EvveTra.Studio.Infrastructure;
-using EvveTra.Studio.Validators;
 using System.ComponentModel;
 using AuthorizationService.Contract;
 using EvveTra.Studio.Contexts;
 using EvveTra.Studio.Core.EventAggregator;
 using EvveTra.Studio.Messages;
 using EvveTra.Studio.Model;
-using EvveTra.Studio.Validators.ModelValidators;
 using NotificationService.Contract;
+using LicenseManager = EvveTra.Studio.Services.LicenseManager;
 
 namespace EvveTra.Studio.ViewModels
 {

@@ -1,5 +1,6 @@
 using EvveTra.Infrastructure.Http.Proxy;
 using EvveTra.Studio.Models;
+using GalaSoft.MvvmLight;
 using EvveTra.Studio.Services;
 using EvveTra.Studio.ViewModels.Resources;
 using EvveTra.Windows.Core.Commands;

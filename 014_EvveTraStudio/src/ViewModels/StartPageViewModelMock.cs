@@ -1,5 +1,6 @@
 using System.Collections.ObjectModel;
 using EvveTra.Studio.Models;
+using GalaSoft.MvvmLight;
 
 namespace EvveTra.Studio.ViewModels
 {
