@@ -1,5 +1,4 @@
 using EvveTra.Studio.HelpClasses;
-using EvveTra.Studio.HelpClasses.BindingConverters;
 using EvveTra.Studio.Model;
 using EvveTra.Studio.ViewModels;
 using System;

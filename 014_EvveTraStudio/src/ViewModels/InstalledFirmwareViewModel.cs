@@ -15,14 +15,14 @@ namespace EvveTra.Studio.ViewModels
         public static InstalledFirmwareViewModel FromFirmwareBundle(FirmwareBundle bundle, bool isLatestOfficialFirmware)
         {
             // Unpublished bundles are OnlyLocal whatever their Installed flag; published ones are
-            // Installed or NotInstalled.
+            // Installed or UnInstalled.
             var installedFirmware = new InstalledFirmwareViewModel
             {
                 FirmwareBundle = bundle,
                 InstallationStatus = bundle.Published
                     ? bundle.Installed
                         ? InstallFirmwareStatus.Installed
-                        : InstallFirmwareStatus.NotInstalled
+                        : InstallFirmwareStatus.UnInstalled
                     : InstallFirmwareStatus.OnlyLocal,
                 IsLatestOfficialFirmware = isLatestOfficialFirmware,
                 IsReadOnlyReason = isLatestOfficialFirmware

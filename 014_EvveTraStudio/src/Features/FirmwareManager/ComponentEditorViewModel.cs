@@ -15,6 +15,7 @@ using System.Windows;
 using System.Windows.Input;
 using KPropertyInfo = EvveTra.Studio.Model.PropertyInfo;
 using System.Collections.ObjectModel;
+using ComponentGroupEditorWindow = EvveTra.Studio.ViewModels.ComponentGroupEditorWindow;
 
 namespace EvveTra.Studio.Features.FirmwareManager
 {

@@ -47,8 +47,8 @@ namespace EvveTra.Studio.ViewModels.ComponentGroupEditorWindow
         void CreateCommands()
         {
             // Creating needs a non-empty name. Updating only needs an existing group.
-            CreateComponentGroupCommand = new Windows.Core.Commands.RelayCommand(CreateComponentGroup, () => !string.IsNullOrEmpty(ComponentGroupName));
-            UpdateComponentGroupCommand = new Windows.Core.Commands.RelayCommand(UpdateComponentGroup, () => ComponentGroup != null);
+            CreateComponentGroupCommand = new EvveTra.Windows.Core.Commands.RelayCommand(CreateComponentGroup, () => !string.IsNullOrEmpty(ComponentGroupName));
+            UpdateComponentGroupCommand = new EvveTra.Windows.Core.Commands.RelayCommand(UpdateComponentGroup, () => ComponentGroup != null);
         }
 
         void CreateComponentGroup()

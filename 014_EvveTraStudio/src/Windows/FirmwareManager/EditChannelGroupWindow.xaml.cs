@@ -1,0 +1,34 @@
+using System.Windows;
+using System.Windows.Controls;
+using EvveTra.Studio.Models.FirmwareManager;
+
+namespace EvveTra.Studio.Windows.FirmwareManager
+{
+    /// <summary>
+    /// Dialog over a EditChannelGroupWindowModel: validation errors of its fields go into the
+    /// model's ValidationErrors (which gate the save command), and the window closes when the model
+    /// sends its CloseWindowMessage.
+    /// </summary>
+    public partial class EditChannelGroupWindow : Window
+    {
+        private readonly EditChannelGroupWindowModel _model;
+
+        public EditChannelGroupWindow(EditChannelGroupWindowModel model)
+        {
+            InitializeComponent();
+            _model = model;
+            DataContext = model;
+
+            _model.Messenger.Register<EditChannelGroupWindowModel.CloseWindowMessage>(this, _ => Close());
+            Closed += (s, e) => _model.Messenger.Unregister(this);
+        }
+
+        private void Field_ValidationError(object sender, ValidationErrorEventArgs e)
+        {
+            if (e.Action == ValidationErrorEventAction.Added)
+                _model.ValidationErrors.Add(e.Error);
+            else
+                _model.ValidationErrors.Remove(e.Error);
+        }
+    }
+}
