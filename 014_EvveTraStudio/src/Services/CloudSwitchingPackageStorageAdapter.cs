@@ -49,7 +49,7 @@ public class CloudSwitchingPackageStorageAdapter : ICloudSwitchingPackageStorage
     {
         BlobContainerClient container = _blobClient.GetBlobContainerClient(_settings.PackageStorageContainerName);
         // The trailing slash limits the listing to blobs inside the switching folder.
-        var blobs = container.GetBlobsAsync(BlobTraits.None, BlobStates.None, $"{_settings.PackageStorageSwitchingFolder}/");
+        var blobs = container.GetBlobsAsync(BlobTraits.None, BlobStates.None, $"{_settings.PackageStorageSwitchingFolder}/", default);
 
         var files = new List<string>();
         await foreach (var blob in blobs)

@@ -16,6 +16,7 @@ using System.Windows.Input;
 using KPropertyInfo = EvveTra.Studio.Model.PropertyInfo;
 using System.Collections.ObjectModel;
 using ComponentGroupEditorWindow = EvveTra.Studio.ViewModels.ComponentGroupEditorWindow;
+using Expression = Math.Expressions.Expression;
 
 namespace EvveTra.Studio.Features.FirmwareManager
 {
