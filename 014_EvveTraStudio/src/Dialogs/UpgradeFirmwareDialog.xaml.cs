@@ -34,10 +34,25 @@ namespace EvveTra.Studio.Dialogs
 		{
 			InitializeComponent();
             DataContextChanged += OnDataContextChanged;
+            Loaded += Control_Loaded;
             Unloaded += Control_Unloaded;
         }
         #endregion
         #region EventHandlers
+
+        /// <summary>
+        /// The dialog service hosts this control in a window of its own: closing that window is
+        /// confirmed here while an upgrade runs.
+        /// </summary>
+        private void Control_Loaded(object sender, RoutedEventArgs e)
+        {
+            var window = Window.GetWindow(this);
+            if (window != null)
+            {
+                window.Closing -= Window_Closing;
+                window.Closing += Window_Closing;
+            }
+        }
 
         /// <summary>
         /// Disposes whichever upgrade view model is the DataContext at unload time.
