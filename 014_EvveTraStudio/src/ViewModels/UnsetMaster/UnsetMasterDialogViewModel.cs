@@ -1,6 +1,7 @@
 using EvveTra.Communication;
 using EvveTra.Communication.Messages;
 using EvveTra.Studio.Services;
+using EvveTra.Switching.Services;
 using EvveTra.Switching.Services.Configuration;
 using Microsoft.Extensions.Logging;
 using System;
