@@ -4,6 +4,8 @@ using EvveTra.Studio.Core.Commands;
 using EvveTra.Studio.Model;
 using System.Collections.Generic;
 using System.Linq;
+using ComponentPropertiesRecord = EvveTra.Can.Nmea2000.Pgns.EvveTra.ComponentPropertiesRecord;
+using ComponentRecord = EvveTra.Can.Nmea2000.Pgns.EvveTra.ComponentRecord;
 
 namespace EvveTra.Studio.Commands
 {
