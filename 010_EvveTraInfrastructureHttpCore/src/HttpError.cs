@@ -3,11 +3,12 @@ using System;
 namespace EvveTra.Infrastructure.Http.Core
 {
     /// <summary>
-    /// Describes one error reported by a service; metadata is optional and defaults to null.
+    /// Describes one error reported by a service; metadata is optional and defaults to null. The
+    /// scope is the service's name for the kind of error ("issue-conflict", "node-manage-blocked").
     /// </summary>
     public class HttpError
     {
-        public HttpError(Guid scope, int code, string message, string metadata = null)
+        public HttpError(string scope, int code, string message, string metadata = null)
         {
             Scope = scope;
             Code = code;
@@ -15,7 +16,7 @@ namespace EvveTra.Infrastructure.Http.Core
             Metadata = metadata;
         }
 
-        public Guid Scope { get; set; }
+        public string Scope { get; set; }
         public int Code { get; set; }
         public string Message { get; set; }
         public string Metadata { get; set; }

@@ -9,6 +9,7 @@ using System.Windows.Input;
 using EvveTra.Infrastructure.Http.Proxy;
 using EvveTra.Studio.Contexts;
 using EvveTra.Studio.Core.EventAggregator;
+using EvveTra.Studio.Core.Extensions;
 using EvveTra.Studio.Services;
 using EvveTra.Windows.Core.Commands;
 using EvveTra.Windows.Core.DialogService;
