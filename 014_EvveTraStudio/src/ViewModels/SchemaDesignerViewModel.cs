@@ -924,11 +924,11 @@ namespace EvveTra.Studio.ViewModels
 
         public void SetColor()
         {
-            OnSetColorRequested(new SetColorWindowViewModel(this));
+            OnSetColorRequested(new SetColorWindowViewModel.SetColorWindowViewModel(this));
         }
 
-        public event Action<SetColorWindowViewModel> SetColorRequested;
-        public void OnSetColorRequested(SetColorWindowViewModel viewModel)
+        public event Action<SetColorWindowViewModel.SetColorWindowViewModel> SetColorRequested;
+        public void OnSetColorRequested(SetColorWindowViewModel.SetColorWindowViewModel viewModel)
         {
             if (SetColorRequested == null)
                 return;
@@ -1206,7 +1206,7 @@ namespace EvveTra.Studio.ViewModels
         
         public void AddComponentNode(ComponentNodeViewModel componentNode)
         {
-            this.Command(new AddComponentToSchemaCommandHandler(new AddComponentToSchemaCommand(componentNode, Schema, _project, isNew: true), Messenger));
+            this.Command(new AddComponentToSchemaCommandHandler(new AddComponentToSchemaCommand(componentNode, Schema, _project, checkPreConditions: true), Messenger));
         }
 
         /// <summary>
@@ -1256,7 +1256,7 @@ namespace EvveTra.Studio.ViewModels
         {
             // The node's Schema is pointed at this designer before the add command runs.
             unit.UnitNode.Schema = this;
-            this.Command(new AddUnitToSchemaCommandHandler(new AddUnitToSchemaCommand(unit.UnitNode, _project, _schema, this, isNew: true, position), Messenger));
+            this.Command(new AddUnitToSchemaCommandHandler(new AddUnitToSchemaCommand(unit.UnitNode, _project, _schema, this, checkPreConditions: true, position), Messenger));
         }
 
         #endregion AddingNodes Methods
@@ -1547,7 +1547,7 @@ namespace EvveTra.Studio.ViewModels
         public void AddChannelNodeFromContextMenu(ChannelContextMenuItem menuItem)
         {
             menuItem.ChannelNode.Schema = this;
-            this.Command(new AddChannelToSchemaCommandHandler(new AddChannelToSchemaCommand(menuItem.ChannelNode, _project, _schema, menuItem.ChannelSettingGroup, true), this.Messenger));
+            this.Command(new AddChannelToSchemaCommandHandler(new AddChannelToSchemaCommand(menuItem.ChannelNode, _project, _schema, menuItem.ChannelSettingGroup, true, true), this.Messenger));
         }
 
         /// <summary>
@@ -1557,7 +1557,7 @@ namespace EvveTra.Studio.ViewModels
         public void AddChannelNode(ChannelNodeViewModel node)
         {
             node.Schema = this;
-            this.Command(new AddChannelToSchemaCommandHandler(new AddChannelToSchemaCommand(node, _project, _schema, null), this.Messenger));
+            this.Command(new AddChannelToSchemaCommandHandler(new AddChannelToSchemaCommand(node, _project, _schema, null, false, true), this.Messenger));
         }
 
         public void DeleteItem(SchemaItemViewModel item, Boolean willbeRecreated = false)

@@ -90,14 +90,14 @@ namespace EvveTra.Studio.Controls.SchemaDesigner
             container.SetValue(UIElement.ClipToBoundsProperty, false);
             if (_isleftToRightDirection)
             {
-                container.Children.Add(new EntryVisual(this, parent, null, _inputEntry, SignalType.Input));
-                container.Children.Add(new EntryVisual(this, parent, null, _outputEntry, SignalType.Output));
+                container.Children.Add(new EntryVisual(this, parent, null, _inputEntry, SignalType.Input, null));
+                container.Children.Add(new EntryVisual(this, parent, null, _outputEntry, SignalType.Output, null));
             }
             else
             {
                 // When reversed the entry types swap, so each visual matches the side it sits on.
-                container.Children.Add(new EntryVisual(this, parent, null, _inputEntry, SignalType.Output));
-                container.Children.Add(new EntryVisual(this, parent, null, _outputEntry, SignalType.Input));
+                container.Children.Add(new EntryVisual(this, parent, null, _inputEntry, SignalType.Output, null));
+                container.Children.Add(new EntryVisual(this, parent, null, _outputEntry, SignalType.Input, null));
             }
 
             var body = base.InternalCreateVisual(parent);

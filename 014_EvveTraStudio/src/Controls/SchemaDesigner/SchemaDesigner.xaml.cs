@@ -20,7 +20,6 @@ using EvveTra.Studio.Features.SchemaHandling;
 using EvveTra.Studio.Infrastructure;
 using EvveTra.Studio.Model;
 using EvveTra.Studio.Model.Resources;
-using EvveTra.Studio.Core.Messages;
 using EvveTra.Studio.ViewModels;
 using EvveTra.Studio.ViewModels.CreateNewPortalWindow;
 using EvveTra.Studio.ViewModels.EditTextBoxWindow;
@@ -325,9 +324,11 @@ public partial class SchemaDesigner : ExtendedUserControl
 			ZoomStepShift = 0.01
 		};
 
-		_shapeFactory = new SchemaShapeFactory();
-
 		InitializeComponent();
+
+		_shapeFactory = new SchemaShapeFactory(Schema);
+		InitRectangleSelection(Schema.ContentCanvas);
+		InitZoomSlider();
 		
 		RegisterKeyHandlers();
 

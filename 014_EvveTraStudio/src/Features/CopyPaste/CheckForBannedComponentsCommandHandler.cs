@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using EvveTra.Studio.Core.Commands;
-using EvveTra.Studio.Extensions;
+using EvveTra.Studio.Core.Extensions;
 using EvveTra.Studio.Model;
 using EvveTra.Studio.Properties;
 using EvveTra.Studio.ViewModels;

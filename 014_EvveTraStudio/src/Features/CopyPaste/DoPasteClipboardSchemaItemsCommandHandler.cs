@@ -1,6 +1,8 @@
 using EvveTra.Studio.Core.Commands;
 using EvveTra.Studio.Events;
 using EvveTra.Studio.Features.CopyPaste.Models;
+using ChannelNode = EvveTra.Studio.Features.CopyPaste.Models.ChannelNode;
+using UnitNode = EvveTra.Studio.Features.CopyPaste.Models.UnitNode;
 using EvveTra.Studio.Features.ProgressDialog;
 using EvveTra.Studio.Features.SchemaHandling;
 using EvveTra.Studio.Model;

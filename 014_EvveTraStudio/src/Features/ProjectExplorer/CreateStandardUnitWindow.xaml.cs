@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using EvveTra.Studio.Core.App;
 using EvveTra.Studio.HelpClasses;
 using EvveTra.Studio.Infrastructure;
 using EvveTra.Studio.ViewModels;

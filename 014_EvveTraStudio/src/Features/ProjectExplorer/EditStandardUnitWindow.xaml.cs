@@ -46,7 +46,7 @@ namespace EvveTra.Studio.Features.ProjectExplorer
             if (sender is not Control inputUiElement) return;
             inputUiElement.HandleValidationError(args, 
                 onError: () => { SaveButton.IsEnabled = false; },
-                onNoError: () => { SaveButton.IsEnabled = true; });
+                onClear: () => { SaveButton.IsEnabled = true; });
         }
     }
 }

@@ -1,7 +1,7 @@
 using System.Linq;
 using EvveTra.Studio.Core.Commands;
 using EvveTra.Studio.Core.AutoMapper;
-using EvveTra.Studio.Model.StandardUnit;
+using static EvveTra.Studio.Model.StandardUnit;
 using EvveTra.Studio.ViewModels;
 
 namespace EvveTra.Studio.Features.ProjectExplorer

@@ -7,7 +7,6 @@ namespace EvveTra.Studio.ViewModels.Print
     using EvveTra.Studio.Messages;
     using EvveTra.Windows.Core.Commands;
     using EvveTra.Wpf.Controls.Dialogs.WpfMessageBox;
-    using GalaSoft.MvvmLight;
 
     /// <summary>
     /// Collects the schema pages and attachments chosen for printing and sends them as a

@@ -1138,5 +1138,68 @@ namespace EvveTra.Studio.ViewModels.Resources {
                 return ResourceManager.GetString("WindowTitleText", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Ignore (do not paste this unit).
+        /// </summary>
+        public static string UnitSelectionIssue_IgnoreUnitOptionTitle {
+            get {
+                return ResourceManager.GetString("UnitSelectionIssue_IgnoreUnitOptionTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Paste as unit:.
+        /// </summary>
+        public static string UnitSelectionIssue_ResolveLabelText {
+            get {
+                return ResourceManager.GetString("UnitSelectionIssue_ResolveLabelText", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Select a unit.
+        /// </summary>
+        public static string UnitSelectionIssue_SelectedUnitPlaceholderText {
+            get {
+                return ResourceManager.GetString("UnitSelectionIssue_SelectedUnitPlaceholderText", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The same unit is selected more than once..
+        /// </summary>
+        public static string ResolvePasteIssues_DuplicateSelectedUnitsErrorMessage {
+            get {
+                return ResourceManager.GetString("ResolvePasteIssues_DuplicateSelectedUnitsErrorMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The signal {1} of the portal {0} already has an input connection in the project..
+        /// </summary>
+        public static string DuplicatePortalConnectionIssue_DescriptionFormat {
+            get {
+                return ResourceManager.GetString("DuplicatePortalConnectionIssue_DescriptionFormat", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Paste as new signal:.
+        /// </summary>
+        public static string DuplicatePortalConnectionIssue_NewSignalNameLabelText {
+            get {
+                return ResourceManager.GetString("DuplicatePortalConnectionIssue_NewSignalNameLabelText", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The signal name is already used..
+        /// </summary>
+        public static string ResolvePasteIssues_DuplicateNewSignalNameErrorMessage {
+            get {
+                return ResourceManager.GetString("ResolvePasteIssues_DuplicateNewSignalNameErrorMessage", resourceCulture);
+            }
+        }
     }
 }

@@ -122,5 +122,24 @@ namespace EvveTra.Studio.ViewModels.Resources {
                 return ResourceManager.GetString("UnitAlreadyPlacedIssue_DescriptionFormat", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The selected channel does not show these connected signals:
+        ///{0}.
+        /// </summary>
+        public static string MissingVisibleConnectedChannelSignalsValidator_MissingSignalsFormatString {
+            get {
+                return ResourceManager.GetString("MissingVisibleConnectedChannelSignalsValidator_MissingSignalsFormatString", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The channel {0} of unit {1}{2} is already placed in the schema..
+        /// </summary>
+        public static string ChannelAlreadyPlacedIssue_DescriptionFormat {
+            get {
+                return ResourceManager.GetString("ChannelAlreadyPlacedIssue_DescriptionFormat", resourceCulture);
+            }
+        }
     }
 }

@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using static EvveTra.Studio.ViewModels.ProjectWindowsViewModel;
 
 namespace EvveTra.Studio.ViewModels.Statistics
 {

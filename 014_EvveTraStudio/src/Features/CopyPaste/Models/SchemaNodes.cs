@@ -33,6 +33,6 @@ namespace EvveTra.Studio.Features.CopyPaste.Models
     /// <summary>The clipboard format under which a ClipboardSchema is stored (as JSON).</summary>
     public static class ClipboardFormatTypes
     {
-        public const string ClipboardSchema = "EvveTra.Studio.ClipboardSchema";
+        public const string ClipboardSchema = "EvveTraStudio.ClipboardSchema";
     }
 }

@@ -2,6 +2,7 @@ namespace EvveTra.Studio.Features.CopyPaste.PasteIssues
 {
     using EvveTra.Studio.Core.Queries;
     using EvveTra.Studio.Features.CopyPaste.Models;
+    using ChannelNode = EvveTra.Studio.Features.CopyPaste.Models.ChannelNode;
     using EvveTra.Studio.Model;
     using EvveTra.Studio.ViewModels;
     using EvveTra.Studio.ViewModels.Resources;
