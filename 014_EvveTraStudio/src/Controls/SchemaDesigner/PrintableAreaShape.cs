@@ -22,7 +22,7 @@ namespace EvveTra.Studio.Controls.SchemaDesigner
         protected override UIElement InternalCreateVisual(VirtualCanvas parent)
         {
             var canvas = new Canvas();
-            canvas.SetValue(ClipToBoundsProperty, false);
+            canvas.SetValue(UIElement.ClipToBoundsProperty, false);
 
             Rectangle = CreateRectangle();
             Canvas.SetLeft(Rectangle, 0);

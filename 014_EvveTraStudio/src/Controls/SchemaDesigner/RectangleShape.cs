@@ -34,7 +34,7 @@ namespace EvveTra.Studio.Controls.SchemaDesigner
         protected override UIElement InternalCreateVisual(VirtualCanvas parent)
         {
             var canvas = new Canvas();
-            canvas.SetValue(ClipToBoundsProperty, false);
+            canvas.SetValue(UIElement.ClipToBoundsProperty, false);
 
             Rectangle = CreateRectangle();
             // Offset by 1 so the outline sits inside the wider transparent border.
