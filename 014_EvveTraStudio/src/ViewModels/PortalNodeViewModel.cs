@@ -107,6 +107,9 @@ namespace EvveTra.Studio.ViewModels
         public PropertyObserver<PortalInfoViewModel> PortalObserver { get; private set; }
         public PropertyObserver<EntryViewModel> InputEntryWidthObserver { get; private set; }
 
+        /// <summary>The portal's signals in a fixed order: inputs, then outputs.</summary>
+        public IEnumerable<SignalViewModel> GetOrderedSignals() => InputSignals.Concat(OutputSignals);
+
         public IEnumerable<SignalViewModel> VisibleInputSignals =>
             InputSignals.Where(e => !e.IsHidden);
 

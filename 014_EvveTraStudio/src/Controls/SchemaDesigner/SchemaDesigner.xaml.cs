@@ -37,6 +37,7 @@ using EvveTra.Wpf.Controls.Dialogs.WpfMessageBox;
 using DataObjectHelper = EvveTra.Studio.HelpClasses.DataObjectHelper;
 using KeyEventArgs = System.Windows.Input.KeyEventArgs;
 using Size = System.Windows.Size;
+using ComponentNode = EvveTra.Studio.Model.ComponentNode;
 
 namespace EvveTra.Studio.Controls.SchemaDesigner;
 

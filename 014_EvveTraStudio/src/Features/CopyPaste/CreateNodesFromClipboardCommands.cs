@@ -95,12 +95,8 @@ namespace EvveTra.Studio.Features.CopyPaste
             {
                 var info = _command.CurrentFirmware.Components.SingleOrDefault(x => x.Id == c.ComponentInfoId && x.Revision == c.Revision)
                            ?? throw new ComponentNotFoundException();
-                var node = ExecuteCommand(new CreateComponentNodeCommandHandler(new CreateComponentNodeCommand
-                {
-                    SchemaDesigner = _command.SchemaDesigner,
-                    ComponentInfo = info,
-                    Position = new Point(c.X, c.Y)
-                }));
+                var node = ExecuteCommand(new CreateComponentNodeCommandHandler(
+                    new CreateComponentNodeCommand(_command.SchemaDesigner, info, new Point(c.X, c.Y))));
                 return (Clipboard: c, Node: node);
             }).ToArray();
 

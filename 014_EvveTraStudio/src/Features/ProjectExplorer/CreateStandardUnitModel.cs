@@ -1,6 +1,7 @@
 using EvveTra.Studio.Infrastructure;
 using EvveTra.Studio.Model;
 using EvveTra.Studio.ViewModels;
+using EvveTra.Studio.ViewModels.Resources;
 using EvveTra.Windows.Core.Commands;
 
 namespace EvveTra.Studio.Features.ProjectExplorer;

@@ -1,3 +1,4 @@
+using EvveTra.Studio.ViewModels.Resources;
 using EvveTra.Studio.Core.Commands;
 using EvveTra.Studio.Infrastructure;
 using EvveTra.Windows.Core.Commands;

@@ -73,7 +73,7 @@ namespace EvveTra.Studio.Features.ProjectExplorer
 
         private void UnitNameTextBox_LostKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
         {
-            var textBox = (TextBox)sender;
+            var textBox = (System.Windows.Controls.TextBox)sender;
             // The TextBox binding is OneWay, so the typed name reaches the unit only through this
             // assignment. Leaving the box always commits; there is no cancel.
             var unit = (UnitViewModel)textBox.DataContext;
@@ -83,7 +83,7 @@ namespace EvveTra.Studio.Features.ProjectExplorer
 
         private void UnitNameTextBox_Loaded(object sender, RoutedEventArgs e)
         {
-            var textBox = (TextBox)sender;
+            var textBox = (System.Windows.Controls.TextBox)sender;
             // Focusing on load lets the user type at once, and gives LostKeyboardFocus a focus to
             // lose when editing ends.
             textBox.Focus();
