@@ -15,7 +15,7 @@ namespace EvveTra.Studio.Commands
 
         public override void Execute()
         {
-            Result = new SignalViewModel(new Signal(Info.Model, Entry.Type), Entry, Entry.ConnectableSchemaNode);
+            Result = new SignalViewModel(new Signal(Info.Model, Entry.Type), Entry, Entry.ConnectableSchemaNode, null);
         }
     }
 }

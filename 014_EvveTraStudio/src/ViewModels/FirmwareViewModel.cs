@@ -105,7 +105,7 @@ namespace EvveTra.Studio.ViewModels
 
         public int FileFormatVersion
         {
-            get { return firmware.FormatVersion.Major; }
+            get { return (int)firmware.FormatVersion.Major; }
             set
             {
                 if (firmware.FormatVersion.Major == value) return;

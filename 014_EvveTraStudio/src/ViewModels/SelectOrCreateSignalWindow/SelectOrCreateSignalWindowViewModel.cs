@@ -215,7 +215,7 @@ namespace EvveTra.Studio.ViewModels.SelectOrCreateSignalWindow
             if (this.SchemaDesigner.ConnectionInProgress != null)
             {
                 // Check when closing a connection (down or up) to make sure the source signal is correct.
-                var signal = new SignalViewModel(new Signal(signalInfo.Model, this.Entry.Type), this.Entry, this.Entry.ConnectableSchemaNode);
+                var signal = new SignalViewModel(new Signal(signalInfo.Model, this.Entry.Type), this.Entry, this.Entry.ConnectableSchemaNode, null);
                 return signal.CanCloseSpecificConnection(this.SchemaDesigner.ConnectionInProgress);
             }
             return this.Query(new PortalEntryIsConnectableQuery { PortalInfo = this.PortalNode.Info, Entry = this.Entry, SignalInfo = signalInfo });
