@@ -4,6 +4,7 @@ using EvveTra.Studio.HelpClasses;
 using EvveTra.Studio.ViewModels;
 using EvveTra.Studio.Windows;
 using System.Timers;
+using Timer = System.Timers.Timer;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Controls;
