@@ -367,7 +367,7 @@ namespace EvveTra.Studio
             pageContent.UpdateLayout();
 
             var page = new System.Windows.Documents.PageContent();
-            page.AddChild(pageContent);
+            ((System.Windows.Markup.IAddChild)page).AddChild(pageContent);
             return page;
         }
 
@@ -832,7 +832,7 @@ namespace EvveTra.Studio
             }
 
             var page = new System.Windows.Documents.PageContent();
-            page.AddChild(pageContent);
+            ((System.Windows.Markup.IAddChild)page).AddChild(pageContent);
 
             return page;
         }

@@ -7,6 +7,10 @@ namespace EvveTra.Studio.Model
     {
         NodeComponent,
         ChannelComponent,
-        UnitComponent
+        UnitComponent,
+        // Kinds that the Studio's component editor and property ids tell apart.
+        Product,
+        MasterUnit,
+        PMBus
     }
 }

@@ -15,6 +15,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Semver;
 using Button = System.Windows.Controls.Button;
 using ExtensionMethods = EvveTra.Studio.HelpClasses.ExtensionMethods;
+using EventAggregator = EvveTra.Studio.Core.EventAggregator;
 
 namespace EvveTra.Studio.Controls
 {

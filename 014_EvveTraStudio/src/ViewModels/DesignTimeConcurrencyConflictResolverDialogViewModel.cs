@@ -3,6 +3,7 @@ using EvveTra.Studio.Core;
 using EvveTra.Studio.Models;
 using EvveTra.Studio.Services;
 using EvveTra.Windows.Core.DialogService;
+using AuthorizationService.Client;
 using FileService.Client;
 
 namespace EvveTra.Studio.ViewModels

@@ -586,7 +586,7 @@ namespace EvveTra.Studio.ViewModels
 
                 // A forced load rereads the bundle and discards unsaved edits. Firmwares is
                 // rebuilt so that every view model reflects the reloaded data.
-                SelectedFirmwareBundle.Load(force: true);
+                SelectedFirmwareBundle.Load(reload: true);
                 var vm = new FirmwareViewModel(SelectedFirmwareBundle.Firmware);
                 Firmwares = CreateFirmwareCollection(_firmwareManager.FirmwareBundles.Where(f => f.Installed).Select(f => f.Firmware));
                 SelectedFirmware = vm;

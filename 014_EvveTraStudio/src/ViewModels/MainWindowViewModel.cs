@@ -38,6 +38,7 @@ using EvveTra.Studio.ViewModels.Statistics;
 using EvveTra.Studio.ViewModels.StudioPreferencesWindow;
 using EvveTra.Studio.ViewModels.UnsetMaster;
 using EvveTra.Windows.Core;
+using FileService.Contract.Dtos;
 using EvveTra.Windows.Core.Commands;
 using EvveTra.Windows.Core.DialogService;
 using EvveTra.Windows.Core.ErrorHandler;
@@ -56,6 +57,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
+using Signal = EvveTra.Studio.Model.Signal;
 
 namespace EvveTra.Studio.ViewModels
 {
@@ -1412,7 +1414,7 @@ namespace EvveTra.Studio.ViewModels
         {
             // Printing is allowed without a project, because a null project makes the comparison
             // with NotSet true.
-            return Project?.SchemaSize?.MediaSize != MediaSize.NotSet;
+            return Project?.SchemaSize?.MediaSize != SchemaSize.PageMediaSizes.Unknown;
         }
 
         private void Communicator_MessageReceivedAndParsed(IParameterGroup pg, SourceInfo sourceInfo)

@@ -8,6 +8,7 @@ using EvveTra.Studio.Infrastructure;
 using EvveTra.Studio.Model;
 using EvveTra.Studio.ViewModels;
 using EvveTra.Studio.ViewModels.Resources;
+using TextBox = System.Windows.Controls.TextBox;
 
 namespace EvveTra.Studio.Features.FirmwareManager
 {

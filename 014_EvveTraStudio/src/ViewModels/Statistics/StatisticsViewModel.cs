@@ -1,5 +1,6 @@
 using EvveTra.Studio.Core.EventAggregator;
 using EvveTra.Studio.HelpClasses;
+using EvveTra.Studio.Messages;
 using GalaSoft.MvvmLight;
 using Math.Expressions;
 using System;

@@ -1,5 +1,6 @@
 using System;
 using EvveTra.Can.Nmea2000.Pgns.EvveTra;
+using EvveTra.Can.Nmea2000.Pgns.EvveTra.ChannelStatus;
 using System.Text;
 using EvveTra.Studio.ViewModels.Resources;
 
@@ -45,26 +46,26 @@ namespace EvveTra.Studio.ViewModels.LogViewer.StatusReports
 
             switch (analogueDcInputReport.SignalType)
             {
-                case ChannelStatus.AnalogSignalType.AbsoluteVoltageMilliVolt:
+                case AnalogSignalType.AbsoluteVoltageMilliVolt:
                     sb.AppendFormat("{0} mV", analogueDcInputReport.MilliVolt);
                     break;
 
-                case ChannelStatus.AnalogSignalType.AbsoluteVoltageMicroAmpere:
+                case AnalogSignalType.AbsoluteVoltageMicroAmpere:
                     sb.AppendFormat("{0} µA", analogueDcInputReport.MicroAmpere);
                     break;
 
                 // AbsoluteOhm counts tenths of an ohm, so 1234 shows as "123.4 Ω".
-                case ChannelStatus.AnalogSignalType.AbsoluteOhm:
+                case AnalogSignalType.AbsoluteOhm:
                     sb.AppendFormat("{0:0.0} Ω", analogueDcInputReport.AbsoluteOhm / 10.0);
                     break;
 
-                case ChannelStatus.AnalogSignalType.Multiswitch:
+                case AnalogSignalType.Multiswitch:
                     sb.AppendFormat("{0}: {1}", LogViewerRes.ChannelReportSwitchNumberHeaderText, analogueDcInputReport.SwitchNumber);
                     break;
 
                 // Set flags are listed in this fixed order, separated by ", ". With no flag set,
                 // the channel off text is shown instead.
-                case ChannelStatus.AnalogSignalType.FireAlarm:
+                case AnalogSignalType.FireAlarm:
                     if (analogueDcInputReport.FireAlarm.IsFireAlarmActive)
                     {
                         AddSeparatorIfNotEmpty(sb);
@@ -104,7 +105,7 @@ namespace EvveTra.Studio.ViewModels.LogViewer.StatusReports
 
 
                 // Unknown and any unlisted signal type show Unknown.
-                case ChannelStatus.AnalogSignalType.Unknown:
+                case AnalogSignalType.Unknown:
                 default:
                     sb.Append(CommonRes.Unknown);
                     break;
