@@ -134,6 +134,7 @@ namespace EvveTra.Studio
         private void RegisterMessages()
         {
             RegisterMessage<ShowWDUFinderWindowMessage>(ShowWDUFinderWindow);
+            RegisterMessage<FirmwareUpgradedMessage>(ShowFirmwareUpdateInfo);
             RegisterMessage<ResetInvalidPropertyValuesConfirmDialogRequest>(ShowResetPropertyValuesDialogRequest);
 
             RegisterMessage<ShowSaveSnippetDialog>(ShowSaveSnippetDialog);
@@ -1089,6 +1090,32 @@ namespace EvveTra.Studio
             var window = new Dialogs.WDUFinderWindow();
             window.Show();
         }
+        /// <summary>
+        /// The firmware check at start installed a newer released bundle.
+        /// </summary>
+        private void ShowFirmwareUpdateInfo(FirmwareUpgradedMessage message)
+        {
+            Dispatcher.BeginInvoke(new Action(() => new Dialogs.FirmwareUpdateInfoDialog(new Queries.FirmwareCheckResult
+            {
+                InstalledVersion = message.FirmwareBundle.Version.ToString(),
+                Link = Settings.Default.VersionUpdateInfoLink
+            }).Show()));
+        }
+
+        /// <summary>
+        /// The first start of a Studio version tells once what changed in it.
+        /// </summary>
+        private static void ShowStudioVersionUpdateInfo()
+        {
+            var version = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
+            if (Settings.Default.HasReadVersionChangesInVersion == version)
+                return;
+
+            Settings.Default.HasReadVersionChangesInVersion = version;
+            Settings.Default.Save();
+            new Dialogs.StudioVersionUpdateInfoDialog(Settings.Default.VersionUpdateInfoLink).Show();
+        }
+
         private void viewModel_AboutBoxRequested()
         {
             var aboutBox = new EvveTra.Studio.Dialogs.AboutBox.AboutBox(this);
@@ -1487,6 +1514,7 @@ namespace EvveTra.Studio
 
         private void Window_Loaded(object? sender, RoutedEventArgs e)
         {
+            ShowStudioVersionUpdateInfo();
         }
 
         private void Window_Closing(object? sender, CancelEventArgs e)

@@ -1,14 +1,12 @@
 namespace EvveTra.Studio.Queries
 {
     /// <summary>
-    /// The outcome of a check for newer firmware: the installed and the newest available bundle
-    /// version, and where to read about it.
+    /// The outcome of the firmware check at start: the newer released bundle that was installed,
+    /// and where to read about the update.
     /// </summary>
     public class FirmwareCheckResult
     {
         public string InstalledVersion { get; set; }
-
-        public string AvailableVersion { get; set; }
 
         public string Link { get; set; }
     }

@@ -62,6 +62,8 @@ namespace EvveTra.Studio.ViewModels
             Communicator = communicator;
             _interfaceScanner = interfaceScanner;
             _logger = logger;
+            // The CAN tap setting is read at program start; the Studio's EvveTra address when going online.
+            communicator.CanTapAddress = Properties.Settings.Default.CanTapStartAdress;
 
             // Seeded from the scanner's current list so interfaces present before the subscription
             // below are not missed.
@@ -81,6 +83,7 @@ namespace EvveTra.Studio.ViewModels
         /// </summary>
         public void GoOnline()
         {
+            Communicator.StudioEvveTraId = Properties.Settings.Default.StudioEvveTraAddress;
             Communicator.SetCurrentInterface(SelectedInterface);
             Communicator.Start();
         }
