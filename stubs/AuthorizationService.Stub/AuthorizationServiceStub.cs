@@ -50,6 +50,8 @@ namespace AuthorizationService.Stub
 
         public void Map(WebApplication app)
         {
+            // The Studio's internet probe (Services/NetworkMonitor) asks here whether the service answers.
+            app.MapGet("status", () => Results.Ok());
             app.MapPost("connect/token", async (HttpRequest r) =>
             {
                 var form = await r.ReadFormAsync();

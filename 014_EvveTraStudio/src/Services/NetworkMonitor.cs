@@ -2,6 +2,7 @@ using System;
 using System.Net.Http;
 using System.Reactive.Linq;
 using EvveTra.Infrastructure.Threading;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 
 namespace EvveTra.Studio.Services
@@ -10,6 +11,7 @@ namespace EvveTra.Studio.Services
     {
         private readonly ILogger _logger;
         private readonly WorkerThread _worker;
+        private readonly string _statusUrl;
         private bool _hasInternet;
 
         /// <summary>
@@ -65,9 +67,14 @@ namespace EvveTra.Studio.Services
             } 
         }
 
-        public NetworkMonitor(ILogger<NetworkMonitor> logger)
+        /// <summary>
+        /// The probed address comes from the configuration's NetworkStatusUrl; without it the
+        /// authorisation service's status page is probed.
+        /// </summary>
+        public NetworkMonitor(ILogger<NetworkMonitor> logger, IConfiguration configuration)
         {
             _logger = logger;
+            _statusUrl = configuration["NetworkStatusUrl"];
             _worker = new WorkerThread(DoCheckConnection, "InternetConnectionCheckThread", TimeSpan.FromSeconds(10));
             _worker.Start();
         }
@@ -76,7 +83,7 @@ namespace EvveTra.Studio.Services
         {
             // The 4000 ms timeout keeps each probe shorter than the ten-second check interval.
             var internetConnectionChanged =
-                CheckForInternetConnection(4000);
+                CheckForInternetConnection(4000, _statusUrl);
             
             // Events fire only when the result differs from the stored value. Because _hasInternet
             // starts false, a first failing check raises nothing.

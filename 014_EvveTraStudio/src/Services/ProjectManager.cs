@@ -34,13 +34,14 @@ namespace EvveTra.Studio.Services
         private readonly INetworkMonitor _networkMonitor;
         private readonly IUserContext _userContext;
         private readonly IDialogService _dialogService;
+        private readonly IFirmwareManager _firmwareManager;
 
         public event EventHandler<ProjectChangedEventArgs> ProjectChanged;
         public event Action<Guid> ConcurrencyViolationDetected;
 
         public ProjectManager(IProjectLoader projectLoader, ProjectAutoSaver projectAutoSaver, RecentProjectsManager recentProjectsManager,
             ProjectFileSyncService projectFileSyncService, INodesApi nodesApi, IContentsApi contentsApi, IStorageAdapter storageAdapter,
-            INetworkMonitor networkMonitor, IUserContext userContext, IDialogService dialogService)
+            INetworkMonitor networkMonitor, IUserContext userContext, IDialogService dialogService, IFirmwareManager firmwareManager)
         {
             _projectLoader = projectLoader;
             _projectAutoSaver = projectAutoSaver;
@@ -52,6 +53,7 @@ namespace EvveTra.Studio.Services
             _networkMonitor = networkMonitor;
             _userContext = userContext;
             _dialogService = dialogService;
+            _firmwareManager = firmwareManager;
         }
 
         public Project CurrentProject { get; private set; }
@@ -112,7 +114,8 @@ namespace EvveTra.Studio.Services
             CloseProject();
             OnProjectChanged(ProjectChangedAction.BeginOpen, null);
 
-            var project = new Project { Name = CommonRes.NewProjectName, NeverSaved = true, SchemaSize = SchemaSize.DefaultSchemaSize };
+            // Like a loaded project, a new one uses the firmware of the active bundle.
+            var project = new Project { Name = CommonRes.NewProjectName, NeverSaved = true, SchemaSize = SchemaSize.DefaultSchemaSize, CurrentFirmware = _firmwareManager.ActiveFirmwareBundle.Firmware };
             project.Units.AddRange(units);
             project.Schemas.Add(new CommandExecutor().ExecuteCommand(new CreateDefaultSchemaCommandHandler(new CreateDefaultSchemaCommand { Project = project })));
             project.CheckSum = ProjectLoader.CalculateChecksum(ProjectSaver.GetProjectXml(project).ToString());

@@ -186,13 +186,16 @@ namespace EvveTra.Studio.ViewModels
             InitProjectInfo();
             InitAccountInfo();
 
-            // The commands are assigned here, so bindings that resolve before Init finishes see
-            // null commands.
+            // The commands are assigned here; bindings that resolved before read them again at
+            // the end of Init.
             InitCommands();
 
             RegisterSubscriptions();
             RefreshComponentToolbox();
 
+            // The window is bound before Init: its bindings read the commands, the status row and
+            // the account info made here once more.
+            RaisePropertyChanged(string.Empty);
         }
 
         private void RegisterSubscriptions()
@@ -1547,6 +1550,9 @@ namespace EvveTra.Studio.ViewModels
             if (!isOkToClose)
                 return;
 
+            // Closing stops the auto-saver and removes its recovery copy, which is offered at the
+            // next start only after a crash.
+            _projectManager.CloseProject();
             SaveSettingsRequested?.Invoke();
 
             Application.Current.Shutdown();

@@ -17,6 +17,7 @@ namespace EvveTra.Studio.ViewModels
     public class SelectFileDialogViewModel : ViewModelBase, IDialogViewModel
     {
         private readonly ProjectManager _projectManager;
+        private readonly FileBrowserSettings _settings;
 
         public event DialogCloseRequested CloseRequested;
 
@@ -24,6 +25,7 @@ namespace EvveTra.Studio.ViewModels
         {
             FileBrowserViewModel = fileBrowserViewModel;
             _projectManager = projectManager;
+            _settings = settings;
             FileBrowserViewModel.Settings = settings;
             FileBrowserViewModel.SelectedLocalFilePath = null;
             FileBrowserViewModel.FileSelected += FileBrowserViewModel_FileSelected;
@@ -43,8 +45,17 @@ namespace EvveTra.Studio.ViewModels
 
         public ICommand CancelCommand { get; }
 
+        /// <summary>
+        /// The browser is shared: a dialog closed by its window (not by OK or Cancel) is still
+        /// subscribed, and leaves the selection to the dialog whose settings the browser now has.
+        /// </summary>
         private async void FileBrowserViewModel_FileSelected(bool isLocalFile)
         {
+            if (FileBrowserViewModel.Settings != _settings)
+            {
+                return;
+            }
+
             await Select(isLocalFile);
         }
 
