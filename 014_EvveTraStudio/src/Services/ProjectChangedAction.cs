@@ -5,6 +5,10 @@ namespace EvveTra.Studio.Services
         BeginOpen,
         EndOpen,
         BeginClose,
-        EndClose
+        EndClose,
+        /// <summary>
+        /// The open project was saved to its storage (or as a new one).
+        /// </summary>
+        Saved
     }
 }

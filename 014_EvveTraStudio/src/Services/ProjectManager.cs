@@ -156,7 +156,7 @@ namespace EvveTra.Studio.Services
             CurrentNode = null;
             NodePermission = NodePermission.NotSet;
             StoragePath = localFilePath;
-            CurrentProject.Name = Path.GetFileNameWithoutExtension(localFilePath);
+            Rename(Path.GetFileNameWithoutExtension(localFilePath));
             CurrentProject.CheckSum = ProjectLoader.CalculateChecksum(ProjectSaver.GetProjectXml(CurrentProject).ToString());
             SavedToStorage();
             _recentProjectsManager.AddLocalProjectToRecentProject(localFilePath, DateTime.Now, DateTime.Now);
@@ -167,10 +167,21 @@ namespace EvveTra.Studio.Services
         /// </summary>
         public async Task RefreshProject(NodeResponseDto node)
         {
-            CurrentProject.Name = node.Name;
+            Rename(node.Name);
             CurrentProject.CheckSum = ProjectLoader.CalculateChecksum(ProjectSaver.GetProjectXml(CurrentProject).ToString());
             await SetCloudNode(node);
             SavedToStorage();
+        }
+
+        /// <summary>
+        /// The recovery copy is kept under the project's name: the one under the old name goes
+        /// with the old name.
+        /// </summary>
+        private void Rename(string name)
+        {
+            _projectAutoSaver.Stop();
+            CurrentProject.Name = name;
+            _projectAutoSaver.Start(CurrentProject);
         }
 
         public void CloseProject()
@@ -459,6 +470,7 @@ namespace EvveTra.Studio.Services
         {
             CurrentProject.NeverSaved = false;
             LastSavedToStorage = DateTime.Now;
+            OnProjectChanged(ProjectChangedAction.Saved, CurrentProject);
         }
 
         private void SetCurrentProject(Project project)

@@ -1160,6 +1160,9 @@ namespace EvveTra.Studio.ViewModels
         /// </summary>
         private async Task<bool> TryResolveSaveError(Exception ex, bool isClosing = false)
         {
+            // The project info shows that the last save failed.
+            _eventAggregator.Publish(new ProjectSaveFailedMessage());
+
             if (isClosing)
             {
                 // We cant save before closing, let user decide
