@@ -50,6 +50,9 @@ namespace EvveTra.Studio.Services
                     _ = SyncOfflineProjects();
                 }
             };
+            // Copies left by an earlier run are sent once this one is online (its first connectivity
+            // change may have come before this service was made).
+            _ = Task.Run(SyncOfflineProjects);
         }
 
         public string OfflineProjectPath(Guid nodeId) => Path.Combine(_storagePaths.UserFolderPath, "offlineprojects", nodeId + ".ebp");
