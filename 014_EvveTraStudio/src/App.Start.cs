@@ -60,12 +60,16 @@ namespace EvveTra.Studio
             services.AddSingleton<Settings>(settings);
             services.AddSingleton<IUserContext>(userContext);
             services.AddLogging(settings, configuration, userContext);
-            AddServices(services, configuration);
 
-            var serviceProvider = services.BuildServiceProvider();
-            var loggerFactory = serviceProvider.GetRequiredService<ILoggerFactory>();
+            // The logger factory goes to the static factories before the services are registered:
+            // the update manager is built at its registration and takes its logger then.
+            var loggerFactory = services.BuildServiceProvider().GetRequiredService<ILoggerFactory>();
+            services.AddSingleton(loggerFactory);
             StudioLoggerFactory.Factory = loggerFactory;
             DefaultLoggerFactory.Factory = loggerFactory;
+
+            AddServices(services, configuration);
+            var serviceProvider = services.BuildServiceProvider();
 
             AutoMapperConfiguration.Initialize();
 
@@ -91,11 +95,15 @@ namespace EvveTra.Studio
             mainWindow.Show();
 
             await mainWindow.ViewModel.Init(e.Args.FirstOrDefault());
+
+            // Update notices go to the status row, which Init has created.
+            serviceProvider.GetRequiredService<StudioUpdateNotifier>().Start();
         }
 
         private static void AddServices(IServiceCollection services, IConfiguration configuration)
         {
             services.AddSquirrelUpdateManager(c => c.PackageUri = configuration["UpdatePackageUri"]);
+            services.AddSingleton<StudioUpdateNotifier>();
 
             services.AddSingleton<IEventAggregator, MessengerEventAggregator>();
             services.AddSingleton<IDialogService, DialogService>();
@@ -114,7 +122,6 @@ namespace EvveTra.Studio
             services.AddSingleton<INodesApi, NodesApi>();
             services.AddSingleton<INodeUsersApi, NodeUsersApi>();
             services.AddSingleton<IContentsApi, ContentsApi>();
-            services.AddSingleton<IVersionsApi, VersionsApi>();
             services.AddSingleton<IReleaseNotesApi, ReleaseNotesApi>();
 
             // Account and licence.
