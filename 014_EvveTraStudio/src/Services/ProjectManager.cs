@@ -457,7 +457,8 @@ namespace EvveTra.Studio.Services
                 return node.Name;
             }
 
-            var names = new List<string>();
+            // The path lists the node's folders (nearest first), not the node itself.
+            var names = new List<string> { node.Name };
             for (var path = await response.Content(); path != null; path = path.Parent)
             {
                 names.Insert(0, path.Name);
