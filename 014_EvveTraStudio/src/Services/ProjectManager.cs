@@ -54,6 +54,16 @@ namespace EvveTra.Studio.Services
             _userContext = userContext;
             _dialogService = dialogService;
             _firmwareManager = firmwareManager;
+
+            // An offline copy of the open project that reached the cloud gives its node a new
+            // concurrency token, which the next save must send.
+            _projectFileSyncService.NodeChangedEvent += (s, e) =>
+            {
+                if (e.Action == NodeChangedAction.Synced && CurrentNode?.Id == e.Node.Id)
+                {
+                    CurrentNode = e.Node;
+                }
+            };
         }
 
         public Project CurrentProject { get; private set; }
