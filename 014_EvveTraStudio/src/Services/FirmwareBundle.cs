@@ -1,6 +1,8 @@
 using Semver;
 using System.IO.Compression;
 using System.Xml.Linq;
+using EvveTra.Studio.Business.Queries;
+using EvveTra.Studio.Core.Queries;
 using EvveTra.Studio.Model;
 using EvveTra.Studio.Resources;
 
@@ -66,7 +68,7 @@ namespace EvveTra.Studio.Services
                 using var stream = new MemoryStream(fileContents);
                 {
                     XElement firmwareElement = XElement.Load(stream);
-                    Firmware firmware = Firmware.FromXml(firmwareElement);
+                    Firmware firmware = new QueryExecutor().ExecuteQuery(new FirmwareFromXmlQuery { Xml = firmwareElement });
                     // Points the loaded firmware at this bundle's install folder.
                     firmware.FirmwarePath = LocalInstallPath;
                     this.Firmware = firmware;

@@ -1,41 +1,52 @@
+using System;
 using System.IO;
-using System.IO.Compression;
+using System.IO.Packaging;
 using System.Linq;
+using EvveTra.Studio.Business.Queries;
+using EvveTra.Studio.Core.Queries;
 
 namespace EvveTra.Studio.Services
 {
     /// <summary>
-    /// <see cref="IZipPackageAdapter"/> with System.IO.Compression.
+    /// <see cref="IZipPackageAdapter"/> with System.IO.Packaging: a firmware bundle is a package
+    /// whose parts are firmwares/x.y.z/&lt;file&gt;, as FirmwarePackageQuery reads it, each part
+    /// with the content type that FileContentTypeQuery gives its file.
     /// </summary>
     public class ZipPackageAdapter : IZipPackageAdapter
     {
         public void CreatePackage(string sourceFolder, string targetFile, string basePathInPackage)
         {
-            using var archive = ZipFile.Open(targetFile, ZipArchiveMode.Create);
+            using var package = Package.Open(targetFile, FileMode.Create);
             foreach (var file in Directory.GetFiles(sourceFolder, "*", SearchOption.AllDirectories))
             {
                 var entryName = Path.Combine(basePathInPackage ?? "", Path.GetRelativePath(sourceFolder, file)).Replace('\\', '/');
-                archive.CreateEntryFromFile(file, entryName);
+                var contentType = new QueryExecutor().ExecuteQuery(new FileContentTypeQuery { FilePath = file });
+                var part = package.CreatePart(PackUriHelper.CreatePartUri(new Uri(entryName, UriKind.Relative)), contentType, CompressionOption.Normal);
+                using var source = File.OpenRead(file);
+                using var target = part.GetStream();
+                source.CopyTo(target);
             }
         }
 
         /// <summary>
         /// The files land directly in the target folder: the base path that CreatePackage put them
-        /// under (e.g. firmwares/1.0.3 in a firmware bundle) is the folder all entries share, and
+        /// under (e.g. firmwares/1.0.3 in a firmware bundle) is the folder all parts share, and
         /// it is dropped.
         /// </summary>
         public void ExtractPackage(Stream package, string targetFolder, bool overwrite)
         {
-            using var archive = new ZipArchive(package, ZipArchiveMode.Read, true);
-            var files = archive.Entries.Where(e => e.Name != "").ToList();
-            var basePath = files.Select(e => e.FullName[..^e.Name.Length])
+            using var opened = Package.Open(package, FileMode.Open, FileAccess.Read);
+            var parts = opened.GetParts().Select(p => (Part: p, Name: Uri.UnescapeDataString(p.Uri.OriginalString.TrimStart('/')))).ToList();
+            var basePath = parts.Select(p => p.Name[..(p.Name.LastIndexOf('/') + 1)])
                 .DefaultIfEmpty("")
                 .Aggregate(CommonFolder);
-            foreach (var entry in files)
+            foreach (var (part, name) in parts)
             {
-                var path = Path.Combine(targetFolder, entry.FullName[basePath.Length..]);
+                var path = Path.Combine(targetFolder, name[basePath.Length..]);
                 Directory.CreateDirectory(Path.GetDirectoryName(path));
-                entry.ExtractToFile(path, overwrite);
+                using var source = part.GetStream(FileMode.Open, FileAccess.Read);
+                using var target = new FileStream(path, overwrite ? FileMode.Create : FileMode.CreateNew, FileAccess.Write);
+                source.CopyTo(target);
             }
         }
 

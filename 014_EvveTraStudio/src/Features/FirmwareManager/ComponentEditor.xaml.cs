@@ -8,6 +8,7 @@ using EvveTra.Studio.Infrastructure;
 using EvveTra.Studio.Model;
 using EvveTra.Studio.ViewModels;
 using EvveTra.Studio.ViewModels.Resources;
+using EvveTra.Wpf.Controls.Dialogs.WpfMessageBox;
 using TextBox = System.Windows.Controls.TextBox;
 
 namespace EvveTra.Studio.Features.FirmwareManager
@@ -34,6 +35,8 @@ namespace EvveTra.Studio.Features.FirmwareManager
                 IdValidator.Firmwares = FirmwareManagerViewModel.Firmwares;
                 IdValidator.Component = viewModel.CurrentComponent;
                 _viewModel = viewModel;
+                // Save and close reports its expression errors through this event.
+                viewModel.ValidationErrorOccurred += message => WpfMessageBox.Show(message, ComponentEditorRes.ValidationErrorTitleText);
             }
         }
 

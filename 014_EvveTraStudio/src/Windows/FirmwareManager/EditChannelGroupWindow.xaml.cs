@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using EvveTra.Studio.Models.FirmwareManager;
+using EvveTra.Studio.ViewModels;
 
 namespace EvveTra.Studio.Windows.FirmwareManager
 {
@@ -20,7 +21,17 @@ namespace EvveTra.Studio.Windows.FirmwareManager
             DataContext = model;
 
             _model.Messenger.Register<EditChannelGroupWindowModel.CloseWindowMessage>(this, _ => Close());
+            _model.Messenger.Register<ChannelInfoEditorViewModel.ShowChannelComponentEditorRequestMessage>(this, ShowChannelComponentEditor);
             Closed += (s, e) => _model.Messenger.Unregister(this);
+        }
+
+        /// <summary>
+        /// The "Component..." button of the in and out channel editors.
+        /// </summary>
+        private void ShowChannelComponentEditor(ChannelInfoEditorViewModel.ShowChannelComponentEditorRequestMessage message)
+        {
+            if (message.ChannelInfo == _model.InChannelEditor.ChannelInfo || message.ChannelInfo == _model.OutChannelEditor.ChannelInfo)
+                ChannelComponentEditor.Show(this, _model.FirmwareManager, message.ChannelInfo, _model.ChannelHardwareEditor.HardwareTypes);
         }
 
         private void Field_ValidationError(object sender, ValidationErrorEventArgs e)
