@@ -1553,10 +1553,12 @@ namespace EvveTra.Studio.ViewModels
             if (!isOkToClose)
                 return;
 
-            // Closing stops the auto-saver and removes its recovery copy, which is offered at the
-            // next start only after a crash.
-            _projectManager.CloseProject();
             SaveSettingsRequested?.Invoke();
+
+            // Closing stops the auto-saver and removes its recovery copy, which is offered at the
+            // next start only after a crash. It comes after the settings are saved, which keep the
+            // window layout with the project's schemas.
+            _projectManager.CloseProject();
 
             Application.Current.Shutdown();
         }
