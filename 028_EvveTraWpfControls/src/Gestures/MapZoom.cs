@@ -29,6 +29,9 @@ namespace EvveTra.Wpf.Controls.Gestures
             }
         }
 
+        /// <summary>Raised after a zoom by the mouse wheel or to a rectangle.</summary>
+        public event Action ZoomFinished;
+
         public double MinZoom { get; set; }
 
         public double MaxZoom { get; set; } = double.MaxValue;
@@ -59,6 +62,7 @@ namespace EvveTra.Wpf.Controls.Gestures
 
             Zoom = Clamp(Math.Min(viewport.Width / rect.Width, viewport.Height / rect.Height));
             Offset = new Point(rect.X * Zoom, rect.Y * Zoom);
+            ZoomFinished?.Invoke();
         }
 
         /// <summary>
@@ -99,6 +103,7 @@ namespace EvveTra.Wpf.Controls.Gestures
             var step = (Keyboard.Modifiers & ModifierKeys.Shift) != 0 ? ZoomStepShift : ZoomStepNormal;
             ZoomToViewPortCenter(Zoom + Math.Sign(e.Delta) * step);
             e.Handled = true;
+            ZoomFinished?.Invoke();
         }
     }
 }

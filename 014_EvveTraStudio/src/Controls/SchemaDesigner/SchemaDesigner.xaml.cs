@@ -187,6 +187,7 @@ public partial class SchemaDesigner : ExtendedUserControl
 		ZoomSlider.Maximum = _zoom.MaxZoom;
 
 		ZoomSlider.ValueChanged += zoomSlider_ValueChanged;
+		_zoom.ZoomFinished += zoom_ZoomFinished;
 	}
 
 	private void RegisterKeyHandlers()

@@ -26,6 +26,56 @@ namespace EvveTra.Studio.Features.ProjectExplorer
             UnitTypes=new ObservableCollection<UnitTypeBaseListItem>();
         }
 
+        /// <summary>
+        /// The groups in index order, each with its unit types, then the unit types of no group.
+        /// A unit type offers the fully equipped unit and its standard units addable in projects.
+        /// </summary>
+        public ProjectExplorerUnitListModel(ProjectExplorerUnitListData data) : this()
+        {
+            var unitTypes = data.UnitTypes?.ToArray() ?? new UnitTypeViewModel[0];
+
+            foreach (var group in (data.UnitTypeGroups ?? Enumerable.Empty<UnitTypeGroupViewModel>()).OrderBy(g => g.Index))
+            {
+                var groupItem = new UnitTypeGroupListItem { Name = group.Name };
+                foreach (var unitType in unitTypes.Where(u => u.IsInGroupId == group.Id))
+                {
+                    groupItem.SubMenuItems.Add(CreateUnitTypeItem(unitType, data));
+                }
+
+                UnitTypes.Add(groupItem);
+            }
+
+            var groupIds = (data.UnitTypeGroups ?? Enumerable.Empty<UnitTypeGroupViewModel>()).Select(g => g.Id).ToArray();
+            foreach (var unitType in unitTypes.Where(u => !u.IsInGroupId.HasValue || !groupIds.Contains(u.IsInGroupId.Value)))
+            {
+                UnitTypes.Add(CreateUnitTypeItem(unitType, data));
+            }
+        }
+
+        private static UnitTypeListItem CreateUnitTypeItem(UnitTypeViewModel unitType, ProjectExplorerUnitListData data)
+        {
+            var item = new UnitTypeListItem { Name = unitType.Name };
+            item.SubMenuItems.Add(new FullyEquippedUnitListItem
+            {
+                Name = ProjectExplorerRes.AddFullyEquippedUnitLabelText,
+                UnitType = unitType,
+                Project = data.Project
+            });
+
+            foreach (var standardUnit in (data.StandardUnits ?? Enumerable.Empty<StandardUnitViewModel>())
+                         .Where(s => s.AddableInProjects && s.UnitType?.Id == unitType.Id))
+            {
+                item.SubMenuItems.Add(new StandardUnitListItem
+                {
+                    Name = string.IsNullOrEmpty(standardUnit.ModelName) ? standardUnit.DisplayName : standardUnit.ModelName,
+                    StandardUnit = standardUnit,
+                    Project = data.Project
+                });
+            }
+
+            return item;
+        }
+
         public abstract class UnitTypeBaseListItem
         {
             public string Name { get; set; }

@@ -28,7 +28,11 @@ namespace EvveTra.Studio.Features.ProjectExplorer
             FirmwareExportService = firmwareExportService;
             TreeSource = new ObservableCollection<object>();
             Project = project;
+            RegisterMessage<StandardUnitCreatedMessage>(_ => RefreshUnitList());
         }
+
+        /// <summary>The "add unit" menu: the unit types and standard units of the project's firmware.</summary>
+        public ProjectExplorerUnitListModel UnitList { get; private set; } = new ProjectExplorerUnitListModel();
 
         public FirmwareExportService FirmwareExportService { get; }
 
@@ -63,6 +67,7 @@ namespace EvveTra.Studio.Features.ProjectExplorer
                 }
 
                 _portals.Project = _project;
+                RefreshUnitList();
                 RefreshTree();
                 RaisePropertyChanged(() => Project);
             }
@@ -116,6 +121,21 @@ namespace EvveTra.Studio.Features.ProjectExplorer
         private void Units_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             RefreshTree();
+        }
+
+        private void RefreshUnitList()
+        {
+            var firmware = _project?.CurrentFirmware;
+            UnitList = firmware == null
+                ? new ProjectExplorerUnitListModel()
+                : new ProjectExplorerUnitListModel(new ProjectExplorerUnitListData
+                {
+                    UnitTypeGroups = firmware.UnitTypeGroups,
+                    UnitTypes = firmware.UnitTypes,
+                    StandardUnits = firmware.StandardUnits,
+                    Project = _project
+                });
+            RaisePropertyChanged(() => UnitList);
         }
 
         private void RefreshTree()
