@@ -30,7 +30,7 @@ namespace EvveTra.Studio.Dialogs
             // An indeterminate (null) state counts as unchecked, so every item is cleared.
             var checkBox = SelectAllTabs.IsChecked == true;
             
-            // Relies on Tabs holding only SchemaTab items; any other type throws an
+            // Relies on SchemaTabList holding only SchemaTab items; any other type throws an
             // InvalidCastException here.
             foreach (SchemaTab item in lstTabs.Items)
             {

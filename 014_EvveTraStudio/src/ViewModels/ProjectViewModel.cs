@@ -196,6 +196,8 @@ namespace EvveTra.Studio.ViewModels
 				}
 				Project.SchemaSize = value;
 				RaisePropertyChanged(() => SchemaSize);
+				// The designers resize their printable areas on this message.
+				SendMessage(new SchemaSizeUpdatedMessage());
 			}
 		}
 

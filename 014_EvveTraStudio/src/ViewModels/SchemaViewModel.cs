@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using EvveTra.Studio.Messages;
 using EvveTra.Studio.Model;
 using EvveTra.Studio.ViewModels.Resources;
 using EvveTra.Wpf.Controls;
@@ -24,6 +25,9 @@ namespace EvveTra.Studio.ViewModels
 
             SchemaNodes = new ViewModelCollectionProxy<SchemaItemViewModel, SchemaItem>(
                 model.SchemaItems, vm => vm.SchemaItem, item => CreateNode(item, designer, getConnectionVm, getPortalVm));
+
+            // The statistics tool window recounts the project's components on this message.
+            SchemaNodes.CollectionChanged += (_, _) => SendMessage(new SchemaNodeCollectionChangedMessage());
         }
 
         public Schema Model { get; }
