@@ -252,6 +252,35 @@ namespace EvveTra.Studio.Controls
 
         }
 
+        /// <summary>
+        /// The unit type's binary: its bytes replace the content, which the firmware export service
+        /// writes under the binary's name when the firmware is saved.
+        /// </summary>
+        private void LoadBinaryFileButton_Click(object sender, RoutedEventArgs e)
+        {
+            var dialog = new Microsoft.Win32.OpenFileDialog { DefaultExt = ".bin", Filter = "Binary file (*.bin)|*.bin" };
+            if (dialog.ShowDialog() != true)
+                return;
+
+            var binaryFile = _model.UnitType.BinaryFileInfo;
+            binaryFile.BinaryFileInfo.LoadFile(dialog.FileName);
+            binaryFile.IsMarkedForDeletion = false;
+            // A size gives the binary its name and makes it count as content.
+            binaryFile.Size = binaryFile.Data.Length;
+        }
+
+        private void UpgradeableVersionCheckBox_Checked(object sender, RoutedEventArgs e)
+        {
+            var version = (BinaryFileUpgradeabilityViewModel)((CheckBox)sender).DataContext;
+            _model.UnitType.BinaryFileInfo.AddUpgradeableVersion(version.Version);
+        }
+
+        private void UpgradeableVersionCheckBox_Unchecked(object sender, RoutedEventArgs e)
+        {
+            var version = (BinaryFileUpgradeabilityViewModel)((CheckBox)sender).DataContext;
+            _model.UnitType.BinaryFileInfo.RemoveUpgradeableVersion(version.Version);
+        }
+
         private void Expression_ValidationError(object sender, ValidationErrorEventArgs e)
         {
             OnExpressionValidationError(sender, e);
