@@ -56,6 +56,7 @@ namespace EvveTra.Studio
         private readonly ILogger<MainWindow> _logger;
         private readonly EvveTra.Windows.Core.DialogService.IDialogService _dialogService;
         private readonly INetworkMonitor _networkMonitor;
+        private bool _exiting;
 
         public MainWindowViewModel ViewModel { get; set; }
         public string CurrentWindowLayout { get; private set; }
@@ -1304,6 +1305,8 @@ namespace EvveTra.Studio
 
         private void viewModel_SaveSettings()
         {
+            // Raised by ExitStudio just before it shuts the application down.
+            _exiting = true;
             SaveSettings();
         }
 
@@ -1519,6 +1522,11 @@ namespace EvveTra.Studio
 
         private void Window_Closing(object? sender, CancelEventArgs e)
         {
+            // The shutdown that ExitStudio starts closes this window once more; the exit has been
+            // decided then.
+            if (_exiting)
+                return;
+
             ViewModel?.ExitStudio();
             // The window never closes through this event; ExitStudio on the view model decides
             // whether and how the application ends.

@@ -167,6 +167,10 @@ namespace EvveTra.Studio.ViewModels
         /// </summary>
         public async Task Init(string projectUri)
         {
+            // The status row comes first: it keeps the notices of the firmware check and of opening
+            // a startup project, and its view shows them when it is bound at the end of Init.
+            InitStatusRow();
+
             await _firmwareManager.Initialize();
             CreateToolWindows(this);
 
@@ -180,9 +184,8 @@ namespace EvveTra.Studio.ViewModels
                 await OpenProject(projectUri);
             }
 
-            // The status row, project info and account info are created only after any startup
-            // project has been opened.
-            InitStatusRow();
+            // The project info and account info are created only after any startup project has
+            // been opened.
             InitProjectInfo();
             InitAccountInfo();
 
