@@ -140,7 +140,22 @@ namespace EvveTra.Studio.Controls
             // Subscribing before InitializeComponent means a DataContext set while the XAML loads
             // is also seen.
             this.DataContextChanged += this.OnDataContextChanged;
+            this.Loaded += this.OnLoaded;
             this.InitializeComponent();
+        }
+
+        /// <summary>
+        /// Unloading (the expander or tab that holds this editor closed) drops the registration, so
+        /// it is made again each time the editor is shown.
+        /// </summary>
+        private void OnLoaded(object sender, RoutedEventArgs e)
+        {
+            if (_model != null)
+            {
+                this.Messenger.Unregister(this);
+                this.Messenger.Register<ChannelSettingGroupsEditorModel.ConfirmGroupRemovalMessage>(
+                    this, this._model.MessengerToken, this.ConfirmGroupRemoval);
+            }
         }
 
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)

@@ -55,8 +55,9 @@ namespace EvveTra.Studio.Controls
         private void ConfirmHardwareTypeRemoval(HardwareTypeCollectionEditorViewModel.RequestRemovalConfirmationMessage message)
         {
             // The message can arrive before a matching view model has been set as data context;
-            // nothing is removed then.
-            if (_model == null)
+            // nothing is removed then. It is sent to every editor that is loaded (the unit type's
+            // and a channel group's), and only the editor of that hardware type answers it.
+            if (_model == null || message.HardwareType.CollectionEditor != _model)
             {
                 return;
             }
