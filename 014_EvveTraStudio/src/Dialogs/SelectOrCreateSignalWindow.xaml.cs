@@ -16,6 +16,8 @@ namespace EvveTra.Studio.Dialogs
             InitializeComponent();
 
             DataContext = viewModel;
+            // The validator checks the new name against the portal's signals.
+            NewSignalNameValidator.Portal = viewModel.Portal;
 
             viewModel.CloseWindowRequested += viewModel_CloseWindowRequested;
         }
