@@ -27,8 +27,17 @@ namespace EvveTra.Studio.HelpClasses
             return null;
         }
 
+        /// <summary>
+        /// The logical parent first, so that the search leaves a popup for the element that holds
+        /// it (a popup's content has no visual parent outside the popup); else the visual parent.
+        /// </summary>
         private static DependencyObject GetParent(DependencyObject child)
         {
+            if (child is FrameworkElement { Parent: { } logicalParent })
+            {
+                return logicalParent;
+            }
+
             if (child is Visual || child is System.Windows.Media.Media3D.Visual3D)
             {
                 return VisualTreeHelper.GetParent(child) ?? LogicalTreeHelper.GetParent(child);
