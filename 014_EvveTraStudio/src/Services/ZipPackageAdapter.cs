@@ -16,6 +16,8 @@ namespace EvveTra.Studio.Services
     {
         public void CreatePackage(string sourceFolder, string targetFile, string basePathInPackage)
         {
+            // The package may be the first file of its folder (the temporary bundle folder).
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(targetFile)));
             using var package = Package.Open(targetFile, FileMode.Create);
             foreach (var file in Directory.GetFiles(sourceFolder, "*", SearchOption.AllDirectories))
             {
