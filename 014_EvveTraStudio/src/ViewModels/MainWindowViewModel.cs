@@ -824,9 +824,8 @@ namespace EvveTra.Studio.ViewModels
         public void ExportChannelInfo()
         {
             var name = System.IO.Path.GetFileName(Project.Name);
-            // Only the first ".ebp" is cut, and only when the name ends with it. For example,
-            // "plant.ebp" becomes "plant".
-            var withoutExtension = name.EndsWith(".ebp") ? name.Substring(0, name.IndexOf(".ebp")) : name;
+            // The ".ebp" ending is cut: "plant.ebp" becomes "plant".
+            var withoutExtension = name.EndsWith(".ebp") ? name.Substring(0, name.LastIndexOf(".ebp")) : name;
             var saveFileDialog = new Microsoft.Win32.SaveFileDialog
             {
                 DefaultExt = ".json",
@@ -1421,9 +1420,7 @@ namespace EvveTra.Studio.ViewModels
 
         private bool CanPrintProject()
         {
-            // Printing is allowed without a project, because a null project makes the comparison
-            // with NotSet true.
-            return Project?.SchemaSize?.MediaSize != SchemaSize.PageMediaSizes.Unknown;
+            return Project != null && Project.SchemaSize?.MediaSize != SchemaSize.PageMediaSizes.Unknown;
         }
 
         private void Communicator_MessageReceivedAndParsed(IParameterGroup pg, SourceInfo sourceInfo)

@@ -6,6 +6,7 @@ using EvveTra.Studio.Features.Export.Queries;
 using EvveTra.Studio.ViewModels;
 using NJsonSchema;
 using Newtonsoft.Json.Serialization;
+using NJsonSchema.NewtonsoftJson.Generation;
 using EvveTra.Studio.Commands;
 
 namespace EvveTra.Studio.Features.Export.Commands
@@ -14,6 +15,11 @@ namespace EvveTra.Studio.Features.Export.Commands
     {
 
         private ChannelExport _content;
+
+        private readonly JsonSerializerSettings _jsonSerializerSettings = new JsonSerializerSettings
+        {
+            ContractResolver = new CamelCasePropertyNamesContractResolver()
+        };
 
         public string Path { get; set; }
         public ProjectViewModel ProjectVm { get; set; }
@@ -48,24 +54,21 @@ namespace EvveTra.Studio.Features.Export.Commands
 
         void SaveContent()
         {
-            var jsonSerializerSettings = new JsonSerializerSettings
-            {
-                ContractResolver = new CamelCasePropertyNamesContractResolver()
-            };
-            // The camel-case resolver writes names such as netlistChecksum, which may differ from
-            // the property names in the schema generated from the type.
-            var json = JsonConvert.SerializeObject(_content, jsonSerializerSettings);
+            // The schema is generated with the same settings, so it names the properties as
+            // written here (netlistChecksum).
+            var json = JsonConvert.SerializeObject(_content, _jsonSerializerSettings);
             File.WriteAllText(Path, json);
         }
 
         void SaveSchema()
         {
-            // "out.json" becomes "out.schema.v1.0.0.json". IndexOf finds the first ".json", so
-            // "a.json.json" becomes "a.schema.v1.0.0.json".
+            // "out.json" becomes "out.schema.v1.0.0.json", beside it.
             var jsonSchemaFileName =
-                (Path.EndsWith(".json") ? Path.Substring(0, Path.IndexOf(".json")) : Path) +
+                (Path.EndsWith(".json") ? Path.Substring(0, Path.LastIndexOf(".json")) : Path) +
                 ".schema.v" + ChannelExport.FileFormatVersion + ".json";
-            var schema = JsonSchema.FromType<ChannelExport>();
+            var schema = JsonSchema.FromType<ChannelExport>(new NewtonsoftJsonSchemaGeneratorSettings { SerializerSettings = _jsonSerializerSettings });
+            // The generator skips static members; the serializer writes the static format version.
+            schema.Properties["fileFormatVersion"] = new JsonSchemaProperty { Type = JsonObjectType.String };
             schema.Description = "Schema definition for EvveTra Channels, version: " + ChannelExport.FileFormatVersion;
             schema.Title = "EvveTra Channel Info";
             File.WriteAllText(jsonSchemaFileName, schema.ToJson());
