@@ -332,6 +332,10 @@ namespace EvveTra.Studio
             SetPageFooter(document, printRequest.Project, printRequest.PrintPagination, netlistChecksum.Checksum);
 
             printDialog.PrintDocument(document.DocumentPaginator, "My Document");
+            // The print canvases took the visuals of every printed designer, also of those whose tab
+            // is not shown; their canvases draw them again.
+            foreach (var canvas in printRequest.Project.VirtualCanvases)
+                canvas.Canvas.RebuildVisuals();
             // The active designer is redrawn after printing, because building the print canvases
             // changes what it shows.
             ViewModel.ActiveSchemaDesigner.Rewrite();

@@ -585,6 +585,9 @@ public partial class SchemaDesigner : ExtendedUserControl
 		// removed before the canvas is rebuilt for the new one.
 		if (e.OldValue != null)
 			_nodes.CollectionChanged -= Nodes_CollectionChanged;
+		// Held while the designer's tab is not shown (unloaded), so every selected schema prints.
+		if (e.OldValue is SchemaDesignerViewModel oldViewModel)
+			oldViewModel.AddCanvasForPrint -= ViewModel_AddCanvasForPrint;
 
 		Schema.VirtualChildren.Clear();
 
@@ -594,6 +597,7 @@ public partial class SchemaDesigner : ExtendedUserControl
 			return;
 
 		InitViewModel(viewModel);
+		ViewModel.AddCanvasForPrint += ViewModel_AddCanvasForPrint;
 		InitNodes();
 		CanvasContextMenu.DataContext = ViewModel;
 		ViewModel.ViewIsInitialized = true;
@@ -623,7 +627,6 @@ public partial class SchemaDesigner : ExtendedUserControl
 		ViewModel.SelectOrCreateSignalWindowRequested += ViewModel_SelectOrCreateSignalWindowRequested;
 		ViewModel.DeleteSchemaEvent += ViewModel_DeleteSchema;
 		ViewModel.IsActivated += ViewModel_IsActivated;
-		ViewModel.AddCanvasForPrint += ViewModel_AddCanvasForPrint;
 		ViewModel.CreateNewPortalRequested += ViewModel_CreateNewPortalRequested;
 		ViewModel.SetColorRequested += ViewModel_SetColorRequested;
 		ViewModel.CreateNewTextBoxRequested += ViewModel_CreateNewTextBoxRequested;
@@ -651,7 +654,6 @@ public partial class SchemaDesigner : ExtendedUserControl
 		ViewModel.SelectOrCreateSignalWindowRequested -= ViewModel_SelectOrCreateSignalWindowRequested;
 		ViewModel.DeleteSchemaEvent -= ViewModel_DeleteSchema;
 		ViewModel.IsActivated -= ViewModel_IsActivated;
-		ViewModel.AddCanvasForPrint -= ViewModel_AddCanvasForPrint;
 		ViewModel.CreateNewPortalRequested-= ViewModel_CreateNewPortalRequested;
 		ViewModel.SetColorRequested -= ViewModel_SetColorRequested;
 		ViewModel.CreateNewTextBoxRequested -= ViewModel_CreateNewTextBoxRequested;
