@@ -20,14 +20,29 @@ namespace EvveTra.Studio.ViewModels.SearchResult
             Project = project;
             ContentId = ToolContentId;
             Title = "Search results";
-            SearchResults = new ViewModelCollectionProxy<SearchResultData, ConnectionReferencesResult>(
-                _results, d => d.Model, r => new SearchResultData(r));
             RegisterMessage<SearchResultMessage>(ShowResults);
         }
 
-        public ProjectViewModel Project { get; set; }
+        private ProjectViewModel _project;
 
-        public ViewModelCollectionProxy<SearchResultData, ConnectionReferencesResult> SearchResults { get; }
+        /// <summary>
+        /// A new project starts with an empty result list; the old list is tombstoned when its
+        /// project closes and can take no more results.
+        /// </summary>
+        public ProjectViewModel Project
+        {
+            get { return _project; }
+            set
+            {
+                _project = value;
+                _results.Clear();
+                SearchResults = new ViewModelCollectionProxy<SearchResultData, ConnectionReferencesResult>(
+                    _results, d => d.Model, r => new SearchResultData(r));
+                RaisePropertyChanged(() => SearchResults);
+            }
+        }
+
+        public ViewModelCollectionProxy<SearchResultData, ConnectionReferencesResult> SearchResults { get; private set; }
 
         private void ShowResults(SearchResultMessage message)
         {
