@@ -88,7 +88,8 @@ namespace EvveTra.Wpf.Controls.Gestures
             transform.Children.Add(_scale);
             transform.Children.Add(_translate);
             target.RenderTransform = transform;
-            target.PreviewMouseWheel += Target_PreviewMouseWheel;
+            // The wheel is taken on the view around the canvas, which covers the empty spots.
+            ((UIElement)target.Parent ?? target).PreviewMouseWheel += Target_PreviewMouseWheel;
         }
 
         private Size ViewportSize => (_target?.Parent as FrameworkElement ?? _target)?.RenderSize ?? Size.Empty;

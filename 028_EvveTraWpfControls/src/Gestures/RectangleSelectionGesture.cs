@@ -40,7 +40,10 @@ namespace EvveTra.Wpf.Controls.Gestures
             _isEnabled = isEnabled;
             zoom.Attach(target);
 
-            target.MouseLeftButtonDown += Target_MouseLeftButtonDown;
+            // The press is taken on the view around the canvas: the content canvas has no
+            // background of its own, so a press on an empty spot reaches only its parent. Moves
+            // and the release come to the canvas, which captures the mouse.
+            ((UIElement)target.Parent ?? target).MouseLeftButtonDown += Target_MouseLeftButtonDown;
             target.MouseMove += Target_MouseMove;
             target.MouseLeftButtonUp += Target_MouseLeftButtonUp;
         }
