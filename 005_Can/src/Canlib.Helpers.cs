@@ -10,27 +10,24 @@ public static partial class Canlib
 {
     private static canStatus canGetChannelOrHandleData32(CanGetChannelOrHandleDataDelegate32 fn, int channel, int item, out object buffer)
     {
-        var size = GetChannelDataSize(item);
-        var data = Marshal.AllocHGlobal(size);
-        try
-        {
-            var status = fn(channel, item, data, (uint)size);
-            buffer = status == canStatus.canOK ? ReadChannelData(item, data, size) : null;
-            return status;
-        }
-        finally
-        {
-            Marshal.FreeHGlobal(data);
-        }
+        return canGetChannelOrHandleData(item, (data, size) => fn(channel, item, data, (uint)size), out buffer);
     }
 
     private static canStatus canGetChannelOrHandleData64(CanGetChannelOrHandleDataDelegate64 fn, int channel, int item, out object buffer)
+    {
+        return canGetChannelOrHandleData(item, (data, size) => fn(channel, item, data, (ulong)size), out buffer);
+    }
+
+    /// <summary>
+    /// Lets the driver fill a buffer of the item's size through read, and boxes what it wrote.
+    /// </summary>
+    private static canStatus canGetChannelOrHandleData(int item, Func<IntPtr, int, canStatus> read, out object buffer)
     {
         var size = GetChannelDataSize(item);
         var data = Marshal.AllocHGlobal(size);
         try
         {
-            var status = fn(channel, item, data, (ulong)size);
+            var status = read(data, size);
             buffer = status == canStatus.canOK ? ReadChannelData(item, data, size) : null;
             return status;
         }
