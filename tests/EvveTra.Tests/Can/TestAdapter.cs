@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using EvveTra.Can;
+using EvveTra.Can.J1939;
+using EvveTra.Can.Messaging;
 
 namespace EvveTra.Tests.Can
 {
@@ -38,6 +40,22 @@ namespace EvveTra.Tests.Can
                     return _written.ToArray();
                 }
             }
+        }
+
+        /// <summary>
+        /// A communicator with the given configuration on a new test adapter, started, with the
+        /// lists of what it receives and what it discards.
+        /// </summary>
+        public static (TestAdapter, J1939CanCommunicator, List<IParameterGroup>, List<IMultiPacketCanFrameCollection>) StartCommunicator(J1939CommunicatorConfiguration configuration)
+        {
+            var adapter = new TestAdapter();
+            var communicator = new J1939CanCommunicator(configuration, adapter);
+            var received = new List<IParameterGroup>();
+            var discarded = new List<IMultiPacketCanFrameCollection>();
+            communicator.ParameterGroupReceived += (pg, sourceInfo) => received.Add(pg);
+            communicator.ParameterGroupDiscarded += (collection, sourceInfo) => discarded.Add(collection);
+            communicator.Start();
+            return (adapter, communicator, received, discarded);
         }
 
         public void Receive(int id, byte[] data, DateTime timestamp)
