@@ -49,7 +49,7 @@ namespace EvveTra.Tests.Can
         [Fact]
         public void AnIsoRequestIsAnsweredOrRefused()
         {
-            RunWithTwoControllers((requester, responder, received) =>
+            RunWithTwoControllers((requester, responder, received, _) =>
             {
                 requester.Write(new IsoRequestPg { RequestedPgn = IsoAddressClaimPg.CommonParameterGroupNumber }, responder.Address);
                 requester.Write(new IsoRequestPg { RequestedPgn = 65014 }, responder.Address);
@@ -65,7 +65,7 @@ namespace EvveTra.Tests.Can
         [Fact]
         public void ASingleFrameParameterGroupIsSentAndReceived()
         {
-            RunWithTwoControllers((receiver, sender, received) =>
+            RunWithTwoControllers((receiver, sender, received, _) =>
             {
                 sender.Write(new Phase1BasicAcQuantitiesPg { AcRmsVoltage = 230, AcRmsFrequency = 50 });
 
@@ -150,9 +150,7 @@ namespace EvveTra.Tests.Can
         {
             var configuration = new J1939ControllerConfiguration(new J1939ParameterGroupFactory()) { UniqueNumber = uniqueNumber }.UseJ1939Compability();
             setup?.Invoke(configuration);
-            var controller = new J1939Controller(configuration, StandInBus.Adapter(channel));
-            controller.Start();
-            return controller;
+            return StandInBus.Start(channel, configuration);
         }
 
         private static void AnswerCommandedAddressRequests(J1939ControllerConfiguration configuration)
@@ -161,38 +159,13 @@ namespace EvveTra.Tests.Can
                 pgn == (int)ParameterGroupNumber.IsoCommandedAddress ? new IsoCommandedAddressPg { UniqueNumber = 9, NewAddress = 17 } : (IParameterGroup)null);
         }
 
-        private static void RunWithTwoControllers(Action<J1939Controller, J1939Controller, ConcurrentQueue<IParameterGroup>> job)
-        {
-            RunWithTwoControllers((first, second, received, _) => job(first, second, received));
-        }
-
         /// <summary>
         /// Controller 1 (NAME 1) receives; controller 2 (NAME 2) answers requests for PGN 65240
         /// with a commanded address.
         /// </summary>
         private static void RunWithTwoControllers(Action<J1939Controller, J1939Controller, ConcurrentQueue<IParameterGroup>, ConcurrentDictionary<IParameterGroup, SourceInfo>> job)
         {
-            var first = Start(0, uniqueNumber: 1);
-            var second = Start(1, uniqueNumber: 2, AnswerCommandedAddressRequests);
-            try
-            {
-                var received = new ConcurrentQueue<IParameterGroup>();
-                var sourceInfos = new ConcurrentDictionary<IParameterGroup, SourceInfo>();
-                first.ParameterGroupReceived += (pg, sourceInfo) =>
-                {
-                    sourceInfos[pg] = sourceInfo;
-                    received.Enqueue(pg);
-                };
-                Assert.True(StandInBus.WaitFor(() => first.IsAddressClaimed && second.IsAddressClaimed && first.Address != second.Address));
-                received.Clear();
-
-                job(first, second, received, sourceInfos);
-            }
-            finally
-            {
-                second.Stop();
-                first.Stop();
-            }
+            StandInBus.RunWithTwoControllers(Start(0, uniqueNumber: 1), Start(1, uniqueNumber: 2, AnswerCommandedAddressRequests), job);
         }
     }
 }

@@ -104,9 +104,7 @@ namespace EvveTra.Tests.Nmea2000
             var configuration = new N2kControllerConfiguration(Factory) { UniqueNumber = uniqueNumber };
             setup?.Invoke(configuration);
             configuration.UseNmea2000Compability(o => o.HeartBeatInterval = heartbeat);
-            var controller = new J1939Controller(configuration, StandInBus.Adapter(channel));
-            controller.Start();
-            return controller;
+            return StandInBus.Start(channel, configuration);
         }
 
         /// <summary>
@@ -122,25 +120,7 @@ namespace EvveTra.Tests.Nmea2000
                 c.ModelId = "Responder";
                 c.InstallationDescription1 = "Engine room";
             });
-            try
-            {
-                var received = new ConcurrentQueue<IParameterGroup>();
-                var sourceInfos = new ConcurrentDictionary<IParameterGroup, SourceInfo>();
-                first.ParameterGroupReceived += (pg, sourceInfo) =>
-                {
-                    sourceInfos[pg] = sourceInfo;
-                    received.Enqueue(pg);
-                };
-                Assert.True(StandInBus.WaitFor(() => first.IsAddressClaimed && second.IsAddressClaimed && first.Address != second.Address));
-                received.Clear();
-
-                job(first, second, received, sourceInfos);
-            }
-            finally
-            {
-                second.Stop();
-                first.Stop();
-            }
+            StandInBus.RunWithTwoControllers(first, second, job);
         }
     }
 }

@@ -49,9 +49,7 @@ namespace EvveTra.Tests.Rv
         {
             var configuration = new RvCanControllerConfiguration(new RvCanParameterGroupFactory()) { UniqueNumber = uniqueNumber };
             configuration.UseRvCanCompability();
-            var controller = new J1939Controller(configuration, StandInBus.Adapter(channel));
-            controller.Start();
-            return controller;
+            return StandInBus.Start(channel, configuration);
         }
 
         private static ConcurrentQueue<IParameterGroup> Listen(J1939Controller controller)
