@@ -95,15 +95,21 @@ static int channel_count = 2;
 static int next_handle;
 static handle_state handles[MAX_HANDLES];
 
+/* The number of channels from CANLIB32_STANDIN_CHANNELS, when it is set. */
+static void read_channel_count(void)
+{
+    const char *channels = getenv("CANLIB32_STANDIN_CHANNELS");
+    if (channels && atoi(channels) > 0)
+        channel_count = atoi(channels);
+}
+
 static void setup(void)
 {
     pthread_condattr_t attr;
     pthread_condattr_init(&attr);
     pthread_condattr_setclock(&attr, CLOCK_MONOTONIC);
     pthread_cond_init(&changed, &attr);
-    const char *channels = getenv("CANLIB32_STANDIN_CHANNELS");
-    if (channels && atoi(channels) > 0)
-        channel_count = atoi(channels);
+    read_channel_count();
 }
 
 static unsigned int elapsed_ms(const struct timespec *since)
@@ -228,9 +234,7 @@ EXPORT int canGetNumberOfChannels(int *channelCount)
 EXPORT int canEnumHardwareEx(int *channelCount)
 {
     pthread_mutex_lock(&lock);
-    const char *channels = getenv("CANLIB32_STANDIN_CHANNELS");
-    if (channels && atoi(channels) > 0)
-        channel_count = atoi(channels);
+    read_channel_count();
     pthread_mutex_unlock(&lock);
     return canGetNumberOfChannels(channelCount);
 }
