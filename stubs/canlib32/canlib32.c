@@ -173,15 +173,9 @@ static void transmit(int from, const message *m)
     pthread_cond_broadcast(&changed);
 }
 
-/* Waits on the condition until the deadline; 0 when it has passed. */
-static int wait_until(const struct timespec *deadline, unsigned int timeout)
-{
-    if (timeout == INFINITE_TIMEOUT)
-        return pthread_cond_wait(&changed, &lock) == 0;
-    return pthread_cond_timedwait(&changed, &lock, deadline) != ETIMEDOUT;
-}
-
-static struct timespec deadline_after(unsigned int timeout)
+/* Waits, with the lock held, up to timeout ms (0: no wait) until the handle's transmit queue is
+ * empty (tx_empty) or its receive queue is not; canOK, canERR_INVHANDLE or canERR_TIMEOUT. */
+static int wait_for(int hnd, unsigned int timeout, int tx_empty)
 {
     struct timespec deadline;
     clock_gettime(CLOCK_MONOTONIC, &deadline);
@@ -191,7 +185,18 @@ static struct timespec deadline_after(unsigned int timeout)
         deadline.tv_sec++;
         deadline.tv_nsec -= 1000000000;
     }
-    return deadline;
+    for (;;) {
+        handle_state *h = get(hnd);
+        if (!h)
+            return canERR_INVHANDLE;
+        if (tx_empty ? h->tx->count == 0 : h->rx->count > 0)
+            return canOK;
+        if (timeout == 0)
+            return canERR_TIMEOUT;
+        if (timeout == INFINITE_TIMEOUT ? pthread_cond_wait(&changed, &lock) != 0
+                                        : pthread_cond_timedwait(&changed, &lock, &deadline) == ETIMEDOUT)
+            return canERR_TIMEOUT;
+    }
 }
 
 EXPORT void canInitializeLibrary(void)
@@ -403,23 +408,7 @@ EXPORT int canWrite(int hnd, int id, void *msg, unsigned int dlc, unsigned int f
 EXPORT int canWriteSync(int hnd, unsigned int timeout)
 {
     pthread_mutex_lock(&lock);
-    struct timespec deadline = deadline_after(timeout);
-    int status;
-    for (;;) {
-        handle_state *h = get(hnd);
-        if (!h) {
-            status = canERR_INVHANDLE;
-            break;
-        }
-        if (h->tx->count == 0) {
-            status = canOK;
-            break;
-        }
-        if (!wait_until(&deadline, timeout)) {
-            status = canERR_TIMEOUT;
-            break;
-        }
-    }
+    int status = wait_for(hnd, timeout, 1);
     pthread_mutex_unlock(&lock);
     return status;
 }
@@ -429,31 +418,18 @@ static int read_frame(int hnd, int *id, void *msg, unsigned int *dlc, unsigned i
                       unsigned int *time, unsigned int timeout)
 {
     pthread_mutex_lock(&lock);
-    struct timespec deadline = deadline_after(timeout);
-    int status;
-    for (;;) {
-        handle_state *h = get(hnd);
-        if (!h) {
-            status = canERR_INVHANDLE;
-            break;
-        }
-        if (h->rx->count > 0) {
-            message m;
-            pop(h->rx, &m);
-            *id = m.id;
-            *dlc = m.dlc;
-            *flag = m.flags;
-            *time = m.time;
-            if (msg)
-                memcpy(msg, m.data, m.dlc);
-            status = canOK;
-            break;
-        }
-        if (timeout == 0 || !wait_until(&deadline, timeout)) {
-            status = canERR_NOMSG;
-            break;
-        }
-    }
+    int status = wait_for(hnd, timeout, 0);
+    if (status == canOK) {
+        message m;
+        pop(get(hnd)->rx, &m);
+        *id = m.id;
+        *dlc = m.dlc;
+        *flag = m.flags;
+        *time = m.time;
+        if (msg)
+            memcpy(msg, m.data, m.dlc);
+    } else if (status == canERR_TIMEOUT)
+        status = canERR_NOMSG;
     pthread_mutex_unlock(&lock);
     return status;
 }
@@ -472,23 +448,7 @@ EXPORT int canReadWait(int hnd, int *id, void *msg, unsigned int *dlc, unsigned 
 EXPORT int canReadSync(int hnd, unsigned int timeout)
 {
     pthread_mutex_lock(&lock);
-    struct timespec deadline = deadline_after(timeout);
-    int status;
-    for (;;) {
-        handle_state *h = get(hnd);
-        if (!h) {
-            status = canERR_INVHANDLE;
-            break;
-        }
-        if (h->rx->count > 0) {
-            status = canOK;
-            break;
-        }
-        if (timeout == 0 || !wait_until(&deadline, timeout)) {
-            status = canERR_TIMEOUT;
-            break;
-        }
-    }
+    int status = wait_for(hnd, timeout, 0);
     pthread_mutex_unlock(&lock);
     return status;
 }
