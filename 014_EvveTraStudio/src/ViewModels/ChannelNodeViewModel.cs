@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using EvveTra.Infrastructure.Text;
+using EvveTra.Studio.Core.Extensions;
 using EvveTra.Studio.HelpClasses;
 using EvveTra.Studio.Model;
 using GalaSoft.MvvmLight;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using EvveTra.Studio.Commands;
+using EvveTra.Studio.Core.Extensions;
 using EvveTra.Studio.HelpClasses;
 using EvveTra.Studio.Model;
 using EvveTra.Wpf.Controls;

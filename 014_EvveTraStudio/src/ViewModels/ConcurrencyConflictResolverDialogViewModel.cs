@@ -7,6 +7,7 @@ using System.Windows;
 using System.Windows.Input;
 using AuthorizationService.Client;
 using EvveTra.Studio.Core;
+using EvveTra.Studio.Core.Extensions;
 using EvveTra.Studio.HelpClasses;
 using EvveTra.Studio.Models;
 using EvveTra.Studio.ViewModels.Resources;

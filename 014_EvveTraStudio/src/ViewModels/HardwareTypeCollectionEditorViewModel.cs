@@ -1,3 +1,4 @@
+using EvveTra.Studio.Core.Extensions;
 using EvveTra.Studio.HelpClasses;
 using EvveTra.Studio.Model;
 using EvveTra.Studio.ViewModels.Resources;

@@ -8,6 +8,7 @@ using EvveTra.Studio.Core.Commands;
 using EvveTra.Studio.Features.ProjectExplorer;
 using EvveTra.Studio.Features.ProjectManagement;
 using EvveTra.Studio.Features.SchemaHandling;
+using EvveTra.Studio.Core.Extensions;
 using EvveTra.Studio.HelpClasses;
 using EvveTra.Studio.Infrastructure;
 using EvveTra.Studio.Messages;

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 
 namespace EvveTra.Studio.Core.Extensions
 {
@@ -16,6 +18,11 @@ namespace EvveTra.Studio.Core.Extensions
         public static bool IsNullOrEmpty(this string value)
         {
             return string.IsNullOrEmpty(value);
+        }
+
+        public static bool IsNullOrEmpty<T>(this IEnumerable<T> source)
+        {
+            return source == null || !source.Any();
         }
 
         /// <summary>The text of the value's [Description], else its name.</summary>

@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Text.RegularExpressions;
 using System.Windows.Controls;
+using EvveTra.Studio.Core.Extensions;
 using EvveTra.Studio.ViewModels;
 
 namespace EvveTra.Studio.HelpClasses.Validators

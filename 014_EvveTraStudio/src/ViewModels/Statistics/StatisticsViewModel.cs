@@ -1,4 +1,5 @@
 using EvveTra.Studio.Core.EventAggregator;
+using EvveTra.Studio.Core.Extensions;
 using EvveTra.Studio.HelpClasses;
 using EvveTra.Studio.Messages;
 using GalaSoft.MvvmLight;
