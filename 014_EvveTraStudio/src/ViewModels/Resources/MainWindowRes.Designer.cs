@@ -1158,15 +1158,6 @@ namespace EvveTra.Studio.ViewModels.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Select a unit.
-        /// </summary>
-        public static string UnitSelectionIssue_SelectedUnitPlaceholderText {
-            get {
-                return ResourceManager.GetString("UnitSelectionIssue_SelectedUnitPlaceholderText", resourceCulture);
-            }
-        }
-        
-        /// <summary>
         ///   Looks up a localized string similar to The same unit is selected more than once..
         /// </summary>
         public static string ResolvePasteIssues_DuplicateSelectedUnitsErrorMessage {

@@ -50,8 +50,6 @@ public abstract class UnitSelectionIssue : InfrastructureViewModel, IPasteIssue
 
     public bool HasResolution => IsValid && !HasDuplicateUnit && SelectedUnit != null && SelectedUnit.IsValid;
 
-    public bool ShowWarningIcon => !IsValid || HasDuplicateUnit;
-
     public bool HasDuplicateUnit
     {
         get { return _hasDuplicateUnit; }
@@ -64,7 +62,6 @@ public abstract class UnitSelectionIssue : InfrastructureViewModel, IPasteIssue
 
             _hasDuplicateUnit = value;
             RaisePropertyChanged(() => HasDuplicateUnit);
-            RaisePropertyChanged(() => ShowWarningIcon);
             RaisePropertyChanged(() => WarningIconToolTip);
         }
     }
@@ -81,7 +78,6 @@ public abstract class UnitSelectionIssue : InfrastructureViewModel, IPasteIssue
 
             _isValid = value;
             RaisePropertyChanged(() => IsValid);
-            RaisePropertyChanged(() => ShowWarningIcon);
         }
     }
 
@@ -113,8 +109,6 @@ public abstract class UnitSelectionIssue : InfrastructureViewModel, IPasteIssue
             return !IsValid ? ValidationMessage : string.Empty;
         }
     }
-
-    public string SelectedUnitPlaceholderText => MainWindowRes.UnitSelectionIssue_SelectedUnitPlaceholderText;
 
     public string ResolveLabelText => MainWindowRes.UnitSelectionIssue_ResolveLabelText;
 
