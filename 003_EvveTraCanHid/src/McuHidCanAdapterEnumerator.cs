@@ -11,11 +11,11 @@ namespace EvveTra.Can.Hid
     public static class McuHidCanAdapterEnumerator
     {
         /// <summary>
-        /// The HID devices present now, optionally only those of one vendor and product id.
+        /// The HID devices present now.
         /// </summary>
-        public static IEnumerable<HidDeviceInfo> GetDevices(int? vendorId = null, int? productId = null)
+        public static IEnumerable<HidDeviceInfo> GetDevices()
         {
-            return DeviceList.Local.GetHidDevices(vendorId, productId)
+            return DeviceList.Local.GetHidDevices()
                 .Select(d => new HidDeviceInfo(d.DevicePath, Read(d.GetFriendlyName), d.VendorID, d.ProductID, d.ReleaseNumberBcd,
                     Read(d.GetSerialNumber), Read(d.GetProductName), Read(d.GetManufacturer)))
                 .ToList();
