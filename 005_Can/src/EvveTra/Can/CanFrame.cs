@@ -1,5 +1,5 @@
 using System;
-using System.Linq;
+using EvveTra.Infrastructure.Text;
 
 namespace EvveTra.Can
 {
@@ -34,7 +34,7 @@ namespace EvveTra.Can
 
         public override string ToString()
         {
-            return $"{(IsExtended ? Id.ToString("X8") : Id.ToString("X3"))} [{Dlc}] {string.Join(" ", Data.Select(b => b.ToString("X2")))}";
+            return $"{(IsExtended ? Id.ToString("X8") : Id.ToString("X3"))} [{Dlc}] {Data.ByteArrayToHexString()}";
         }
     }
 }
