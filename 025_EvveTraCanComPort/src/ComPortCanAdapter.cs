@@ -4,6 +4,7 @@ using System.IO.Ports;
 using System.Text;
 using System.Threading;
 using EvveTra.Infrastructure.Abstractions;
+using EvveTra.Infrastructure.Text;
 
 namespace EvveTra.Can.ComPort
 {
@@ -116,10 +117,7 @@ namespace EvveTra.Can.ComPort
             var port = _port ?? throw new InvalidOperationException($"{PortName} is not open");
             var line = new StringBuilder(canFrame.IsExtended ? $"T{canFrame.Id:X8}" : $"t{canFrame.Id:X3}");
             line.Append(canFrame.Dlc.ToString(CultureInfo.InvariantCulture));
-            foreach (var b in canFrame.Data)
-            {
-                line.Append(b.ToString("X2"));
-            }
+            line.Append(canFrame.Data.ToHexString());
             line.Append('\r');
             port.Write(line.ToString());
         }
