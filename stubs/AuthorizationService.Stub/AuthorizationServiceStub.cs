@@ -12,7 +12,6 @@ using AuthorizationService.Contract;
 using EvveTra.Infrastructure.Cloud.Common;
 using EvveTra.Stubs;
 using Microsoft.AspNetCore.Builder;
-using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.WebUtilities;
 
@@ -22,15 +21,11 @@ namespace AuthorizationService.Stub
     {
         public static WebApplication Create()
         {
-            var builder = WebApplication.CreateSlimBuilder();
-            builder.WebHost.UseUrls(AuthorizationServiceBaseUrls.GetBaseUrl(TargetEnvironment.Development).GetLeftPart(UriPartial.Authority));
-            var app = builder.Build();
-            new AuthorizationStore().Map(app);
-            return app;
+            return new AuthorizationStore().CreateApp(AuthorizationServiceBaseUrls.GetBaseUrl(TargetEnvironment.Development));
         }
     }
 
-    internal class AuthorizationStore
+    internal class AuthorizationStore : StubStore
     {
         private class User
         {
@@ -40,7 +35,6 @@ namespace AuthorizationService.Stub
             public HashSet<Guid> Roles = new HashSet<Guid>();
         }
 
-        private readonly object _gate = new object();
         private readonly Dictionary<Guid, OrganizationResponseDto> _organizations = new Dictionary<Guid, OrganizationResponseDto>();
         private readonly Dictionary<Guid, RoleResponseDto> _roles = new Dictionary<Guid, RoleResponseDto>();
         private readonly Dictionary<Guid, LicenseResponseDto> _licenses = new Dictionary<Guid, LicenseResponseDto>();
@@ -48,7 +42,7 @@ namespace AuthorizationService.Stub
         private readonly Dictionary<Guid, User> _users = new Dictionary<Guid, User>();
         private readonly Dictionary<string, Guid> _refreshTokens = new Dictionary<string, Guid>();
 
-        public void Map(WebApplication app)
+        public override void Map(WebApplication app)
         {
             // The Studio's internet probe (Services/NetworkMonitor) asks here whether the service answers.
             app.MapGet("status", () => Results.Ok());
@@ -151,14 +145,6 @@ namespace AuthorizationService.Stub
         private static IResult Refused()
         {
             return StubHttp.Error(StatusCodes.Status403Forbidden, "license-refused", "This stand-in grants no licence.");
-        }
-
-        private IResult Locked(Func<IResult> handler)
-        {
-            lock (_gate)
-            {
-                return handler();
-            }
         }
 
         private static IResult Find<T>(Dictionary<Guid, T> items, Guid id, Func<T, IResult> handler)

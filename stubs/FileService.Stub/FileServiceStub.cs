@@ -12,7 +12,6 @@ using EvveTra.Stubs;
 using FileService.Client;
 using FileService.Contract.Dtos;
 using Microsoft.AspNetCore.Builder;
-using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 
 namespace FileService.Stub
@@ -21,15 +20,11 @@ namespace FileService.Stub
     {
         public static WebApplication Create()
         {
-            var builder = WebApplication.CreateSlimBuilder();
-            builder.WebHost.UseUrls(FileServiceBaseUrls.GetBaseUrl(TargetEnvironment.Development).GetLeftPart(UriPartial.Authority));
-            var app = builder.Build();
-            new FileStore().Map(app);
-            return app;
+            return new FileStore().CreateApp(FileServiceBaseUrls.GetBaseUrl(TargetEnvironment.Development));
         }
     }
 
-    internal class FileStore
+    internal class FileStore : StubStore
     {
         private class StoredNode
         {
@@ -62,12 +57,11 @@ namespace FileService.Stub
             public string Type;
         }
 
-        private readonly object _gate = new object();
         private readonly Dictionary<Guid, StoredNode> _nodes = new Dictionary<Guid, StoredNode>();
         private readonly Dictionary<Guid, Relation> _relations = new Dictionary<Guid, Relation>();
         private readonly Dictionary<Guid, Tag> _tags = new Dictionary<Guid, Tag>();
 
-        public void Map(WebApplication app)
+        public override void Map(WebApplication app)
         {
             const string node = "api/nodes/{id:guid}";
             app.MapGet("api/nodes", (HttpRequest r) => Locked(() => ListNodes(r, false)));
@@ -123,14 +117,6 @@ namespace FileService.Stub
                 .Select(ToDto).ToList())));
             app.MapGet("api/nodeversiontags/{id:guid}", (Guid id) => Locked(() => _tags.TryGetValue(id, out var t) ? Results.Ok(ToDto(t)) : Results.NotFound()));
             app.MapDelete("api/nodeversiontags/{id:guid}", (Guid id) => Locked(() => _tags.Remove(id) ? Results.NoContent() : Results.NotFound()));
-        }
-
-        private IResult Locked(Func<IResult> handler)
-        {
-            lock (_gate)
-            {
-                return handler();
-            }
         }
 
         private IResult WithNode(Guid id, Func<StoredNode, IResult> handler)

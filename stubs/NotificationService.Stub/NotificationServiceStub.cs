@@ -8,7 +8,6 @@ using System.Linq;
 using EvveTra.Infrastructure.Cloud.Common;
 using EvveTra.Stubs;
 using Microsoft.AspNetCore.Builder;
-using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using NotificationService.Client;
 using NotificationService.Contract;
@@ -19,22 +18,17 @@ namespace NotificationService.Stub
     {
         public static WebApplication Create()
         {
-            var builder = WebApplication.CreateSlimBuilder();
-            builder.WebHost.UseUrls(NotificationServiceBaseUrls.GetBaseUrl(TargetEnvironment.Development).GetLeftPart(UriPartial.Authority));
-            var app = builder.Build();
-            new NotificationStore().Map(app);
-            return app;
+            return new NotificationStore().CreateApp(NotificationServiceBaseUrls.GetBaseUrl(TargetEnvironment.Development));
         }
     }
 
-    internal class NotificationStore
+    internal class NotificationStore : StubStore
     {
-        private readonly object _gate = new object();
         // In the order received, so "after a given one" means later in this list.
         private readonly List<NotificationResponseDto> _notifications = new List<NotificationResponseDto>();
         private readonly List<ReleaseNoteResponseDto> _releaseNotes = new List<ReleaseNoteResponseDto>();
 
-        public void Map(WebApplication app)
+        public override void Map(WebApplication app)
         {
             app.MapGet("api/notifications", (HttpRequest r) => Locked(() => List(r)));
             app.MapGet("api/notifications/{id:guid}", (Guid id) => Locked(() => WithNotification(id, Results.Ok)));
@@ -79,14 +73,6 @@ namespace NotificationService.Stub
                 _releaseNotes.Add(note);
                 return Results.Ok(note);
             }));
-        }
-
-        private IResult Locked(Func<IResult> handler)
-        {
-            lock (_gate)
-            {
-                return handler();
-            }
         }
 
         private IResult WithNotification(Guid id, Func<NotificationResponseDto, IResult> handler)

@@ -1,14 +1,46 @@
-// Part of the local stand-ins (stubs/) for the cloud services: reads the signed-in user from the
-// bearer token of a request and writes the error body the services answer with. Token
-// signatures are not checked.
+// Part of the local stand-ins (stubs/) for the cloud services: the in-memory store behind each
+// one's routes, the signed-in user read from the bearer token of a request and the error body the
+// services answer with. Token signatures are not checked.
 using System;
 using System.Text;
 using System.Text.Json;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.WebUtilities;
 
 namespace EvveTra.Stubs
 {
+    /// <summary>
+    /// A stand-in's store, kept in memory: its routes, each answered under one lock.
+    /// </summary>
+    public abstract class StubStore
+    {
+        private readonly object _gate = new object();
+
+        /// <summary>
+        /// The stand-in on the localhost authority of its client's base URL, with the store's routes.
+        /// </summary>
+        public WebApplication CreateApp(Uri baseUrl)
+        {
+            var builder = WebApplication.CreateSlimBuilder();
+            builder.WebHost.UseUrls(baseUrl.GetLeftPart(UriPartial.Authority));
+            var app = builder.Build();
+            Map(app);
+            return app;
+        }
+
+        public abstract void Map(WebApplication app);
+
+        protected IResult Locked(Func<IResult> handler)
+        {
+            lock (_gate)
+            {
+                return handler();
+            }
+        }
+    }
+
     public static class StubHttp
     {
         /// <summary>
