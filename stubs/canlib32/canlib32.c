@@ -127,6 +127,14 @@ static handle_state *get(int hnd)
     return &handles[hnd];
 }
 
+/* Frees the handle's queues and closes it; the caller holds the lock. */
+static void release(handle_state *h)
+{
+    free(h->rx);
+    free(h->tx);
+    memset(h, 0, sizeof *h);
+}
+
 static int push(queue *q, const message *m)
 {
     if (q->count == QUEUE_SIZE)
@@ -212,11 +220,8 @@ EXPORT int canUnloadLibrary(void)
     pthread_once(&once, setup);
     pthread_mutex_lock(&lock);
     for (int i = 0; i < MAX_HANDLES; i++) {
-        if (handles[i].open) {
-            free(handles[i].rx);
-            free(handles[i].tx);
-            memset(&handles[i], 0, sizeof handles[i]);
-        }
+        if (handles[i].open)
+            release(&handles[i]);
     }
     initialized = 0;
     pthread_cond_broadcast(&changed);
@@ -269,9 +274,7 @@ EXPORT int canOpenChannel(int channel, int flags)
             h->rx = calloc(1, sizeof(queue));
             h->tx = calloc(1, sizeof(queue));
             if (!h->rx || !h->tx) {
-                free(h->rx);
-                free(h->tx);
-                h->rx = h->tx = NULL;
+                release(h);
                 result = canERR_NOMEM;
                 break;
             }
@@ -296,9 +299,7 @@ EXPORT int canClose(int hnd)
     handle_state *h = get(hnd);
     int status = canERR_INVHANDLE;
     if (h) {
-        free(h->rx);
-        free(h->tx);
-        memset(h, 0, sizeof *h);
+        release(h);
         pthread_cond_broadcast(&changed);
         status = canOK;
     }
