@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using EvveTra.Studio.Features.FirmwareManager;
@@ -13,10 +12,18 @@ namespace EvveTra.Studio.Windows.FirmwareManager
     /// </summary>
     internal static class ChannelComponentEditor
     {
-        public static void Show(Window owner, FirmwareManagerViewModel firmwareManager, ChannelInfoViewModel channelInfo, IEnumerable<HardwareTypeViewModel> hardwareTypes)
+        /// <summary>
+        /// The request comes on the shared messenger; only a channel of the group's own in or out
+        /// channel editor is shown.
+        /// </summary>
+        public static void Show(Window owner, ChannelInfoViewModel channelInfo, FirmwareManagerViewModel firmwareManager,
+            ChannelInfoEditorViewModel inChannelEditor, ChannelInfoEditorViewModel outChannelEditor, HardwareTypeCollectionEditorViewModel channelHardwareEditor)
         {
+            if (channelInfo != inChannelEditor.ChannelInfo && channelInfo != outChannelEditor.ChannelInfo)
+                return;
+
             // The channel's expressions may name the hardware types of its group.
-            channelInfo.Component.AvailableHardware = hardwareTypes.ToList();
+            channelInfo.Component.AvailableHardware = channelHardwareEditor.HardwareTypes.ToList();
             var clone = (ComponentInfoViewModel)channelInfo.Component.Clone();
             var viewModel = new ComponentEditorWindowViewModel(firmwareManager, channelInfo.Component, clone, true);
             var window = new ComponentEditorWindow(viewModel) { Owner = owner };

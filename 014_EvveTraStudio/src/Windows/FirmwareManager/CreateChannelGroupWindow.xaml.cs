@@ -21,17 +21,10 @@ namespace EvveTra.Studio.Windows.FirmwareManager
             DataContext = model;
 
             _model.Messenger.Register<CreateChannelGroupWindowModel.CloseWindowMessage>(this, _ => Close());
-            _model.Messenger.Register<ChannelInfoEditorViewModel.ShowChannelComponentEditorRequestMessage>(this, ShowChannelComponentEditor);
+            // The "Component..." button of the in and out channel editors.
+            _model.Messenger.Register<ChannelInfoEditorViewModel.ShowChannelComponentEditorRequestMessage>(this, message =>
+                ChannelComponentEditor.Show(this, message.ChannelInfo, _model.FirmwareManager, _model.InChannelEditor, _model.OutChannelEditor, _model.ChannelHardwareEditor));
             Closed += (s, e) => _model.Messenger.Unregister(this);
-        }
-
-        /// <summary>
-        /// The "Component..." button of the in and out channel editors.
-        /// </summary>
-        private void ShowChannelComponentEditor(ChannelInfoEditorViewModel.ShowChannelComponentEditorRequestMessage message)
-        {
-            if (message.ChannelInfo == _model.InChannelEditor.ChannelInfo || message.ChannelInfo == _model.OutChannelEditor.ChannelInfo)
-                ChannelComponentEditor.Show(this, _model.FirmwareManager, message.ChannelInfo, _model.ChannelHardwareEditor.HardwareTypes);
         }
 
         private void Field_ValidationError(object sender, ValidationErrorEventArgs e)
