@@ -1,5 +1,5 @@
-using System.Reflection;
 using System.Windows;
+using EvveTra.Studio.HelpClasses;
 
 namespace EvveTra.Studio.Dialogs.AboutBox
 {
@@ -12,9 +12,7 @@ namespace EvveTra.Studio.Dialogs.AboutBox
         {
             InitializeComponent();
             Owner = owner;
-            var assembly = Assembly.GetExecutingAssembly();
-            VersionText.Text = assembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>()?.InformationalVersion
-                               ?? assembly.GetName().Version?.ToString();
+            VersionText.Text = Helpers.GetProductVersion();
         }
     }
 }
