@@ -13,7 +13,6 @@ using EvveTra.Infrastructure.Http.Proxy;
 using EvveTra.Infrastructure.Logging;
 using EvveTra.Installer.UpdateManager;
 using EvveTra.Studio.Contexts;
-using EvveTra.Studio.Core;
 using EvveTra.Studio.Core.EventAggregator;
 using EvveTra.Studio.Infrastructure;
 using EvveTra.Studio.Infrastructure.AutoMapper;
@@ -61,11 +60,10 @@ namespace EvveTra.Studio
             services.AddSingleton<IUserContext>(userContext);
             services.AddLogging(settings, configuration, userContext);
 
-            // The logger factory goes to the static factories before the services are registered:
+            // The logger factory goes to the static factory before the services are registered:
             // the update manager is built at its registration and takes its logger then.
             var loggerFactory = services.BuildServiceProvider().GetRequiredService<ILoggerFactory>();
             services.AddSingleton(loggerFactory);
-            StudioLoggerFactory.Factory = loggerFactory;
             DefaultLoggerFactory.Factory = loggerFactory;
 
             AddServices(services, configuration);

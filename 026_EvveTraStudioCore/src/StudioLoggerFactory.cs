@@ -1,19 +1,17 @@
+using EvveTra.Infrastructure.Logging;
 using Microsoft.Extensions.Logging;
-using Microsoft.Extensions.Logging.Abstractions;
 
 namespace EvveTra.Studio.Core
 {
     /// <summary>
-    /// Gives the Studio's classes their logger. The program hands it its logger factory at start;
-    /// until then the loggers write nowhere.
+    /// The Studio's name for DefaultLoggerFactory: its loggers come from the factory that the
+    /// program hands DefaultLoggerFactory at start.
     /// </summary>
     public static class StudioLoggerFactory
     {
-        public static ILoggerFactory Factory { get; set; } = NullLoggerFactory.Instance;
-
         public static ILogger CreateLogger<T>()
         {
-            return Factory.CreateLogger<T>();
+            return DefaultLoggerFactory.CreateLogger<T>();
         }
     }
 }
