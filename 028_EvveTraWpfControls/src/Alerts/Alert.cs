@@ -1,6 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
+using EvveTra.Windows.Core.Commands;
 
 namespace EvveTra.Wpf.Controls.Alerts
 {
@@ -21,25 +22,12 @@ namespace EvveTra.Wpf.Controls.Alerts
         public AlertAction(string caption, Action action)
         {
             Caption = caption;
-            Command = new AlertActionCommand(action);
+            Command = new RelayCommand(action);
         }
 
         public string Caption { get; }
 
         public ICommand Command { get; }
-
-        private class AlertActionCommand : ICommand
-        {
-            private readonly Action _action;
-
-            public AlertActionCommand(Action action) => _action = action;
-
-            public event EventHandler CanExecuteChanged { add { } remove { } }
-
-            public bool CanExecute(object parameter) => true;
-
-            public void Execute(object parameter) => _action();
-        }
     }
 
     /// <summary>
