@@ -913,7 +913,7 @@ namespace EvveTra.Studio.ViewModels.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to No internet access.
+        ///   Looks up a localized string similar to New project.
         /// </summary>
         public static string NewProjectName {
             get {
@@ -921,6 +921,9 @@ namespace EvveTra.Studio.ViewModels.Resources {
             }
         }
         
+        /// <summary>
+        ///   Looks up a localized string similar to No internet access.
+        /// </summary>
         public static string NoInternetAcess {
             get {
                 return ResourceManager.GetString("NoInternetAcess", resourceCulture);
