@@ -16,7 +16,6 @@ namespace EvveTra.Studio.ViewModels
     /// </summary>
     public class SelectFileDialogViewModel : ViewModelBase, IDialogViewModel
     {
-        private readonly ProjectManager _projectManager;
         private readonly FileBrowserSettings _settings;
 
         public event DialogCloseRequested CloseRequested;
@@ -24,7 +23,6 @@ namespace EvveTra.Studio.ViewModels
         public SelectFileDialogViewModel(FileBrowserViewModel fileBrowserViewModel, FileBrowserSettings settings, ProjectManager projectManager)
         {
             FileBrowserViewModel = fileBrowserViewModel;
-            _projectManager = projectManager;
             _settings = settings;
             FileBrowserViewModel.Settings = settings;
             FileBrowserViewModel.SelectedLocalFilePath = null;
