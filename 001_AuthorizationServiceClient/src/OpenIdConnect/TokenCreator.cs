@@ -25,22 +25,41 @@ namespace EvveTra.Infrastructure.OpenIdConnect
         }
 
         /// <summary>
+        /// Signs a user in (password grant): the token response, with the access and the refresh
+        /// token. A refused sign-in throws <see cref="CustomHttpRequestException"/>.
+        /// </summary>
+        public Task<JObject> RequestPasswordTokenAsync(string clientId, string clientSecret, string userName, string password)
+        {
+            return PostAsync(new Dictionary<string, string>
+            {
+                { "grant_type", "password" },
+                { "client_id", clientId },
+                { "client_secret", clientSecret },
+                { "username", userName },
+                { "password", password }
+            });
+        }
+
+        /// <summary>
         /// Trades the refresh token for a new access token (refresh_token grant). A refused
         /// refresh throws <see cref="CustomHttpRequestException"/>.
         /// </summary>
         public async Task<string> RefreshTokenAsync(string clientId, string clientSecret, string refreshToken)
         {
-            var form = new FormUrlEncodedContent(new Dictionary<string, string>
+            var token = await PostAsync(new Dictionary<string, string>
             {
                 { "grant_type", "refresh_token" },
                 { "client_id", clientId },
                 { "client_secret", clientSecret },
                 { "refresh_token", refreshToken }
             });
-
-            var response = await _client.PostAsync(_tokenEndpoint, form).ToHttpResponseAsync<JObject>();
-            var token = await response.Content();
             return (string)token["access_token"];
+        }
+
+        private async Task<JObject> PostAsync(Dictionary<string, string> form)
+        {
+            var response = await _client.PostAsync(_tokenEndpoint, new FormUrlEncodedContent(form)).ToHttpResponseAsync<JObject>();
+            return await response.Content();
         }
     }
 }

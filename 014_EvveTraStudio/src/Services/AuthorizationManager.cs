@@ -1,13 +1,12 @@
 using System;
-using System.Collections.Generic;
 using System.IdentityModel.Tokens.Jwt;
 using System.Linq;
 using System.Net.Http;
 using System.Security.Claims;
 using System.Threading.Tasks;
-using AuthorizationService.Client;
 using EvveTra.Infrastructure.Cloud.Common;
 using EvveTra.Infrastructure.Http.Proxy;
+using EvveTra.Infrastructure.OpenIdConnect;
 using EvveTra.Studio.Contexts;
 using Newtonsoft.Json.Linq;
 
@@ -22,7 +21,6 @@ namespace EvveTra.Studio.Services
     public class AuthorizationManager
     {
         private const int _offlineUsagesAfterOnlineSignIn = 10;
-        private static readonly HttpClient _client = new HttpClient();
         private readonly IUserContext _userContext;
         private readonly Settings _settings;
         private readonly SavedUserManager _savedUserManager;
@@ -47,7 +45,7 @@ namespace EvveTra.Studio.Services
             JObject token;
             try
             {
-                token = await RequestToken(userName, password);
+                token = await new TokenCreator(_settings.TargetEnvironment).RequestPasswordTokenAsync(_settings.ClientId, _settings.ClientSecret, userName, password);
             }
             catch (HttpRequestException e) when (e is not CustomHttpRequestException)
             {
@@ -98,22 +96,6 @@ namespace EvveTra.Studio.Services
             _userContext.Principal = new ClaimsPrincipal(new ClaimsIdentity(new[] { new Claim("email", userInfo.Name) }, "Offline", "email", "role"));
             _userContext.IsAuthorizedOffline = true;
             _userContext.RemainingOfflineUsages = userInfo.RemainingOfflineUsages;
-        }
-
-        private async Task<JObject> RequestToken(string userName, string password)
-        {
-            var form = new FormUrlEncodedContent(new Dictionary<string, string>
-            {
-                { "grant_type", "password" },
-                { "client_id", _settings.ClientId },
-                { "client_secret", _settings.ClientSecret },
-                { "username", userName },
-                { "password", password }
-            });
-
-            var endpoint = AuthorizationServiceBaseUrls.GetBaseUrl(_settings.TargetEnvironment).Append("connect/token");
-            var response = await _client.PostAsync(endpoint, form).ToHttpResponseAsync<JObject>();
-            return await response.Content();
         }
     }
 }
