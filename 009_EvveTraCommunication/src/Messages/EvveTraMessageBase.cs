@@ -17,7 +17,7 @@ namespace EvveTra.Communication.Messages
         {
         }
 
-        public const int EvveTraManufacturerCode = Switching.Core.ManufacturingCodes.EvveTra;
+        public const int EvveTraManufacturerCode = 304;
         public const IndustryGroupType EvveTraIndustryGroup = IndustryGroupType.Marine;
 
         public EvveTraMessageBase(uint evveTraPgn)

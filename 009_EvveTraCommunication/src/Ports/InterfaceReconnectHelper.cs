@@ -6,7 +6,6 @@ using EvveTra.Can.Nmea2000.Pgns.EvveTra.Bootloading;
 using EvveTra.Communication.Services;
 using EvveTra.Infrastructure.Threading;
 using EvveTra.Studio.Core;
-using EvveTra.Switching.Core;
 using Microsoft.Extensions.Logging;
 using System.Collections.Generic;
 using System.Threading;
@@ -46,16 +45,16 @@ namespace EvveTra.Communication.Ports
         {
             if (interfaceInfo is HidInterfaceInfo)
             {
-                if (productCode == ProductCodes.ProgrammingInterface
-                 || productCode == ProductCodes.MCU)
+                if (productCode == 102u
+                 || productCode == 101u)
                 {
                     return true;
                 }
             }
             if (interfaceInfo is ComInterfaceInfo)
             {
-                if (productCode == ProductCodes.ProgrammingInterfacev2
-                 || productCode == ProductCodes.MCUv2)
+                if (productCode == 107u
+                 || productCode == 105u)
                 {
                     return true;
                 }

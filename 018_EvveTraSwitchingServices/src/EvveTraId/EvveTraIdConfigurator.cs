@@ -10,7 +10,6 @@ using EvveTra.Can.Nmea2000.Pgns.ComplexRequest;
 using EvveTra.Can.Nmea2000.Pgns.EvveTra;
 using EvveTra.Can.Nmea2000.Pgns.EvveTra.Configuration;
 using Microsoft.Extensions.Logging;
-using EvveTra.Switching.Core;
 
 namespace EvveTra.Switching.Services.EvveTraId;
 
@@ -68,7 +67,7 @@ public class EvveTraIdConfigurator
 
             // Type 202 units get the ID through a group function command on PGN 60928, split into
             // its low three bits and the remaining high bits.
-            if (unit.TypeId == ProductCodes.RMK6HackProductCode)
+            if (unit.TypeId == 202)
             {
                 // For ID 13 the fields are 3 with value 5 and 4 with value 1.
                 var pg = new CommandGroupFunctionPg

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using EvveTra.Switching.Core;
 
 namespace EvveTra.Switching.Services.EvveTraId;
 
@@ -13,10 +12,10 @@ public class Sp8FirstUnitOrderComparer : IComparer<EvveTraIdUnitSetting>
         if (x.TypeId == y.TypeId)
             return 0;
 
-        if (x.TypeId == ProductCodes.Sp8)
+        if (x.TypeId == 201)
             return 1;
 
-        if (y.TypeId == ProductCodes.Sp8)
+        if (y.TypeId == 201)
             return -1;
 
         return 0;

@@ -12,7 +12,6 @@ using EvveTra.Can.Nmea2000.Pgns.EvveTra;
 using EvveTra.Can.Nmea2000.Pgns.EvveTra.Bootloading;
 
 using Microsoft.Extensions.Logging;
-using EvveTra.Switching.Core;
 
 namespace EvveTra.Switching.Services.Firmware
 {
@@ -478,7 +477,7 @@ namespace EvveTra.Switching.Services.Firmware
                 _logger?.LogInformation($"Send Run user application {state}");
                 // Product codes 101 and 102 get their request sent with no expected reply. Waiting
                 // for one would make these units count as failed.
-                if (state.ProducCode == ProductCodes.MCU || state.ProducCode == ProductCodes.ProgrammingInterface)
+                if (state.ProducCode == 101 || state.ProducCode == 102)
                 {
                     // Do not wait. The Store doesn't reply to this message and will then time out
                     responseManager.Enqueue(runApplication);
