@@ -1,8 +1,6 @@
 using Semver;
 using System.IO.Compression;
 using System.Xml.Linq;
-using EvveTra.Studio.Business.Queries;
-using EvveTra.Studio.Core.Queries;
 using EvveTra.Studio.Model;
 using EvveTra.Studio.Resources;
 
@@ -68,7 +66,7 @@ namespace EvveTra.Studio.Services
                 using var stream = new MemoryStream(fileContents);
                 {
                     XElement firmwareElement = XElement.Load(stream);
-                    Firmware firmware = new QueryExecutor().ExecuteQuery(new FirmwareFromXmlQuery { Xml = firmwareElement });
+                    Firmware firmware = Firmware.FromXml(firmwareElement);
                     // Points the loaded firmware at this bundle's install folder.
                     firmware.FirmwarePath = LocalInstallPath;
                     this.Firmware = firmware;
