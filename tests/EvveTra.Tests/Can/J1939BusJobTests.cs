@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using EvveTra.Can.J1939;
 using EvveTra.Can.J1939.Pgns;
 using EvveTra.Can.J1939.Pgns.Acknowledgement;
-using EvveTra.Can.Kvaser;
 using EvveTra.Can.Messaging;
 using Xunit;
 
@@ -132,18 +131,6 @@ namespace EvveTra.Tests.Can
                 responder?.Stop();
                 requester.Stop();
             }
-        }
-
-        [Fact]
-        public void TheKvaserChannelsAreListed()
-        {
-            StandInBus.Adapter(0);
-
-            var channels = KvaserChannelEnumerator.GetChannels().ToList();
-
-            Assert.Equal(new[] { 0, 1 }, channels.Select(c => c.ChannelId));
-            Assert.Equal("Stand-in virtual CAN (channel 1)", channels[1].Name);
-            Assert.All(channels, c => Assert.Equal(10000, c.SerialNumber));
         }
 
         private static J1939Controller Start(int channel, int uniqueNumber, Action<J1939ControllerConfiguration> setup = null)

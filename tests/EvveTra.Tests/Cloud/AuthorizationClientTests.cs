@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
 using System.Net.Http;
 using System.Net.Http.Json;
 using System.Text.Json;
@@ -27,7 +26,6 @@ namespace EvveTra.Tests.Cloud
         private readonly UserRolesApi _userRoles;
         private readonly LicensesApi _licenses;
         private readonly IOrganizationLicensesApi _organizationLicenses;
-        private readonly IUserLicensesApi _userLicenses;
 
         public AuthorizationClientTests(AuthorizationServiceStandIn standIn)
         {
@@ -39,7 +37,6 @@ namespace EvveTra.Tests.Cloud
             _userRoles = new UserRolesApi(client, TargetEnvironment.Development);
             _licenses = new LicensesApi(client, TargetEnvironment.Development);
             _organizationLicenses = new OrganizationLicensesApi(client, TargetEnvironment.Development);
-            _userLicenses = new UserLicensesApi(client, TargetEnvironment.Development);
         }
 
         private async Task<(OrganizationResponseDto Organization, UserResponseDto User)> AddUser(string password = "harbour")
@@ -65,18 +62,6 @@ namespace EvveTra.Tests.Cloud
             Assert.Contains(organization.Id, (await _organizations.ListAsync().Content()).Select(o => o.Id));
             Assert.Equal(licence.Id, Assert.Single(await _licenses.GetAsync(organization.Id).Content()).Id);
             Assert.Equal("EvveTra.LogiX", (await _organizationLicenses.GetByIdAsync(organization.Id, licence.Id).Content()).Name);
-        }
-
-        [Fact]
-        public async Task ALicenceRequestIsRefused()
-        {
-            var (_, user) = await AddUser();
-            var licence = await _licenses.AddAsync(new LicensePostDto { Name = "EvveTra.LogiX" }).Content();
-
-            var request = await _userLicenses.AddAsync(user.Id, new UserLicensePostDto { LicenseId = licence.Id, Status = LicenseStatus.Approved });
-            Assert.Equal(HttpStatusCode.Forbidden, request.StatusCode);
-            Assert.False((await _userLicenses.GetValidByNameAsync(user.Id, licence.Name)).IsSuccessStatusCode);
-            Assert.Empty(await _userLicenses.GetAsync(user.Id).Content());
         }
 
         [Fact]

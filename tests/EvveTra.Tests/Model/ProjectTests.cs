@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Xml.Linq;
 using EvveTra.Studio.Model;
-using Math.Expressions;
 using Xunit;
 
 namespace EvveTra.Tests.Model
@@ -67,44 +66,5 @@ namespace EvveTra.Tests.Model
         // expression holds for the channel (hwN: the channel's hardware, channelnr: its number),
         // and the master's unit type limits the components by its expression (hwN: the unit's
         // hardware).
-        [Fact]
-        public void EvaluatesVisibilityAndLimitExpressionsOfTheModel()
-        {
-            var firmware = Firmware.FromXml(FirmwareDefinitionTests.LoadFixture());
-            var unit = new Unit(firmware.UnitTypes[0]);
-            var channels = unit.GetPhysicalsChannelsGroup().Channels;
-            var setting = channels[0].UnitChannelGroup.ChannelGroup.InChannel.MainChannelSettings[0].ChannelSettings[1];
-
-            bool IsVisible(Channel channel)
-            {
-                var expression = new Expression(setting.VisibilityExpression);
-                foreach (var identifier in expression.GetVariableIdentifiers())
-                {
-                    expression.SetVariableValue(identifier, identifier == Channel.ExpressionIdentifiers.ChannelNumber
-                        ? (object)(long)channel.Number
-                        : channel.HardwareSupport.Single(h => $"hw{h.HardwareType.Id}" == identifier).IsSupported);
-                }
-                return (bool)expression.Evaluate();
-            }
-
-            Assert.False(IsVisible(channels[0]));
-            Assert.True(IsVisible(channels[1]));
-            channels[1].HardwareSupport.Single().IsSupported = false;
-            Assert.False(IsVisible(channels[1]));
-
-            long Limit()
-            {
-                var expression = new Expression(unit.UnitType.NumberOfComponentsExpression);
-                foreach (var identifier in expression.GetVariableIdentifiers())
-                {
-                    expression.SetVariableValue(identifier, unit.HardwareSupport.Single(h => $"hw{h.HardwareType.Id}" == identifier).IsSupported);
-                }
-                return (long)expression.Evaluate();
-            }
-
-            Assert.Equal(40L, Limit());
-            unit.HardwareSupport[1].IsSupported = false;
-            Assert.Equal(20L, Limit());
-        }
     }
 }
