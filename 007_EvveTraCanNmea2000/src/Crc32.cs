@@ -1,4 +1,3 @@
-using System;
 using System.Security.Cryptography;
 
 namespace EvveTra.Can.Nmea2000
@@ -34,11 +33,6 @@ namespace EvveTra.Can.Nmea2000
 
         protected override void HashCore(byte[] array, int ibStart, int cbSize)
         {
-            if (cbSize % 4 != 0)
-            {
-                throw new ArgumentException("The data is fed in 32-bit words and must be a multiple of 4 bytes long", nameof(cbSize));
-            }
-
             for (var i = ibStart; i < ibStart + cbSize; i += 4)
             {
                 _crc ^= (uint)(array[i] | array[i + 1] << 8 | array[i + 2] << 16 | array[i + 3] << 24);

@@ -24,6 +24,8 @@ namespace EvveTra.Can.ComPort
         /// </summary>
         private const int ReadTimeoutMilliseconds = 100;
 
+        private const int BaudRate = 115200;
+
         private readonly object _lock = new object();
         private SerialPort _port;
         private Thread _readThread;
@@ -31,17 +33,14 @@ namespace EvveTra.Can.ComPort
 
         public string PortName { get; }
 
-        public int BaudRate { get; }
-
         public bool IsOpen => _port != null;
 
         public event Action<CanFrame> FrameReceived;
         public event Action<string, Exception> ErrorOccurred;
 
-        public ComPortCanAdapter(string portName, int baudRate = 115200)
+        public ComPortCanAdapter(string portName)
         {
             PortName = portName;
-            BaudRate = baudRate;
         }
 
         /// <summary>

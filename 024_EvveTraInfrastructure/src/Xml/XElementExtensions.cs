@@ -1,8 +1,5 @@
 using System;
-using System.ComponentModel;
 using System.Globalization;
-using System.Linq;
-using System.Reflection;
 using System.Xml.Linq;
 using Semver;
 
@@ -53,27 +50,8 @@ namespace EvveTra.Infrastructure.Xml
                 if (type == typeof(SemVersion)) return (T)(object)SemVersion.Parse(text, SemVersionStyles.Any);
                 if (type == typeof(DateTime)) return (T)(object)DateTime.Parse(text, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
                 if (typeof(IConvertible).IsAssignableFrom(type)) return (T)System.Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
-                var converter = TypeDescriptor.GetConverter(type);
-                if (converter.CanConvertFrom(typeof(string)))
-                {
-                    return (T)converter.ConvertFromInvariantString(text);
-                }
-                // Types with a static Parse(string, ...) whose other parameters are optional.
-                var parse = type.GetMethods(BindingFlags.Public | BindingFlags.Static)
-                    .Where(m => m.Name == "Parse" && m.ReturnType == type)
-                    .Select(m => new { m, p = m.GetParameters() })
-                    .Where(x => x.p.Length > 0 && x.p[0].ParameterType == typeof(string) && x.p.Skip(1).All(p => p.IsOptional))
-                    .OrderBy(x => x.p.Length)
-                    .FirstOrDefault();
-                if (parse != null)
-                {
-                    var args = new object[parse.p.Length];
-                    args[0] = text;
-                    for (var i = 1; i < args.Length; i++) args[i] = Type.Missing;
-                    return (T)parse.m.Invoke(null, args);
-                }
             }
-            catch (Exception e) when (e is FormatException || e is OverflowException || e is ArgumentException || e is InvalidCastException || e is TargetInvocationException)
+            catch (Exception e) when (e is FormatException || e is OverflowException || e is ArgumentException || e is InvalidCastException)
             {
                 throw new FormatException($"The attribute \"{name}\" of <{element.Name}> holds \"{text}\", which is not a {type.Name}.", e);
             }
