@@ -5,7 +5,7 @@
 // EvveTra unit answers the EvveTra messages of the Studio's services from what it holds: its
 // bootloader information; entering and leaving the bootloader; setup, erase, page transfer and
 // page writes into its flash, each checked by its CRC; netlist transfers into a master module;
-// its id and master configuration.
+// its id configuration.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -62,12 +62,11 @@ namespace EvveTraUnit.Stub
         /// A unit on the given channel of the stand-in bus; its NAME carries the serial number
         /// and, as device instance, its EvveTra id.
         /// </summary>
-        public SimulatedUnit(int channel, int manufacturerCode, int productCode, uint serialNumber, byte evveTraId, uint productVersion = 1)
+        public SimulatedUnit(int channel, int manufacturerCode, int productCode, uint serialNumber, byte evveTraId)
         {
             ManufacturerCode = manufacturerCode;
             ProductCode = productCode;
             SerialNumber = serialNumber;
-            ProductVersion = productVersion;
             _evveTraId = evveTraId;
 
             _configuration = new N2kControllerConfiguration(new N2kParameterGroupFactory())
@@ -93,8 +92,6 @@ namespace EvveTraUnit.Stub
 
         public uint SerialNumber { get; }
 
-        public uint ProductVersion { get; }
-
         public byte Address => _controller.Address;
 
         public bool IsAddressClaimed => _controller.IsAddressClaimed;
@@ -104,8 +101,6 @@ namespace EvveTraUnit.Stub
         /// another maker's device it is the NAME's device instance, which NMEA 2000 commands set.
         /// </summary>
         public byte EvveTraId => ManufacturerCode == ManufacturingCodes.EvveTra ? _evveTraId : _configuration.DeviceInstance;
-
-        public byte? MasterId { get; private set; }
 
         public ProgramType CurrentProgram { get; private set; } = ProgramType.UserApplication;
 
@@ -292,7 +287,7 @@ namespace EvveTraUnit.Stub
                 CurrentlyRunningProgram = CurrentProgram
             };
             reply.GlobalInformation.ProductCode = (uint)ProductCode;
-            reply.GlobalInformation.ProductVersion = ProductVersion;
+            reply.GlobalInformation.ProductVersion = 1;
             reply.GlobalInformation.SerialNumber = SerialNumber;
             return reply;
         }
@@ -306,9 +301,6 @@ namespace EvveTraUnit.Stub
                 {
                     case UnitConfigurationParameterIdType.EvveTraCanBusId:
                         _evveTraId = parameter.Value[0];
-                        break;
-                    case UnitConfigurationParameterIdType.EvveTraMasterId:
-                        MasterId = parameter.Value[0];
                         break;
                     default:
                         known = false;

@@ -13,7 +13,7 @@ namespace Squirrel
     {
         private static readonly Regex FileName = new Regex(@"^(?<id>.+?)-(?<version>\d+(\.\d+){1,3}(-(?!(full|delta)\.nupkg$)[0-9A-Za-z.]+?)?)(-(?<kind>full|delta))?\.nupkg$", RegexOptions.IgnoreCase);
 
-        private ReleaseEntry(string sha1, string filename, long filesize)
+        private ReleaseEntry(string sha1, string filename)
         {
             var match = FileName.Match(filename);
             if (!match.Success)
@@ -21,8 +21,6 @@ namespace Squirrel
 
             SHA1 = sha1;
             Filename = filename;
-            Filesize = filesize;
-            PackageName = match.Groups["id"].Value;
             Version = new SemanticVersion(match.Groups["version"].Value);
             IsDelta = string.Equals(match.Groups["kind"].Value, "delta", StringComparison.OrdinalIgnoreCase);
         }
@@ -30,10 +28,6 @@ namespace Squirrel
         public string SHA1 { get; }
 
         public string Filename { get; }
-
-        public long Filesize { get; }
-
-        public string PackageName { get; }
 
         public SemanticVersion Version { get; }
 
@@ -50,7 +44,7 @@ namespace Squirrel
                     if (fields.Length != 3)
                         throw new FormatException($"'{line}' is not a release line.");
 
-                    return new ReleaseEntry(fields[0], Path.GetFileName(fields[1]), long.Parse(fields[2]));
+                    return new ReleaseEntry(fields[0], Path.GetFileName(fields[1]));
                 })
                 .ToList();
         }
@@ -58,14 +52,11 @@ namespace Squirrel
 
     public enum UpdaterIntention
     {
-        Install,
         Update
     }
 
     public class UpdateInfo
     {
-        public ReleaseEntry CurrentlyInstalledVersion { get; internal set; }
-
         /// <summary>
         /// The newest full release; the installed one when nothing newer is listed.
         /// </summary>

@@ -27,12 +27,11 @@ namespace Squirrel
         public bool IsInstalledApp => InstalledVersion(out _) != null;
 
         /// <summary>
-        /// Reads the release list and compares it with the installed version (with intention
-        /// Install, as if nothing were installed).
+        /// Reads the release list and compares it with the installed version.
         /// </summary>
         public async Task<UpdateInfo> CheckForUpdate(UpdaterIntention intention = UpdaterIntention.Update)
         {
-            var current = intention == UpdaterIntention.Install ? null : InstalledVersion(out _);
+            var current = InstalledVersion(out _);
             var fullReleases = ReleaseEntry.ParseReleaseFile(await ReadText("RELEASES"))
                 .Where(r => !r.IsDelta)
                 .OrderBy(r => r.Version)
@@ -40,7 +39,6 @@ namespace Squirrel
 
             return new UpdateInfo
             {
-                CurrentlyInstalledVersion = current == null ? null : fullReleases.FirstOrDefault(r => r.Version.CompareTo(current) == 0),
                 FutureReleaseEntry = fullReleases.LastOrDefault(),
                 ReleasesToApply = fullReleases.Where(r => current == null || r.Version.CompareTo(current) > 0).ToList()
             };
