@@ -1532,8 +1532,8 @@ namespace EvveTra.Studio
                 return;
 
             ViewModel?.ExitStudio();
-            // The window never closes through this event; ExitStudio on the view model decides
-            // whether and how the application ends.
+            // Before that the window does not close through this event; ExitStudio on the view
+            // model decides whether and how the application ends.
             e.Cancel = true;
         }
 
