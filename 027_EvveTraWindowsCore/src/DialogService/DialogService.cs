@@ -14,7 +14,7 @@ namespace EvveTra.Windows.Core.DialogService
     {
         private static readonly ResourceDictionary OwnTemplates = new ResourceDictionary
         {
-            Source = new Uri("/EvveTra.Windows.Core;component/DialogService/DialogTemplates.xaml", UriKind.Relative)
+            Source = new Uri("/EvveTra.Windows.Core;component/src/DialogService/DialogTemplates.xaml", UriKind.Relative)
         };
 
         public bool? ShowDialog(IDialogViewModel viewModel) => ShowDialog(viewModel, false);
