@@ -63,7 +63,7 @@ namespace EvveTra.Studio.Model
 
         public static SemVersion GetFileFormatVersion(XElement xml)
         {
-            return xml.GetAttributeValue<SemVersion>("fileFormatVersion", new SemVersion(1));
+            return xml.GetAttributeValue<SemVersion>("formatVersion", new SemVersion(1));
         }
 
         /// <summary>

@@ -90,16 +90,21 @@ namespace EvveTra.Tests.Model
             Assert.Throws<ArgumentException>(() => Firmware.FromXml(xml));
         }
 
-        // The firmware bundle refuses a file whose format version is newer than it supports, and
-        // firmware versions order by number.
+        // The firmware bundle refuses a file whose format version is newer than it supports: it
+        // reads the version the firmware was written with.
+        [Fact]
+        public void TheFormatVersionIsReadAsWritten()
+        {
+            var firmware = Firmware.FromXml(LoadFixture());
+            firmware.FormatVersion = new SemVersion(2, 0, 0);
+
+            Assert.Equal(new SemVersion(2, 0, 0), Firmware.GetFileFormatVersion(firmware.ToXml()));
+        }
+
+        // Firmware versions order by number.
         [Fact]
         public void VersionsCompareByNumber()
         {
-            var xml = LoadFixture();
-            Assert.Equal(new SemVersion(1), Firmware.GetFileFormatVersion(xml));
-            xml.SetAttributeValue("fileFormatVersion", "1.10.0");
-            Assert.True(new SemVersion(1, 9, 0).CompareSortOrderTo(Firmware.GetFileFormatVersion(xml)) < 0);
-
             var older = new Firmware { Version = "1.9.0" };
             var newer = new Firmware { Version = "1.10.0" };
             Assert.True(older.CompareTo(newer) < 0);
