@@ -84,14 +84,17 @@ namespace EvveTra.Studio.ViewModels
         /// </summary>
         private async void AuthorizeUserViewModel_CloseRequested(IDialogViewModel viewModel)
         {
-            // CloseRequested can fire twice when offline authorization and a valid licence both
-            // hold.
+            // An offline user was let in on the licence saved at the last online sign-in; the
+            // licence service is out of reach, so it is asked only for a user signed in online.
             if (_userContext.IsAuthorizedOffline)
             {
                 CloseRequested?.Invoke(this);
             }
+            else
+            {
+                await _licenseManager.ValidateUserLicense();
+            }
 
-            await _licenseManager.ValidateUserLicense();
             if (_userContext.HasValidLicense)
             {
                 CloseRequested?.Invoke(this);
