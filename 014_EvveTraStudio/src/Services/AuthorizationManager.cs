@@ -45,7 +45,7 @@ namespace EvveTra.Studio.Services
             JObject token;
             try
             {
-                token = await new TokenCreator(_settings.TargetEnvironment).RequestPasswordTokenAsync(_settings.ClientId, _settings.ClientSecret, userName, password);
+                token = await new TokenCreator(_settings.ExternalTargetEnvironment).RequestPasswordTokenAsync(_settings.ClientId, _settings.ClientSecret, userName, password);
             }
             catch (HttpRequestException e) when (e is not CustomHttpRequestException)
             {
