@@ -1,9 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
-using System.Net.Http.Json;
-using System.Text.Json;
 using System.Threading.Tasks;
 using AuthorizationService.Client;
 using AuthorizationService.Client.Proxies;
@@ -18,7 +15,6 @@ namespace EvveTra.Tests.Cloud
     // Users, roles, organisations and licences through 001 against the authorisation stand-in.
     public class AuthorizationClientTests : IClassFixture<AuthorizationServiceStandIn>
     {
-        private readonly AuthorizationServiceStandIn _standIn;
         private readonly TokenConfiguration _configuration = new TokenConfiguration();
         private readonly OrganizationsApi _organizations;
         private readonly UsersApi _users;
@@ -27,9 +23,8 @@ namespace EvveTra.Tests.Cloud
         private readonly LicensesApi _licenses;
         private readonly IOrganizationLicensesApi _organizationLicenses;
 
-        public AuthorizationClientTests(AuthorizationServiceStandIn standIn)
+        public AuthorizationClientTests()
         {
-            _standIn = standIn;
             var client = new EvveTra.Infrastructure.Http.Core.HttpClient(_configuration);
             _organizations = new OrganizationsApi(client, TargetEnvironment.Development);
             _users = new UsersApi(client, TargetEnvironment.Development);
@@ -68,17 +63,9 @@ namespace EvveTra.Tests.Cloud
         public async Task ARefreshedTokenReadsTheSignedInUser()
         {
             var (_, user) = await AddUser("harbour");
-            string refreshToken;
-            using (var signIn = new System.Net.Http.HttpClient())
-            {
-                var response = await signIn.PostAsync(new Uri(new Uri(_standIn.Url), "connect/token"), new FormUrlEncodedContent(new Dictionary<string, string>
-                {
-                    { "grant_type", "password" }, { "client_id", "studio" }, { "username", user.Email }, { "password", "harbour" }
-                }));
-                refreshToken = (await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("refresh_token").GetString();
-            }
-
             var tokenCreator = new TokenCreator(TargetEnvironment.Development);
+            var refreshToken = (string)(await tokenCreator.RequestPasswordTokenAsync("studio", "secret", user.Email, "harbour"))["refresh_token"];
+
             _configuration.Token = await tokenCreator.RefreshTokenAsync("studio", "secret", refreshToken);
             Assert.Equal(user.Id, (await _users.GetCurrentUserAsync().Content()).Id);
 
