@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Net.Http;
 using System.Threading.Tasks;
 using AuthorizationService.Client;
 using AuthorizationService.Client.Proxies;
