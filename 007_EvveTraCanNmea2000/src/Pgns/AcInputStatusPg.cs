@@ -39,7 +39,7 @@ namespace EvveTra.Can.Nmea2000.Pgns
         }
 
         /// <summary>
-        /// The line count comes from byte 1. Data must hold 2 + NumberOfLines * 19 bytes. The list
+        /// The line count comes from byte 1. Data must hold 2 + NumberOfLines * 18 bytes. The list
         /// is cleared first so that repeated decoding does not append lines.
         /// </summary>
         public override void SetData(byte[] data)

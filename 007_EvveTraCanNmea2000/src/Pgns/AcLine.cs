@@ -6,7 +6,7 @@ using EvveTra.Can.Nmea2000.Pgns.N2k.Ac;
 namespace EvveTra.Can.Nmea2000.Pgns
 {
     /// <summary>
-    /// One 19-byte line record inside AC input and output status messages. Multi-byte fields are
+    /// One 18-byte line record inside AC input and output status messages. Multi-byte fields are
     /// little-endian.
     /// </summary>
     public class AcLine
@@ -62,10 +62,9 @@ namespace EvveTra.Can.Nmea2000.Pgns
 
         /// <summary>
         /// 1 flag byte, 4 ushort fields (8 bytes), 2 uint fields (8 bytes) and 1 power-factor byte
-        /// make 18 bytes. Byte 18 of each record is skipped when reading and is never written by
-        /// GetData.
+        /// make 18 bytes.
         /// </summary>
-        public static int ByteSize = 19;
+        public static int ByteSize = 18;
         /// <summary>
         /// Reads one record starting at ix and returns the offset of the next record. Data must
         /// hold at least ix + 18 bytes.
@@ -89,7 +88,6 @@ namespace EvveTra.Can.Nmea2000.Pgns
 
         /// <summary>
         /// Relies on BitConverter, which produces little-endian output only on little-endian hosts.
-        /// Emits 18 bytes, not ByteSize.
         /// </summary>
         public IEnumerable<byte> GetData()
         {
