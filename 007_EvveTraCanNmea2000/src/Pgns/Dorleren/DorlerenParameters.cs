@@ -57,6 +57,11 @@ namespace EvveTra.Can.Nmea2000.Pgns.Dorleren
 
             if (pgn == 61184)
             {
+                if (!IsDorlerenManufacturer(context.Data))
+                {
+                    return null;
+                }
+
                 var manSpecId = (context.Data[3] << 8) | context.Data[2];
 
                 if (manSpecId == (int) DorlerenControllerManSpecId.MfdControllerApiKeyStatus)
