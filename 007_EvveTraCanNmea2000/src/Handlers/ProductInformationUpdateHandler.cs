@@ -47,8 +47,6 @@ namespace EvveTra.Can.Nmea2000.Handlers
                 _controllerConfiguration.ProductCode = product.ProductCode;
                 _controllerConfiguration.SoftwareVersion = product.SoftwareVersion;
                 
-                // The broadcast message does not include CertificationLevel or LoadEquivalency,
-                // even though both are stored.
                 _host.Write(GetProductInformation(_host.GetAddress()), J1939.J1939.GlobalAddress);
                 
                 context.SetIsHandled();
@@ -65,6 +63,8 @@ namespace EvveTra.Can.Nmea2000.Handlers
                 SoftwareVersion = _controllerConfiguration.SoftwareVersion,
                 ModelSerialCode = _controllerConfiguration.ModelSerialCode,
                 ModelVersion = _controllerConfiguration.ModelVersion,
+                CertificationLevel = _controllerConfiguration.CertificationLevel,
+                LoadEquivalency = _controllerConfiguration.LoadEquivalency,
                 DestinationAddress = (int)J1939.J1939.GlobalAddress,
                 SourceAddress = address
             };

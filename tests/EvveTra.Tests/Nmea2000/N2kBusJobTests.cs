@@ -69,20 +69,21 @@ namespace EvveTra.Tests.Nmea2000
             RunWithTwoControllers((commander, node, received, _) =>
             {
                 // Field 3 is the model id; its size is that of the current one ("Responder").
+                // Fields 7 and 8, the certification level and load equivalency, are a byte each.
                 var modelId = Encoding.ASCII.GetBytes("Bow panel");
-                commander.Write(new CommandGroupFunctionPg { CommandedPgn = 126996, NumberOfPairsOfCommandedParametersToFollow = 1, CommandFieldsData = new byte[] { 3 }.Concat(modelId).ToArray() }, node.Address);
+                commander.Write(new CommandGroupFunctionPg { CommandedPgn = 126996, NumberOfPairsOfCommandedParametersToFollow = 3, CommandFieldsData = new byte[] { 3 }.Concat(modelId).Concat(new byte[] { 7, 10, 8, 40 }).ToArray() }, node.Address);
 
                 Assert.True(StandInBus.WaitFor(() => received.OfType<AcknowledgeGroupFunctionPg>().Any() && received.OfType<ProductInformationPg>().Any()));
                 var acknowledge = received.OfType<AcknowledgeGroupFunctionPg>().Single();
                 Assert.Equal((126996, PgnErrorCode.NoError, ParameterErrorCode.NoError),
-                    (acknowledge.RequestedPgn, acknowledge.PgnErrorCode, acknowledge.RequestFieldsErrorCodes.Single()));
+                    (acknowledge.RequestedPgn, acknowledge.PgnErrorCode, acknowledge.RequestFieldsErrorCodes.Distinct().Single()));
                 var broadcast = received.OfType<ProductInformationPg>().Single();
-                Assert.Equal(("Bow panel", (int)node.Address), (broadcast.ModelId, broadcast.SourceAddress));
+                Assert.Equal(("Bow panel", 10, 40, (int)node.Address), (broadcast.ModelId, (int)broadcast.CertificationLevel, (int)broadcast.LoadEquivalency, broadcast.SourceAddress));
 
-                // The node answers with the commanded value from now on.
+                // The node answers with the commanded values from now on.
                 commander.Write(new IsoRequestPg { RequestedPgn = 126996 }, node.Address);
                 Assert.True(StandInBus.WaitFor(() => received.OfType<ProductInformationPg>().Count() == 2));
-                Assert.All(received.OfType<ProductInformationPg>(), p => Assert.Equal("Bow panel", p.ModelId));
+                Assert.All(received.OfType<ProductInformationPg>(), p => Assert.Equal(("Bow panel", 10, 40), (p.ModelId, (int)p.CertificationLevel, (int)p.LoadEquivalency)));
             });
         }
 
