@@ -113,10 +113,6 @@ namespace EvveTra.Can.J1939
                 _responseValidatorsLock.ExitReadLock();
             }
 
-            // The event is reset only here. A Set that arrives between the Any check and this line
-            // is lost, and the wait then runs until something sets the event again or 120 seconds
-            // pass.
-            _resetEvent.Reset();
             await WaitHandleAsyncFactory.FromWaitHandle(_resetEvent, TimeSpan.FromSeconds(120));
 
             // Throws if cancellation woke the wait, so a cancelled wait returns no partial
@@ -273,6 +269,8 @@ namespace EvveTra.Can.J1939
                 }
 
                 _responseValidators.Add(responseValidator);
+                // Reset here, so a reply that completes the validators before WaitAll is not lost.
+                _resetEvent.Reset();
             }
             finally
             {
