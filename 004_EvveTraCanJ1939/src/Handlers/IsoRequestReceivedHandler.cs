@@ -54,6 +54,10 @@ namespace EvveTra.Can.J1939.Handlers
             {
                 _logger?.LogInformation("Got a ISO Request for pgn: " + isoRequestPg.RequestedPgn.ToString());
 
+                // Only the node addressed, or every node for a global request, answers.
+                if (parameterGroup.DestinationAddress != _host.GetAddress() && parameterGroup.DestinationAddress != J1939.GlobalAddress)
+                    return;
+
                 // A null result from the host is treated as empty, so it ends in the negative
                 // acknowledgement branch instead of throwing.
                 var parameterGroups = _host.OnParameterGroupRequested(isoRequestPg.RequestedPgn, isoRequestPg) ?? Enumerable.Empty<IParameterGroup>();

@@ -62,6 +62,32 @@ namespace EvveTra.Tests.Can
         }
 
         [Fact]
+        public void OnlyTheNodeAddressedAnswers()
+        {
+            RunWithTwoControllers((requester, responder, received, _) =>
+            {
+                // A third node, whose NAME loses both addresses taken, settles at 249.
+                var third = Start(0, uniqueNumber: 3);
+                try
+                {
+                    Assert.True(StandInBus.WaitFor(() => third.Address == 249));
+                    received.Clear();
+
+                    // Asked for its claim, the responder alone answers.
+                    requester.Write(new IsoRequestPg { RequestedPgn = IsoAddressClaimPg.CommonParameterGroupNumber }, responder.Address);
+                    var answers = received.OfType<IsoAddressClaimPg>();
+                    Assert.True(StandInBus.WaitFor(() => answers.Any()));
+                    Assert.False(StandInBus.WaitFor(() => answers.Count() > 1, 300));
+                    Assert.Equal(responder.Address, answers.Single().SourceAddress);
+                }
+                finally
+                {
+                    third.Stop();
+                }
+            });
+        }
+
+        [Fact]
         public void ASingleFrameParameterGroupIsSentAndReceived()
         {
             RunWithTwoControllers((receiver, sender, received, _) =>
