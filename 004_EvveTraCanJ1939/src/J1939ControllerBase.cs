@@ -73,6 +73,10 @@ namespace EvveTra.Can.J1939
                 HandleParameterGroupRequested, HandleParameterGroupUpdated, AddScheduledAction);
             _addressClaimer = new J1939AddressClaimer(_host, controllerConfiguration);
             _addressClaimer.AddressChanged += (sender, e) => AddressChanged?.Invoke(this, e);
+            foreach (var handler in controllerConfiguration.ParameterGroupTransportHandlers.OfType<ConnectionManagementTransportHandler>())
+            {
+                handler.GetAddress = () => _addressClaimer.Address;
+            }
 
             foreach (var handler in controllerConfiguration.ParameterGroupReceivedHandlers)
             {

@@ -55,6 +55,11 @@ namespace EvveTra.Can.J1939.Handlers
 
         public bool SilentMode { get; set; }
         public bool PropagateConnectionParameterGroups { get; set; }
+        /// <summary>
+        /// The address of the node this handler works for, set by its controller; an RTS/CTS
+        /// transfer to another node is then neither answered nor received. Unset, it takes all.
+        /// </summary>
+        public Func<byte> GetAddress { get; set; }
         public bool IsInitialized { get; private set; }
 
         /// <summary>
@@ -117,6 +122,11 @@ namespace EvveTra.Can.J1939.Handlers
                     }
                     else
                     {
+                        if (GetAddress != null && pg.DestinationAddress != J1939.GlobalAddress && pg.DestinationAddress != GetAddress())
+                        {
+                            return (null, null);
+                        }
+
                         var collectionId = J1939MultiPacketCanFrameCollection.CreateCollectionId(pg);
                         var collection = GetExistingReceiveCollection(canFrame, collectionId);
                         

@@ -79,6 +79,17 @@ namespace EvveTra.Tests.Can
                     Assert.True(StandInBus.WaitFor(() => answers.Any()));
                     Assert.False(StandInBus.WaitFor(() => answers.Count() > 1, 300));
                     Assert.Equal(responder.Address, answers.Single().SourceAddress);
+
+                    // An answer to the requester alone goes by RTS/CTS: only the requester clears
+                    // it to send and receives it.
+                    var ctsToResponder = 0;
+                    responder.CanFrameReceived += frame => { if ((frame.Id & 0x3FFFF00) == (0xEC0000 | responder.Address << 8) && frame.Data[0] == 17) Interlocked.Increment(ref ctsToResponder); };
+                    var thirdReceived = new ConcurrentQueue<IParameterGroup>();
+                    third.ParameterGroupReceived += (pg, _) => thirdReceived.Enqueue(pg);
+                    requester.Write(new IsoRequestPg { RequestedPgn = (int)ParameterGroupNumber.IsoCommandedAddress }, responder.Address);
+                    Assert.True(StandInBus.WaitFor(() => received.OfType<IsoCommandedAddressPg>().Any()));
+                    Assert.False(StandInBus.WaitFor(() => thirdReceived.OfType<IsoCommandedAddressPg>().Any(), 300));
+                    Assert.Equal(1, ctsToResponder);
                 }
                 finally
                 {
