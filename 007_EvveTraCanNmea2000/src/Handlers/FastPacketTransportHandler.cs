@@ -29,6 +29,7 @@ namespace EvveTra.Can.Nmea2000.Handlers
             new List<Tuple<FastPacketCanFrameCollection, SourceInfo>>();
 
         private readonly ILogger _logger = DefaultLoggerFactory.CreateLogger<FastPacketTransportHandler>();
+        private readonly object _writeLock = new object();
 
         /// <summary>
         /// Used only in Loose mode; Strict mode relies on the collection's own IsExpired check.
@@ -154,9 +155,15 @@ namespace EvveTra.Can.Nmea2000.Handlers
         {
             var canFrames = FastPacketEncoder.Encode(parameterGroup);
 
-            foreach (var canFrame in canFrames)
+            // A message's frames go out together. Mixed with a second writer's, eight of its
+            // messages could pass in the middle of one and bring the 3-bit sequence counter round
+            // to it, and receivers then discarded the message.
+            lock (_writeLock)
             {
-                _host.Write(canFrame);
+                foreach (var canFrame in canFrames)
+                {
+                    _host.Write(canFrame);
+                }
             }
         }
 
