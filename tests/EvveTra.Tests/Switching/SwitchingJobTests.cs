@@ -90,6 +90,38 @@ namespace EvveTra.Tests.Switching
         }
 
         [Fact]
+        public async Task TwoUnitTypesAreUpgradedSideBySide()
+        {
+            using var bus = UnitBus.Start(UnitBus.EvveTraUnit(ProductCodes.MCU, 2101, 23), UnitBus.EvveTraUnit(ProductCodes.Sp8, 2102, 24));
+
+            // As the upgrade dialog does: one upgrade per unit type, at once, over the one
+            // communicator. A few rounds, since the two send their pages at the same moment only
+            // now and then.
+            for (var round = 0; round < 6; round++)
+            {
+                var images = bus.Units.Select(u => Enumerable.Range(0, 0x3000).Select(i => (byte)(i / 16 * 3 + u.ProductCode + round)).ToArray()).ToList();
+                var upgrades = bus.Units.Select((unit, i) =>
+                {
+                    var image = images[i];
+                    var hexFile = UnitBus.WriteHexFile(Enumerable.Range(0, image.Length / 16).Select(r => ((ushort)(r * 16), image.Skip(r * 16).Take(16).ToArray())).ToArray());
+                    var parameters = new FirmwareUpgradeParameters { ProductCode = (byte)unit.ProductCode, FirmwareFilePath = hexFile };
+                    parameters.AddUnit(unit.Address, unit.EvveTraId);
+                    return FirmwareUpgrader.UpgradeFirmware(parameters, bus.Communicator, CancellationToken.None, null);
+                }).ToList();
+
+                foreach (var states in await Task.WhenAll(upgrades))
+                {
+                    Assert.Equal((FirmwareUpgradeStep.Done, false), (states.Single().Step, states.Single().Failed));
+                }
+                for (var i = 0; i < images.Count; i++)
+                {
+                    Assert.Equal(images[i], bus.Units[i].ReadFlash(0x08000000, (uint)images[i].Length));
+                    Assert.True(StandInBus.WaitFor(() => bus.Units[i].CurrentProgram == ProgramType.UserApplication));
+                }
+            }
+        }
+
+        [Fact]
         public void AHexRowWithAWrongChecksumIsRefused()
         {
             var goodRow = UnitBus.HexRow(0x0010, 0, FirstRow);
