@@ -56,6 +56,10 @@ namespace EvveTra.Can.Nmea2000.Handlers
 
             context.StopProgagation();
 
+            // Only the node addressed, or every node for a global command, carries it out.
+            if (parameterGroup.DestinationAddress != _host.GetAddress() && parameterGroup.DestinationAddress != J1939.J1939.GlobalAddress)
+                return;
+
             var connectionMethod = sourceInfo.ConnectionMethod;
 
             var commandGroupFunctionPg = parameterGroup as CommandGroupFunctionPg;

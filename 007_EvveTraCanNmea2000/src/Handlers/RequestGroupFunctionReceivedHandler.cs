@@ -36,6 +36,10 @@ namespace EvveTra.Can.Nmea2000.Handlers
             context.SetIsHandled();
             context.StopProgagation();
 
+            // Only the node addressed, or every node for a global request, answers.
+            if (parameterGroup.DestinationAddress != _host.GetAddress() && parameterGroup.DestinationAddress != J1939.J1939.GlobalAddress)
+                return;
+
             var connectionMethod = sourceInfo.ConnectionMethod;
 
             var request = parameterGroup as RequestGroupFunctionPg;

@@ -88,6 +88,36 @@ namespace EvveTra.Tests.Nmea2000
         }
 
         [Fact]
+        public void ACommandIsCarriedOutByTheNodeAddressedAlone()
+        {
+            RunWithTwoControllers((commander, node, received, _) =>
+            {
+                // A third node, its model id as long as the node's.
+                var third = Start(0, uniqueNumber: 3, TimeSpan.FromMinutes(1), c => c.ModelId = "Mast head");
+                try
+                {
+                    Assert.True(StandInBus.WaitFor(() => third.IsAddressClaimed && third.Address != node.Address && third.Address != commander.Address));
+                    received.Clear();
+
+                    commander.Write(new CommandGroupFunctionPg { CommandedPgn = 126996, NumberOfPairsOfCommandedParametersToFollow = 1, CommandFieldsData = new byte[] { 3 }.Concat(Encoding.ASCII.GetBytes("Bow panel")).ToArray() }, node.Address);
+                    var acknowledges = received.OfType<AcknowledgeGroupFunctionPg>();
+                    Assert.True(StandInBus.WaitFor(() => acknowledges.Any()));
+                    Assert.False(StandInBus.WaitFor(() => acknowledges.Count() > 1, 300));
+                    Assert.Equal(node.Address, acknowledges.Single().SourceAddress);
+
+                    commander.Write(new IsoRequestPg { RequestedPgn = 126996 }, third.Address);
+                    var fromThird = received.OfType<ProductInformationPg>().Where(p => p.SourceAddress == third.Address);
+                    Assert.True(StandInBus.WaitFor(() => fromThird.Any()));
+                    Assert.All(fromThird, p => Assert.Equal("Mast head", p.ModelId));
+                }
+                finally
+                {
+                    third.Stop();
+                }
+            });
+        }
+
+        [Fact]
         public void TheHeartbeatIsSentAtItsInterval()
         {
             RunWithTwoControllers((receiver, sender, received, _) =>
