@@ -235,8 +235,8 @@ namespace EvveTra.Can.J1939.Handlers
 
         private (Messaging.IParameterGroup parameterGroup, SourceInfo sourceInfo) HandleExistingReceiveCollection(CanFrame canFrame, Messaging.IParameterGroup pg, J1939MultiPacketCanFrameCollection collection)
         {
-            // A second RTS or BAM arriving for a transfer already in progress is answered with an
-            // abort to the sender; the existing collection is kept.
+            // A second RTS arriving for a transfer already in progress is answered with an abort
+            // to the sender and the existing collection is kept; a second BAM replaces it.
             if (pg is ConnectionManagementRts)
             {
                 var rts = pg as ConnectionManagementRts;
@@ -251,15 +251,8 @@ namespace EvveTra.Can.J1939.Handlers
             }
             else if (pg is ConnectionManagementBam)
             {
-                var bam = pg as ConnectionManagementBam;
-
-                var abort = new ConnectionManagementAbort
-                {
-                    DestinationAddress = pg.SourceAddress,
-                    PgnToAbort = bam.PgnToSend
-                };
-
-                Write(abort);
+                HandleNewReceiveCollection(canFrame, pg, collection.CollectionId);
+                return (null, null);
             }
             else
             {
