@@ -59,12 +59,12 @@ namespace EvveTra.Can.J1939
 
 
         /// <summary>
-        /// SA and DA are joined with no separator, so for example SA 1 with DA 23 and SA 12 with DA
-        /// 3 both give "123".
+        /// SA and DA are joined with a ':' separator, so for example SA 1 with DA 23 gives "1:23"
+        /// and SA 12 with DA 3 gives "12:3".
         /// </summary>
         public static string CreateCollectionId(IIdentifier id)
         {
-            return $"{id.SourceAddress}{id.DestinationAddress}";
+            return $"{id.SourceAddress}:{id.DestinationAddress}";
         }
 
 
