@@ -131,6 +131,7 @@ namespace EvveTra.Can.J1939
             // sent is reset to match.
             NextFrameNumber = cts.NextFrameNumber;
             FramesTransmitted = NextFrameNumber - 1;
+            TransmittedByteCount = DataTransferParameterGroups.Take(FramesTransmitted).Sum(p => p.Payload.Length);
             MaxFrameCount = cts.MaxFrameCount;
             NextTransmitTime = SystemTime.Now;
             CurrentTimeoutDuration = MaxFrameCount == 0 ? TimeSpan.FromMilliseconds(500) : TimeSpan.FromMilliseconds(200);
