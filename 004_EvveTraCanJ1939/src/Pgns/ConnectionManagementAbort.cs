@@ -18,17 +18,17 @@ namespace EvveTra.Can.J1939.Pgns
                 (byte) GroupFunctionCode,
                 0xFF,
                 0xFF,
+                0xFF,
+                0xFF,
                 (byte) (PgnToAbort & 0xFF),
                 (byte) ((PgnToAbort >> 8) & 0xFF),
-                (byte) ((PgnToAbort >> 16) & 0xFF),
-                0x00,
-                0x00
+                (byte) ((PgnToAbort >> 16) & 0xFF)
             };
 
         public override void SetData(byte[] data)
         {
             // Only the PGN is read. The function code in byte 0 is taken as fixed for this type.
-            PgnToAbort = (data[3]) | (data[4] << 8) | (data[5] << 16);
+            PgnToAbort = (data[5]) | (data[6] << 8) | (data[7] << 16);
         }
 
         public override IKeyValueCollection GetKeyValues()
