@@ -54,11 +54,11 @@ namespace EvveTra.Can.J1939.Pgns
 
         public override void SetData(byte[] data)
         {
-            // Byte 0 is not read back, so GroupFunctionCode keeps its RequestToSend initial value,
-            // and byte 4 is skipped, so MaxFrameCount keeps its last value. Data shorter than 8
-            // bytes throws IndexOutOfRangeException.
+            // Byte 0 is not read back, so GroupFunctionCode keeps its RequestToSend initial value.
+            // Data shorter than 8 bytes throws IndexOutOfRangeException.
             TotalMessageSize = (ushort)(data[1] | (data[2] << 8));
             FrameCount = data[3];
+            MaxFrameCount = data[4];
             PgnToSend = data[5] | (data[6] << 8) | (data[7] << 16);
         }
     }
