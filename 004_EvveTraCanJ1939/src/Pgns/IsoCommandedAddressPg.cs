@@ -163,7 +163,7 @@ namespace EvveTra.Can.J1939.Pgns
                 case 2:
                     return ManufacturerCode;
                 case 3:
-                    return DeviceInstance;
+                    return (byte)(DeviceInstance & 0b111);
                 case 4:
                     return (byte)(DeviceInstance >> 3);
                 case 5:
@@ -198,12 +198,12 @@ namespace EvveTra.Can.J1939.Pgns
                     ManufacturerCode = data[1] << 8 | data[0];
                     break;
                 case 3:
-                    // This ORs into the existing DeviceInstance, so earlier bits, including the
-                    // default 0x01, remain set.
-                    DeviceInstance |= data[0];
+                    // This replaces the lower 3 bits of DeviceInstance and keeps the upper
+                    // instance bits.
+                    DeviceInstance = (byte)((DeviceInstance & ~0b111) | (data[0] & 0b111));
                     break;
                 case 4:
-                    DeviceInstance |= (byte)(data[0] << 3);
+                    DeviceInstance = (byte)((DeviceInstance & 0b111) | (data[0] << 3));
                     break;
                 case 5:
                     DeviceFunction = data[0];
