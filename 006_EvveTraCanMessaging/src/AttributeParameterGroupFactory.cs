@@ -236,9 +236,8 @@ namespace EvveTra.Can.Messaging
             var types = new List<IConditionalParameterGroupTypeResolver>();
             foreach (var type in assembly.GetTypes())
             {
-                // Abstract types and interfaces also pass this check, and Activator then throws
-                // for them.
-                if (typeof (IConditionalParameterGroupTypeResolver).IsAssignableFrom(type))
+                // Abstract types and interfaces are skipped since Activator cannot create them.
+                if (typeof (IConditionalParameterGroupTypeResolver).IsAssignableFrom(type) && !type.IsAbstract && !type.IsInterface)
                 {
                     var resolver = (IConditionalParameterGroupTypeResolver) Activator.CreateInstance(type);
                     types.Add(resolver);
