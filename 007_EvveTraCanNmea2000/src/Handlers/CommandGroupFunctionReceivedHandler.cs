@@ -115,7 +115,7 @@ namespace EvveTra.Can.Nmea2000.Handlers
                         SourceAddress = _host.GetAddress()
                     };
 
-                    Write(isoAddressClaimPg, commandGroupFunctionPg.SourceAddress, _host);
+                    Write(isoAddressClaimPg, J1939.J1939.GlobalAddress, _host);
                 }
             }
         }
