@@ -31,9 +31,9 @@ namespace EvveTra.Can.Nmea2000.Pgns
         public int Power { get; set; }
 
         /// <summary>
-        /// Reports single frame even though GetData returns 10 bytes.
+        /// Reports multi frame because GetData returns 10 bytes.
         /// </summary>
-        public override bool IsSingleFrame { get; } = true;
+        public override bool IsSingleFrame { get; } = false;
         public override Priority DefaultPriority { get; } = Priority.Lower;
 
         public override byte[] GetData()
