@@ -34,9 +34,9 @@ namespace EvveTra.Can.Nmea2000.Pgns
             {
                 ChargerInstance, BatteryInstance, (byte) ((NmeaReserved & 0x3F0) | ((byte)ChargerEnableDisable & 0x03)),
                 ChargeCurrentLimit,
-                (byte) (((byte)EstimatedBatteryTempNoSensor & 0xF00) | ((byte)ChargeMode & 0x0F)),
-                (byte) (0x00 | ((byte)OverChargeEnableDisable & 0x0C) | ((byte)EqualizeOneTimeEnableDisable & 0x03)),
-                0x00, (byte) EqualizeTime
+                (byte) ((((byte)EstimatedBatteryTempNoSensor & 0x0F) << 4) | ((byte)ChargeMode & 0x0F)),
+                (byte) (0x00 | (((byte)OverChargeEnableDisable & 0x03) << 2) | ((byte)EqualizeOneTimeEnableDisable & 0x03)),
+                (byte) EqualizeTime, 0x00
             };
 
             data[7] = (byte) (EqualizeTime >> 8);
