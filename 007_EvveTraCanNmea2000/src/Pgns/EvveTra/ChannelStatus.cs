@@ -34,7 +34,9 @@ namespace EvveTra.Can.Nmea2000.Pgns.EvveTra
             var result = new List<byte>(){(byte) Reports.Count};
             foreach (var report in Reports)
             {
-                result.AddRange(report.GetData());
+                var reportData = report.GetData().ToList();
+                if (reportData[0] == 0) reportData[0] = (byte) reportData.Count;
+                result.AddRange(reportData);
             }
             return base.ToBytes().Concat(result);
         }
@@ -145,9 +147,8 @@ namespace EvveTra.Can.Nmea2000.Pgns.EvveTra
         
         public virtual IEnumerable<Byte> GetData()
         {
-            // ChannelNr is written as stored. Populate added 1 to it on reading, so parsing and
-            // then writing a report does not give back the same byte.
-            var result = new List<byte> {ReportSizeBytes, ChannelNr, AlternateSetting, ChannelType};
+            // ChannelNr is stored 1-based, so 1 is taken off to write the 0-based wire value.
+            var result = new List<byte> {ReportSizeBytes, (byte)(ChannelNr - 1), AlternateSetting, ChannelType};
             return result;
         }
         
@@ -162,9 +163,9 @@ namespace EvveTra.Can.Nmea2000.Pgns.EvveTra
         internal Int32 ParseUnknown(Byte[] data, Int32 reportStartIx)
         {
             // The index returned is absolute in the message, but UnknownChannelData applies it to
-            // Data, which begins at reportStartIx.
+            // Data, which begins at reportStartIx, so it is made relative to Data.
             var bufferIndex = Populate(data, reportStartIx);
-            UnknownChannelDataStartIndex = bufferIndex;
+            UnknownChannelDataStartIndex = bufferIndex - reportStartIx;
                     
             return reportStartIx + ReportSizeBytes;
         }
@@ -272,7 +273,8 @@ namespace EvveTra.Can.Nmea2000.Pgns.EvveTra
         
         private void ParseMultiSwitch(byte[] data, int startIx)
         {
-            StatusData = data.Skip(startIx + 1).ToArray();
+            // Only this report's payload: its size less the 4 header bytes and the signal-type byte.
+            StatusData = data.Skip(startIx + 1).Take(ReportSizeBytes - 5).ToArray();
             // Picks the lowest set bit, LSB first across the bytes. If no bit is set, SwitchNumber
             // stays null, or keeps its earlier value on reuse.
             var bitArray = new BitArray(StatusData);
