@@ -23,6 +23,7 @@ namespace EvveTra.Can.Nmea2000.Pgns.EvveTra
             // Group function 2 marks this message as the set request within the
             // production-parameter group.
             GroupFunction = 2;
+            Data = new byte[0];
         }
 
         public void AddProductionParameter(ProductionParameter productionParameter)
