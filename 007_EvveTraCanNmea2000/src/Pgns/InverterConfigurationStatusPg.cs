@@ -56,6 +56,8 @@ namespace EvveTra.Can.Nmea2000.Pgns
             InverterMode = (InverterMode) ((data[3] >> 2) & 0xf);
             // The shift alone isolates the top two bits, so no mask is needed.
             LoadSenseEnableDisable = (LoadSenseEnableDisable) (data[3] >> 6);
+            LoadSensePowerThreshold = (UInt16) (data[4] | (data[5] << 8));
+            LoadSenseInterval = (UInt16) (data[6] | (data[7] << 8));
         }
 
         public override int GetFieldSize(int fieldNumber) => throw new NotImplementedException();
