@@ -12,7 +12,7 @@ namespace EvveTra.Can.Nmea2000.Pgns
     public class RequestGroupFunctionPg : GroupFunctionParameterGroupBase
     {
         public override ComplexRequest.GroupFunctionCode GroupFunctionCode => ComplexRequest.GroupFunctionCode.RequestMessage;
-        public uint TransmissionInterval { get; set; } = 0xffff;
+        public uint TransmissionInterval { get; set; } = 0xffffffff;
         public ushort TransmissionIntervalOffset { get; set; } = 0xffff;
         public int RequestedPgn { get; set; }
         public byte NumberOfPairsOfRequestParametersToFollow { get; set; }
@@ -74,6 +74,7 @@ namespace EvveTra.Can.Nmea2000.Pgns
         public bool IsMatch(IParameterGroup requestedPg)
         {
             var i = 0;
+            if (RequestFieldsData.Length == 0) return true;
             do
             {
                 var fieldNumber = RequestFieldsData[i];
@@ -108,6 +109,7 @@ namespace EvveTra.Can.Nmea2000.Pgns
         {
             var parameterErrors = new List<ParameterErrorCode>();
             var i = 0;
+            if (RequestFieldsData.Length == 0) return parameterErrors;
             do
             {
                 var fieldNumber = RequestFieldsData[i];
