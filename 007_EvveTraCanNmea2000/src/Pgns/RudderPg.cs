@@ -77,9 +77,8 @@ namespace EvveTra.Can.Nmea2000.Pgns
             {nameof(RudderInstance), $"{RudderInstance}"},
             {nameof(DirectionOrder), $"{DirectionOrder}"},
             {nameof(NmeaReserved), $"{NmeaReserved}"},
+            {nameof(AngleOrder), $"{AngleOrder}"},
             {nameof(Position), $"{Position}"},
-            {nameof(NmeaReserved), $"{NmeaReserved}"},
-            {nameof(NmeaReserved), $"{NmeaReserved}"},
         };
 
         public override string GetName() => "Rudder";
