@@ -30,14 +30,14 @@ namespace EvveTra.Can.Nmea2000.Pgns
         {
             // Deviation and Variation pass through int, so whole degrees are all that survive a
             // round trip.
-            get { return (int) (_deviation*0.0001*(180/Math.PI)); }
-            set { _deviation = (int) (value*(Math.PI/180)*10000); }
+            get { return Convert.ToInt32(_deviation*0.0001*(180/Math.PI)); }
+            set { _deviation = Convert.ToInt32(value*(Math.PI/180)*10000); }
         }
 
         public int Variation
         {
-            get { return (int) (_variation*0.0001*(180/Math.PI)); }
-            set { _variation = (int) (value*(Math.PI/180)*10000); }
+            get { return Convert.ToInt32(_variation*0.0001*(180/Math.PI)); }
+            set { _variation = Convert.ToInt32(value*(Math.PI/180)*10000); }
         }
 
         public HeadingSensorReference HeadingSensorReference { get; set; }
@@ -68,8 +68,8 @@ namespace EvveTra.Can.Nmea2000.Pgns
         {
             SequenceId = data[0];
             _headingSensorReading = (data[2] << 8) | data[1];
-            _deviation = ((data[4] << 8) | data[3]);
-            _variation = (data[6] << 8) | data[5];
+            _deviation = (short) ((data[4] << 8) | data[3]);
+            _variation = (short) ((data[6] << 8) | data[5]);
             // Only the low two bits name the reference; the upper six bits are not kept.
             HeadingSensorReference = (HeadingSensorReference) (data[7] & 0x03);
             NmeaReserved = 0xFC;
