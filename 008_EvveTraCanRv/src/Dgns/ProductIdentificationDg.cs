@@ -21,7 +21,7 @@ namespace EvveTra.Can.Rv.Dgns
 
         public override bool IsSingleFrame
         {
-            get { return true; }
+            get { return false; }
         }
 
         public override byte[] GetData()
