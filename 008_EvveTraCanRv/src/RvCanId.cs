@@ -64,7 +64,7 @@ namespace EvveTra.Can.Rv
         /// <summary>
         /// DataGroupNumberHigh is larger than 254 this is a address global addressable only Data Group (and therefore, the DataGroupNumberLow byte contains no valid address).
         /// </summary>
-        public bool DgnLowIsAddress => (DgnHigh <= 383 && DgnHigh > 254) || DgnHigh < 240;
+        public bool DgnLowIsAddress => (DgnHigh <= 383 && DgnHigh > 255) || DgnHigh < 240;
 
         public int SourceAddress { get; set; }
 

@@ -109,6 +109,14 @@ namespace EvveTra.Tests.Rv
             Assert.Equal((AasOperationMode.Off, AasMode.Fly, 0), (received.AASOperatingMode, received.AASMode, (int)received.RalleLioSpecial_Bit8));
         }
 
+        [Fact]
+        public void AGlobalOnlyGroupOnPageZeroKeepsItsLowByte()
+        {
+            // DGN-high 0xFF is a broadcast-only group, so its low byte is part of the DGN.
+            var id = _factory.CreateIdentifier(0x18FF1042, true);
+            Assert.Equal((0xFF10, 255), (id.Pgn, id.DestinationAddress));
+        }
+
         private T Decode<T>(int id, params byte[] data) where T : DataGroupBase
         {
             return Assert.IsType<T>(_factory.Create(new CanFrame(id, data, true)));
