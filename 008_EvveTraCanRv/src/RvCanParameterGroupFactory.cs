@@ -31,9 +31,8 @@ namespace EvveTra.Can.Rv
         /// </returns>
         public override bool GetIsSingleFrame(int pgn)
         {
-            // Lookup by DGN alone always reports single frame; only the canId overload ever says
-            // otherwise.
-            return true;
+            // Lookup by DGN matches the canId overload: 131021 and 131022 are multi-frame.
+            return pgn != 131_021 && pgn != 131_022;
         }
 
         /// <summary>
