@@ -146,7 +146,9 @@ namespace EvveTra.Installer.UpdateManager
             var workerStartProcessTime = DateTime.Now;
             var updateInterval = Configuration.UpdateInterval.TotalMilliseconds;
 
-            while (!_updateCheckWorker.CancellationPending && !HasAvailableUpdate)
+            var worker = (BackgroundWorker)sender;
+
+            while (!worker.CancellationPending && !HasAvailableUpdate)
             {
                 var currentTime = DateTime.Now;
                 var substraction = currentTime.Subtract(workerStartProcessTime);

@@ -76,5 +76,26 @@ namespace EvveTra.Tests.UpdateManager
             Assert.False(manager.HasAvailableUpdate);
             Assert.False(announced);
         }
+
+        [Fact]
+        public void AWorkerStoppedBeforePollingRestartsChecksNoMore()
+        {
+            using var manager = ManagerWithReleases("1.3.0");
+            manager.Configuration.UpdateInterval = TimeSpan.FromMilliseconds(100);
+            manager.StartPoll();
+            // Lets the first worker read its interval and go to sleep.
+            System.Threading.Thread.Sleep(200);
+            manager.StopPoll();
+            // The new worker would wait an hour before its first check.
+            manager.Configuration.UpdateInterval = TimeSpan.FromHours(1);
+            manager.StartPoll();
+
+            // The stopped worker wakes after one second; had it missed its cancellation, it would
+            // check and find 1.3.0.
+            System.Threading.Thread.Sleep(2500);
+            manager.StopPoll();
+
+            Assert.False(manager.HasAvailableUpdate);
+        }
     }
 }
