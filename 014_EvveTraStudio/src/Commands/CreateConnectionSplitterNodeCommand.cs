@@ -52,7 +52,7 @@ namespace EvveTra.Studio.Commands
                     // The right half takes the points from after the clicked segment up to, but
                     // not including, the last path point. With the same five points and segment 2,
                     // only point 3 goes right.
-                    rightSegments = SelectedConnection.ConnectionPath.Skip(connectionSegment + 1).Take(SelectedConnection.ConnectionPath.Count - 1 - connectionSegment);
+                    rightSegments = SelectedConnection.ConnectionPath.Skip(connectionSegment + 1).Take(SelectedConnection.ConnectionPath.Count - 2 - connectionSegment);
                 }
 
                 AlignYPositionIfNeeded(leftSegments, rightSegments);
