@@ -22,11 +22,12 @@ namespace EvveTra.Studio.Controls
         }
 
         /// <summary>
-        /// This constructor does not subscribe to DataContextChanged, and the DataContext is set
-        /// before InitializeComponent, so the view model's component actions are not handled here.
+        /// This constructor subscribes to DataContextChanged before the DataContext is set, so the
+        /// view model's component actions are handled here.
         /// </summary>
         public FirmwareManager(FirmwareManagerViewModel viewModel)
         {
+            DataContextChanged += FirmwareManager_DataContextChanged;
             DataContext = viewModel;
             InitializeComponent();
         }
@@ -38,6 +39,10 @@ namespace EvveTra.Studio.Controls
         private void FirmwareManager_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             FirmwareManagerVm = (FirmwareManagerViewModel)DataContext;
+            if (FirmwareManagerVm == null)
+            {
+                return;
+            }
             FirmwareManagerVm.AddComponentAction += firmwareManager_AddComponentAction;
             FirmwareManagerVm.EditComponentAction += firmwareManager_EditComponentAction;
             FirmwareManagerVm.CopyComponentAction += firmwareManager_CopyComponentAction;
@@ -70,6 +75,7 @@ namespace EvveTra.Studio.Controls
         void componentEditorWindowVM_SaveComponentAndCloseRequested()
         {
             FirmwareManagerVm.SaveComponent(ClonedComponent);
+            ComponentSaved = true;
             _componentEditor.Close();
         }
 
@@ -91,10 +97,11 @@ namespace EvveTra.Studio.Controls
             componentEditorWindowVM.SaveComponentRequested += SaveComponent;
             componentEditorWindowVM.SaveComponentAndCloseRequested += componentEditorWindowVM_SaveComponentAndCloseRequested;
 
+            ComponentSaved = false;
             bool? isOk = _componentEditor.ShowDialog();
 
-            // ComponentSaved is not reset here, so a save in an earlier dialog can keep a
-            // cancelled new component in the list.
+            // ComponentSaved is reset before the dialog, so only a save in this dialog keeps
+            // the new component in the list.
             if (isOk.HasValue)
             {
                 if(isOk.Value)
