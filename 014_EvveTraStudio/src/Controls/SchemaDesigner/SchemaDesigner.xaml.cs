@@ -583,7 +583,7 @@ public partial class SchemaDesigner : ExtendedUserControl
 	{
 		// _nodes is the collection captured from the old data context, so its handler must be
 		// removed before the canvas is rebuilt for the new one.
-		if (e.OldValue != null)
+		if (e.OldValue != null && _nodes != null)
 			_nodes.CollectionChanged -= Nodes_CollectionChanged;
 		// Held while the designer's tab is not shown (unloaded), so every selected schema prints.
 		if (e.OldValue is SchemaDesignerViewModel oldViewModel)
@@ -957,7 +957,8 @@ public partial class SchemaDesigner : ExtendedUserControl
 
 		// The handler is detached from the old collection before the view model's new one is
 		// attached, so changes to the old collection no longer reach the canvas.
-		_nodes.CollectionChanged -= Nodes_CollectionChanged;
+		if (_nodes != null)
+			_nodes.CollectionChanged -= Nodes_CollectionChanged;
 		Schema.VirtualChildren.Clear();
 
 		if (ViewModel.Nodes == null)
