@@ -172,8 +172,10 @@ namespace EvveTra.Studio.Controls
         private void UnitTypeEditor_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             // The cast throws for any other DataContext type. A fresh hardware editor view model
-            // is built on every change.
+            // is built on every change to a non-null model.
             _model = (UnitTypeEditorModel)DataContext;
+            if (_model == null)
+                return;
             var viewModel = new HardwareTypeCollectionEditorViewModel(_model.UnitType.UnitHardwareTypes,
                 unitType: _model.UnitType,
                 maxNumberOfHardwareTypes: MaxNumberOfUnitHardwareTypes, null);
