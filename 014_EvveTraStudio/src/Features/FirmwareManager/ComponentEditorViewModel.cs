@@ -101,12 +101,12 @@ namespace EvveTra.Studio.Features.FirmwareManager
         /// The signal's own list decides whether it is first; this keeps MoveSignal inside the
         /// bounds of that list.
         /// </summary>
-        public ICommand MoveUpSignalCommand => _moveUpSignalCommand ?? (_moveUpSignalCommand = new RelayCommand<SignalInfoEditorViewModel>(MoveUpSignal, editor => editor.Type == SignalType.Input && InputSignals.Any() && InputSignals.First() != editor
-                                                                                                                                    || editor.Type == SignalType.Output && OutputSignals.Any() && OutputSignals.First() != editor));
+        public ICommand MoveUpSignalCommand => _moveUpSignalCommand ?? (_moveUpSignalCommand = new RelayCommand<SignalInfoEditorViewModel>(MoveUpSignal, editor => editor != null && (editor.Type == SignalType.Input && InputSignals.Any() && InputSignals.First() != editor
+                                                                                                                                    || editor.Type == SignalType.Output && OutputSignals.Any() && OutputSignals.First() != editor)));
 
         private RelayCommand<SignalInfoEditorViewModel> _moveDownSignalCommand;
-        public ICommand MoveDownSignalCommand => _moveDownSignalCommand ?? (_moveDownSignalCommand = new RelayCommand<SignalInfoEditorViewModel>(MoveDownSignal, editor => editor.Type == SignalType.Input && InputSignals.Any() && InputSignals.Last() != editor
-                                                                                                                                      || editor.Type == SignalType.Output && OutputSignals.Any() && OutputSignals.Last() != editor));
+        public ICommand MoveDownSignalCommand => _moveDownSignalCommand ?? (_moveDownSignalCommand = new RelayCommand<SignalInfoEditorViewModel>(MoveDownSignal, editor => editor != null && (editor.Type == SignalType.Input && InputSignals.Any() && InputSignals.Last() != editor
+                                                                                                                                      || editor.Type == SignalType.Output && OutputSignals.Any() && OutputSignals.Last() != editor)));
         #endregion
 
         private StringBuilder _errorStringBuilder = new StringBuilder();
@@ -193,10 +193,10 @@ namespace EvveTra.Studio.Features.FirmwareManager
 
         /// <summary>
         /// Validates one condition expression. Every identifier must resolve: "hw&lt;id&gt;" to an
-        /// entry of AvailableHardware, anything else to a property "prop&lt;id&gt;" of the
-        /// component. Unresolved identifiers are logged to the error text and make the method
-        /// return true. The expression is evaluated only when all identifiers resolve, and must
-        /// yield a bool.
+        /// entry of AvailableHardware, a channel's "uhw&lt;id&gt;" to an entry of
+        /// AvailableUnitHardware, anything else to a property "prop&lt;id&gt;" of the component.
+        /// Unresolved identifiers are logged to the error text and make the method return true.
+        /// The expression is evaluated only when all identifiers resolve, and must yield a bool.
         /// </summary>
         private bool CheckError(string name, Expression exp)
         {
@@ -220,6 +220,16 @@ namespace EvveTra.Studio.Features.FirmwareManager
                         _errorStringBuilder.AppendLine(string.Format(ComponentEditorRes.ValidationErrorMissingHardwareText, name, identifier));
                         continue;
                     }
+                }
+                else if (isChannel && identifier.StartsWith("uhw"))
+                {
+                    if (CurrentComponent.AvailableUnitHardware?.Any(hw => $"uhw{hw.Id}" == identifier) != true)
+                    {
+                        hasError = true;
+                        _errorStringBuilder.AppendLine(string.Format(ComponentEditorRes.ValidationErrorMissingHardwareText, name, identifier));
+                        continue;
+                    }
+                    exp.SetVariableValue(identifier, true);
                 }
                 else
                 {
