@@ -273,8 +273,9 @@ namespace EvveTra.Studio.HelpClasses
 
         /// <summary>
         /// Checks an expression against the component definition rather than live data. Hardware
-        /// must be listed in AvailableHardware, and properties are bound to their default values. A
-        /// lookup failure or a result of the wrong type raises ArgumentException.
+        /// must be listed in AvailableHardware (a channel's unit hardware in AvailableUnitHardware),
+        /// and properties are bound to their default values. A lookup failure or a result of the
+        /// wrong type raises ArgumentException.
         /// </summary>
         public static T ValidateExpressionAndEvaluateDefaultValue<T>(string expressionString, ComponentInfoViewModel componentInfoVm)
         {
@@ -299,6 +300,14 @@ namespace EvveTra.Studio.HelpClasses
                     if (!value)
                         throw new ArgumentException("The expression is not valid. Hardware " + identifier + " not found ");
                     expression.SetVariableValue(identifier, value);
+                }
+                else if (isChannel && identifier.StartsWith("uhw"))
+                {
+                    // Unit hardware belongs to the parent unit; the unit type's hardware is in
+                    // AvailableUnitHardware when the editor is opened from a channel editor.
+                    if (componentInfoVm.AvailableUnitHardware?.Any(hw => $"uhw{hw.Id}" == identifier) != true)
+                        throw new ArgumentException("The expression is not valid. Unit hardware " + identifier + " not found ");
+                    expression.SetVariableValue(identifier, true);
                 }
                 else
                 {

@@ -261,6 +261,7 @@ namespace EvveTra.Studio.ViewModels
 		public IEnumerable<object> RenderObjects => Signals.Select(r => (object) r);
 
 	    public IEnumerable<HardwareTypeViewModel> AvailableHardware { get; set; }
+	    public IEnumerable<HardwareType> AvailableUnitHardware { get; set; }
 	    private bool _isMasterCompatible = true;
 	    public List<byte> RequiredMasterUnitTypeIds => ComponentInfo.RequiredMasterUnitTypeIds;
 
@@ -384,12 +385,12 @@ namespace EvveTra.Studio.ViewModels
 		#endregion
 
         /// <summary>
-        /// The model is deep-cloned through ComponentInfo.Clone, while Firmware and
-        /// AvailableHardware are shared with the original.
+        /// The model is deep-cloned through ComponentInfo.Clone, while Firmware,
+        /// AvailableHardware and AvailableUnitHardware are shared with the original.
         /// </summary>
         public object Clone()
         {
-            return new ComponentInfoViewModel((ComponentInfo)ComponentInfo.Clone(null), GetComponentGroupViewModel){Firmware = Firmware, AvailableHardware = AvailableHardware};
+            return new ComponentInfoViewModel((ComponentInfo)ComponentInfo.Clone(null), GetComponentGroupViewModel){Firmware = Firmware, AvailableHardware = AvailableHardware, AvailableUnitHardware = AvailableUnitHardware};
         }
     }
 }

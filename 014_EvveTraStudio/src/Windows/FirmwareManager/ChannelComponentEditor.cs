@@ -22,8 +22,9 @@ namespace EvveTra.Studio.Windows.FirmwareManager
             if (channelInfo != inChannelEditor.ChannelInfo && channelInfo != outChannelEditor.ChannelInfo)
                 return;
 
-            // The channel's expressions may name the hardware types of its group.
+            // The channel's expressions may name the hardware types of its group and of its unit type.
             channelInfo.Component.AvailableHardware = channelHardwareEditor.HardwareTypes.ToList();
+            channelInfo.Component.AvailableUnitHardware = (channelInfo == inChannelEditor.ChannelInfo ? inChannelEditor : outChannelEditor).UnitHardwareTypes;
             var clone = (ComponentInfoViewModel)channelInfo.Component.Clone();
             var viewModel = new ComponentEditorWindowViewModel(firmwareManager, channelInfo.Component, clone, true);
             var window = new ComponentEditorWindow(viewModel) { Owner = owner };
