@@ -241,6 +241,10 @@ namespace EvveTra.Studio.IO
             // R180/R182.1-
             // Current project version is higher than latest firmware - we need a firmware bundle upgrade
             // NET LIST firmware is decoupled so require a subset of the system to be matching for good upgrade
+            if (latestInstalledFirmware == null)
+            {
+                throw new RequiresNewerProjectFirmareInstallationException() { ProjectFirmwareVersion = projectFirmwareVersion };
+            }
             var latestInstalledFirmwareWithoutPorts = new Semver.SemVersion(latestInstalledFirmware.Version.Major, latestInstalledFirmware.Version.Minor, latestInstalledFirmware.Version.Patch); //remove prerelease tags so 180.4.0-rc0 == 180.4.0
             // A project that needs firmware newer than anything installed cannot be opened at all,
             // whatever the user confirmed. This check therefore runs before the confirmation
