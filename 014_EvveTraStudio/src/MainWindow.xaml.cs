@@ -717,7 +717,7 @@ namespace EvveTra.Studio
                 case Model.Constraint.Set:
                     // For enum constraints, value must be a boxed long for the unboxing cast to
                     // succeed. The displayed text is the label of the matching key.
-                    return name + ": " + dataType.SetValues.FirstOrDefault(p => p.Key == (long)value).Text;
+                    return name + ": " + (dataType.SetValues.FirstOrDefault(p => p.Key == (long)value)?.Text ?? value.ToString());
             }
 
             return $"{name}: {value}";
@@ -766,7 +766,7 @@ namespace EvveTra.Studio
             switch (dataType.ConstraintType)
             {
                 case Model.Constraint.Set:
-                    return dataType.SetValues.FirstOrDefault(p => p.Key == (long)value).Text;
+                    return dataType.SetValues.FirstOrDefault(p => p.Key == (long)value)?.Text ?? value.ToString();
             }
 
             return value.ToString();
