@@ -21,9 +21,9 @@ namespace EvveTra.Studio.Queries.StandardUnits
 
         private bool ChannelHardwareMatches()
         {
-            // This is the standard unit's own collection, so the channel groups added below stay
-            // on its model after the query.
-            var cgs = Request.StandardUnit.Model.Unit.UnitChannelGroups;
+            // This is a copy of the standard unit's collection, so the channel groups added below
+            // do not stay on its model after the query.
+            var cgs = Request.StandardUnit.Model.Unit.UnitChannelGroups.ToList();
             var standardUnitModelUnit = Request.StandardUnit.Model.Unit;
             var clone = (Unit)standardUnitModelUnit.Clone();
             clone.StandardUnit = Request.StandardUnit.Model;
