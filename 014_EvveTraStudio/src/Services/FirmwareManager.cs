@@ -103,15 +103,18 @@ namespace EvveTra.Studio.Services
         public void FirmwareUnInstalled(FirmwareBundle firmwareBundle)
         {
             // If no released bundle is still installed, ActiveFirmwareBundle becomes null and the
-            // notice below fails on its Description.
+            // notice below is skipped.
             if (ActiveFirmwareBundle == firmwareBundle)
             {
                 ChangeActiveFirmware(GetLatestInstalledFirmware());
-                _eventAggregator.Publish(new NotificationMessage
+                if (ActiveFirmwareBundle != null)
                 {
-                    Severity = Severity.Info,
-                    Message = string.Format(FirmwareManagerResources.ChangedActiveFirmware, ActiveFirmwareBundle.Description)
-                });
+                    _eventAggregator.Publish(new NotificationMessage
+                    {
+                        Severity = Severity.Info,
+                        Message = string.Format(FirmwareManagerResources.ChangedActiveFirmware, ActiveFirmwareBundle.Description)
+                    });
+                }
             }
 
             // Published bundles stay listed after uninstall so they can be installed again.
@@ -150,11 +153,12 @@ namespace EvveTra.Studio.Services
         private async Task<IList<FirmwareBundle>> GetCloudFirmwares()
         {
             var cloudFirmwares = new List<FirmwareBundle>();
-            // This is a lazy query, so the disk is read each time the query is enumerated below.
-            var installedCloudFirmwares = GetInstalledCloudFirmwares();
+            // The installed set is read once inside the try; it stays empty if reading it fails.
+            IList<FirmwareBundle> installedCloudFirmwares = new List<FirmwareBundle>();
 
             try
             {
+                installedCloudFirmwares = GetInstalledCloudFirmwares().ToList();
                 if (_networkMonitor.HasInternet)
                 {
                     var availableCloudFirmwares = await GetFirmwareBundlesFromCloud();
@@ -173,7 +177,7 @@ namespace EvveTra.Studio.Services
             catch (Exception ex)
             {
                 // Clear drops any bundles already added before the failure, so the result falls
-                // back to exactly the installed set.
+                // back to exactly the installed set, or to an empty list if it could not be read.
                 cloudFirmwares.Clear();
                 cloudFirmwares.AddRange(installedCloudFirmwares);
                 _eventAggregator.Publish(new NotificationMessage
