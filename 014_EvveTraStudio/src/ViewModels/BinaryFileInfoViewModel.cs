@@ -29,8 +29,8 @@ namespace EvveTra.Studio.ViewModels
         }
 
         /// <summary>
-        /// Version must parse as a System.Version here, because ReloadPossibleUpgradeableVersions
-        /// constructs one from it; null or "1" throws.
+        /// If Version does not parse as a System.Version (for example null or "1"), the list of
+        /// possible upgradeable versions is left as it is.
         /// </summary>
         public BinaryFileInfoViewModel(BinaryFileInfo binaryFileInfo, UnitTypeViewModel unitType)
             : this()
@@ -76,7 +76,10 @@ namespace EvveTra.Studio.ViewModels
         /// </summary>
         private void ReloadPossibleUpgradeableVersions(bool markAllVersionsAsUpgradeable)
         {
-            var maxVersion = new Version(this.Version);
+            if (!global::System.Version.TryParse(this.Version, out var maxVersion))
+            {
+                return;
+            }
             var currentVersion = new Version("1.0");
 
             PossibleUpgradeableVersions.Clear();
