@@ -600,10 +600,12 @@ namespace EvveTra.Studio.ViewModels
             // Each setter saves the current values into the Old* properties before it assigns, so
             // later assignments in this sequence overwrite them; InChannelSetting is restored
             // after InMainChannelSetting, whose setter also repopulates the in list.
+            var oldInChannelSetting = OldInChannelSetting;
+            var oldOutChannelSetting = OldOutChannelSetting;
             InMainChannelSetting = OldInMainChannelSetting;
-            InChannelSetting = OldInChannelSetting;
+            InChannelSetting = oldInChannelSetting;
             OutMainChannelSetting = OldOutMainChannelSetting;
-            OutChannelSetting = OldOutChannelSetting;
+            OutChannelSetting = oldOutChannelSetting;
             RepopulateSettingsOnHardwareSupportChanged = true;
             // Rebuilds the lists from the restored Channel model values with _initialPopulate set,
             // so the main setters do not choose the first child setting again.
