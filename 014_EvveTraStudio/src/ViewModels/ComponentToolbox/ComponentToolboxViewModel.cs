@@ -46,7 +46,7 @@ public class ComponentToolboxViewModel : ToolWindowViewModel
         AddGrouping();
       }
 
-      Components.View.Refresh();
+      Components.View?.Refresh();
       RaisePropertyChanged(nameof(ComponentFilterText));
     }
   }
@@ -168,7 +168,7 @@ public class ComponentToolboxViewModel : ToolWindowViewModel
   private void ClearComponentFilter()
   {
     ComponentFilterText = string.Empty;
-    Components.View.Refresh();
+    Components.View?.Refresh();
   }
 
   #region Grouping
