@@ -56,8 +56,13 @@ namespace EvveTra.Studio.ViewModels
             ConnectableSchemaNode = model;
 
             // Entries built from an existing model get the lookup so their connections map to
-            // existing connection view models; no width observer is set here.
+            // existing connection view models.
             InitEntries(getConnectionViewModel);
+
+            // Keeps the box's X position equal to the input entry's bounding width, so the box
+            // moves when the entry widens or narrows.
+            InputEntryWidthObserver = new PropertyObserver<EntryViewModel>(InputEntry).
+                RegisterHandler(e => e.EntryBoundingWidth, e => BoxPosX = e.EntryBoundingWidth);
         }
 
         #endregion
