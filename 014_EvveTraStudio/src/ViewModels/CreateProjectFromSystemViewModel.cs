@@ -189,7 +189,16 @@ namespace EvveTra.Studio.ViewModels
                     // reach the firmware definition.
                     var unitType = (Model.UnitType)firmwareUnit.Clone();
                     var unitVm = new CreateProjectFromSystemUnitViewModel(deviceInfo, unitType);
-                    AddUnit(unitVm);
+                    var existing = _unitsSlimLock.DoRead(() => Units.FirstOrDefault(u => u.SerialNumber == deviceInfo.SerialNumber));
+                    if (existing != null)
+                    {
+                        unitVm.IsSelected = existing.IsSelected;
+                        _unitsSlimLock.DoWrite(() => { Units[Units.IndexOf(existing)] = unitVm; });
+                    }
+                    else
+                    {
+                        AddUnit(unitVm);
+                    }
 
                     RaisePropertyChanged(nameof(Units));
                 }
