@@ -154,10 +154,11 @@ public class EditTextBoxWindowViewModel : InfrastructureViewModel
   {
     SchemaDesigner = schemaDesigner;
 
-    // With a null node the fields keep their defaults, including a font size of 0, since the
-    // default of 2.0 is set only by the other constructor.
+    // With a null node the font size takes the default of 2.0 and the other fields keep their
+    // defaults.
     if (oldTextBoxNode == null)
     {
+      _fontSize = DefaultFontSize;
       return;
     }
 
