@@ -83,7 +83,7 @@ namespace EvveTra.Studio.ViewModels
             _signalObservers.Add(new PropertyObserver<SignalViewModel>(signal)
                 .RegisterHandler(s => s.CanCloseConnectionInProgress, s =>
                 {
-                    RaisePropertyChanged("CanCloseConnection");
+                    RaisePropertyChanged("CanCloseConnectionInProgress");
                 })
                 .RegisterHandler(s => s.NumberOfConnections, s =>
                 {
