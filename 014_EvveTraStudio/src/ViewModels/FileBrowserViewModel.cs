@@ -307,8 +307,8 @@ namespace EvveTra.Studio.ViewModels
         }
 
         /// <summary>
-        /// async void command handler. AddNode is not wrapped in a catch here, so a failed upload
-        /// raises out of the handler. The pending file is cleared only after AddNode succeeds.
+        /// async void command handler. Errors from AddNode are shown as an alert and not rethrown.
+        /// The pending file is cleared only after AddNode succeeds.
         /// </summary>
         private async void UploadPendingFile()
         {
@@ -323,6 +323,14 @@ namespace EvveTra.Studio.ViewModels
                 await AddNode(_pendingFile);
 
                 RemovePendingFile();
+            }
+            catch (CustomHttpRequestException ex)
+            {
+                DisplayAlertMessage(await ExceptionHelper.FormattedMessage(ex), CommonRes.ErrorSavingFile);
+            }
+            catch (Exception ex)
+            {
+                DisplayAlertMessage(ex.Message, CommonRes.ErrorSavingFile);
             }
             finally
             {
@@ -727,7 +735,7 @@ namespace EvveTra.Studio.ViewModels
             Guid? nodeId;
             string nodeConcurrency;
 
-            if (SelectedNode == null || !OverwriteExistingFile)
+            if (pendingNode.NodeType == NodeType.Folder || SelectedNode == null || !OverwriteExistingFile)
             {
                 var form = new NodePostDto
                 {
@@ -770,7 +778,7 @@ namespace EvveTra.Studio.ViewModels
 
             var nodeContent = await response.Content();
 
-            if (OverwriteExistingFile)
+            if (assureUnversionedIsVersioned)
             {
                 NodeViewModel.UpdateFromDto(SelectedNode, nodeContent);
             }
@@ -995,8 +1003,8 @@ namespace EvveTra.Studio.ViewModels
 
                 IsBusy = true;
 
-                var nodeId = SelectedNode?.Id;
-                var nodeConcurrency = SelectedNode?.Concurrency;
+                var nodeId = (SelectedNode ?? OverwriteNode)?.Id;
+                var nodeConcurrency = (SelectedNode ?? OverwriteNode)?.Concurrency;
 
                 if (!OverwriteExistingFile)
                 {
