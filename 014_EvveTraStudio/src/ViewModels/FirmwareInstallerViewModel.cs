@@ -253,13 +253,25 @@ namespace EvveTra.Studio.ViewModels
         }
         /// <summary>
         /// This is async void because it is an event handler. Exceptions thrown by the
-        /// release-notes load are not caught here.
+        /// release-notes load are published as a notification.
         /// </summary>
         private async void NetworkMonitor_InternetConnectivityChanged(object sender, NetworkMonitorEventArgs e)
         {
             if (e.HasInternet)
             {
-                await LoadReleaseNotes(count: 1);
+                try
+                {
+                    await LoadReleaseNotes(count: 1);
+                }
+                catch (Exception ex)
+                {
+                    _eventAggregator.Publish(new NotificationMessage
+                    {
+                        Message = FirmwareInstallerRes.InitializationFailed + "\r\n" + ex.Message,
+                        Severity = Severity.Error,
+                        Exception = ex
+                    });
+                }
             }
             // Rebuilding the list touches an ObservableCollection bound to the view, so it runs on
             // the UI thread; the handler itself may be raised on another thread. The list is
