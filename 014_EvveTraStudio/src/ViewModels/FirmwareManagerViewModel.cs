@@ -140,7 +140,7 @@ namespace EvveTra.Studio.ViewModels
                 _componentsFilterText = value;
                 // Changing the filter text re-runs the filter on the existing view without
                 // rebinding its source.
-                _filteredComponentsCollection.View.Refresh();
+                _filteredComponentsCollection.View?.Refresh();
                 RaisePropertyChanged("ComponentFilterText");
             }
         }
@@ -1154,7 +1154,7 @@ namespace EvveTra.Studio.ViewModels
             get
             {
                 return _moveDownUnitTypeGroupCommand ?? (_moveDownUnitTypeGroupCommand = new RelayCommand<UnitTypeGroupViewModel>(MoveDownUnitTypeGroup,
-                    editor => !SelectedFirmware.Published && SelectedFirmware.UnitTypeGroups.Any() && SelectedFirmware.UnitTypeGroups.Last() != editor));
+                    editor => SelectedFirmware != null && !SelectedFirmware.Published && SelectedFirmware.UnitTypeGroups.Any() && SelectedFirmware.UnitTypeGroups.Last() != editor));
             }
         }
 
@@ -1163,7 +1163,7 @@ namespace EvveTra.Studio.ViewModels
             get
             {
                 return _moveUpUnitTypeGroupCommand ?? (_moveUpUnitTypeGroupCommand = new RelayCommand<UnitTypeGroupViewModel>(MoveUpUnitTypeGroup,
-                    editor => !SelectedFirmware.Published && SelectedFirmware.UnitTypeGroups.Any() && SelectedFirmware.UnitTypeGroups.First() != editor));
+                    editor => SelectedFirmware != null && !SelectedFirmware.Published && SelectedFirmware.UnitTypeGroups.Any() && SelectedFirmware.UnitTypeGroups.First() != editor));
             }
         }
 
