@@ -157,7 +157,7 @@ namespace EvveTra.Studio.ViewModels
         /// A unit with no valid user program never counts as a downgrade, whatever its recorded
         /// version.
         /// </summary>
-        public bool WillBeDowngraded => HasValidUserProgram && CurrentVersion > NewVersion;
+        public bool WillBeDowngraded => HasValidUserProgram && NewBinaryFile != null && CurrentVersion > NewVersion;
 
         public bool IsUpgradeCompatible
         {
@@ -170,7 +170,7 @@ namespace EvveTra.Studio.ViewModels
             }
         }
 
-        public bool IsUpToDate => HasValidUserProgram && CurrentVersion == NewVersion;
+        public bool IsUpToDate => HasValidUserProgram && NewBinaryFile != null && CurrentVersion == NewVersion;
 
         public bool HasValidUserProgram => Unit.HasValidUserProgram;
 
@@ -196,11 +196,12 @@ namespace EvveTra.Studio.ViewModels
                     && !u.Settings.RequiresIsolatedBootloading))
                 // and check that there is no other unit with a higher id
                 // that requires isolated bootloading
-                && !Dialog.Units.Any(u =>
+                && (!Settings.RequiresIsolatedBootloading
+                || !Dialog.Units.Any(u =>
                     u.Id != Id
                     && u.IsUpgradable
                     && u.Settings.RequiresIsolatedBootloading
-                    && u.Id > Id);
+                    && u.Id > Id));
             }
         }
 
