@@ -111,7 +111,7 @@ namespace EvveTra.Studio.ViewModels
                 var usedBitNumbers = HardwareTypes.Select(ht => ht.Id);
                 // FirstOrDefault on uint yields 0 rather than null when every number is taken, so
                 // the null check below never fires in that case.
-                uint? newBitNumber = Enumerable.Range(1, (int)MaxNumberOfHardwareTypes)
+                uint? newBitNumber = Enumerable.Range(0, (int)MaxNumberOfHardwareTypes)
                                              .Select(i => (uint)i)
                                              .FirstOrDefault(i => !usedBitNumbers.Contains(i));
 
@@ -167,13 +167,13 @@ namespace EvveTra.Studio.ViewModels
 
         /// <summary>
         /// Each variable's first run of digits becomes a value, e.g. "hw3" gives 3; a name with no
-        /// digits makes uint.Parse throw.
+        /// digits is skipped.
         /// </summary>
         public static List<uint> ValueList(string expression)
         {
             List<uint> list =
                 new Expression(expression).GetVariableIdentifiers().Select(variable =>
-                    Regex.Match(variable, @"\d+").Value).Select(uint.Parse).ToList();
+                    Regex.Match(variable, @"\d+").Value).Where(v => v.Length > 0).Select(uint.Parse).ToList();
             return list;
         }
 
