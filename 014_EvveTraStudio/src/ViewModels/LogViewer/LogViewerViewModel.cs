@@ -339,7 +339,10 @@ namespace EvveTra.Studio.ViewModels.LogViewer
 
         public void Dispose()
         {
+            this.CommunicatorVm.Communicator.ParameterGroupReceived -= CanController_ParameterGroupReceived;
+            CommunicatorVm.StatusChanged -= Communicator_StatusChanged;
             CloseContinuousFileStream();
+            this.enableContinuousLogToDisk = false;
         }
 
 
