@@ -73,6 +73,7 @@ namespace EvveTra.Studio.ViewModels
         private readonly FileBrowserViewModel _fileBrowserViewModel;
         private readonly IStorageAdapter _storageAdapter;
         private bool _projectIsLoading;
+        private bool _lastSaveSucceeded;
         private readonly INetworkMonitor _networkMonitor;
         private readonly IUserContext _userContext;
         private readonly AccountSettingsViewModel _accountSettingsViewModel;
@@ -343,7 +344,7 @@ namespace EvveTra.Studio.ViewModels
 
         /// <summary>
         /// Returns true when there are no unsaved changes, when the user saved, or when the user
-        /// declined to save. Only cancel returns false.
+        /// declined to save. Cancel, or a save that does not complete, returns false.
         /// </summary>
         private async Task<bool> CanCloseProject()
         {
@@ -358,6 +359,7 @@ namespace EvveTra.Studio.ViewModels
                     // line means the user chose to save.
                     _dialogService.ShowDialog(dialogVm, true);
                     await SaveProject();
+                    if (!_lastSaveSucceeded) return false;
                 }
                 catch (DialogServiceNegativeResultException e)
                 {
@@ -592,10 +594,12 @@ namespace EvveTra.Studio.ViewModels
                     isAnimationActivated = bitArray[startBitPos];
                     break;
                 default:
-                    // The byte count is rounded up so that partial bytes count in full, for
-                    // example a 12-bit type needs 2 bytes and a 16-bit type also needs 2.
-                    var nrBytes = (int)Math.Ceiling(signalInfoVm.DataType.NrBits / 8.0);
-                    isAnimationActivated = report.StatusData.Length > startBytePos + nrBytes;
+                    // The value's bits start at the start bit; it is active when they all lie within
+                    // the status data and the value is not zero.
+                    var nrBits = signalInfoVm.DataType.NrBits;
+                    var valueBits = new System.Collections.BitArray(report.StatusData);
+                    isAnimationActivated = report.StatusData.Length * 8 >= startBitPos + nrBits
+                        && Enumerable.Range(startBitPos, nrBits).Any(i => valueBits[i]);
                     break;
             }
 
@@ -880,6 +884,7 @@ namespace EvveTra.Studio.ViewModels
         private async Task SaveProject()
         {
             var savingInfoWindow = new InfoWindowViewModel(string.Format(CommonRes.SavingProject));
+            _lastSaveSucceeded = false;
             try
             {
                 ValidateBeforeSave();
@@ -895,6 +900,7 @@ namespace EvveTra.Studio.ViewModels
                     OnInfoWindowRequested(savingInfoWindow, false);
                     await _projectManager.SaveProject();
                 }
+                _lastSaveSucceeded = true;
             }
             catch (DialogServiceNegativeResultException)
             {
