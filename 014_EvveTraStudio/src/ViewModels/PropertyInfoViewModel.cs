@@ -229,8 +229,8 @@ namespace EvveTra.Studio.ViewModels
                         
                     break;
                 case Constraint.Set:
-                    // Switching to OneOf picks the first set value, so SetValues must not be empty
-                    // or this throws.
+                    // Switching to OneOf picks the first set value, if there is one.
+                    if (!numericType.SetValues.Any()) break;
                     DefaultValue = numericType.SetValues[0].Key;
                     // DefaultValue's setter already raises this, so subscribers are notified
                     // twice.
@@ -277,7 +277,8 @@ namespace EvveTra.Studio.ViewModels
                         .Select(sv => sv.Key)
                         .Contains(defaultValue)) return;
 
-                    // First() throws when SetValues is empty.
+                    // Nothing to pick when SetValues is empty.
+                    if (!numericType.SetValues.Any()) return;
                     DefaultValue = numericType.SetValues.First().Key;
                     break;
                 }
