@@ -391,7 +391,7 @@ namespace EvveTra.Studio.ViewModels
 			model.Entry = (EntryViewModel)Entry.Clone();
             model.Connections = new ViewModelCollectionProxy<ConnectionViewModel, Connection>(
                 Connections.Select(c => (Connection)((SchemaItem)c.Model).Clone()).ToList(),
-                vm => vm.Model, m => new ConnectionViewModel());
+                vm => vm.Model, m => model.CreateConnection(m, null));
 
 			return model;
 		}
