@@ -30,7 +30,6 @@ namespace EvveTra.Studio.ViewModels
             for ( int i = 0; i < list.Count; i++ )
             {
                 VMT viewModel = createViewModel( list[i] );
-                SubscribeToViewModelPropertyChangedEvent( viewModel );
                 ( (Collection<VMT>)this ).Add( viewModel );
             }
             // From here on, every change to this collection is mirrored into the list at the same
