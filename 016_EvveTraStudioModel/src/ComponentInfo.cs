@@ -173,8 +173,8 @@ namespace EvveTra.Studio.Model
 
         public XElement ToXml(string elementName = "component")
         {
-            // Null strings are written as empty attributes. Signals are always written under the
-            // inputSignals and outputSignals names.
+            // Null strings are written as empty attributes, except requiredFirmwareVersion, which is
+            // omitted when null. Signals are always written under the inputSignals and outputSignals names.
             var res = new XElement(elementName,
                 new XAttribute("id", Id),
                 new XAttribute("name", string.IsNullOrEmpty(Name) ? string.Empty : Name),
@@ -184,6 +184,7 @@ namespace EvveTra.Studio.Model
                 new XAttribute("revision", Revision),
                 new XAttribute("isNewRevision", IsNewRevision),
                 new XAttribute("isNewComponent", IsNewComponent),
+                RequiredFirmwareVersion != null ? new XAttribute("requiredFirmwareVersion", RequiredFirmwareVersion) : null,
                 new XElement("inputSignals", InputSignals.Select(i => i.ToXml(null))),
                 new XElement("outputSignals", OutputSignals.Select(o => o.ToXml(null))),
                 new XElement("properties", Properties.Select(p => p.ToXml())),

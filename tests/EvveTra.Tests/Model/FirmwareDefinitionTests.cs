@@ -72,6 +72,18 @@ namespace EvveTra.Tests.Model
             Assert.Equal("Output channel", group.OutChannel.Component.Name);
         }
 
+        // The component editor sets the firmware version a component needs; saving keeps it.
+        [Fact]
+        public void ARequiredFirmwareVersionIsSavedAndReadBack()
+        {
+            var firmware = Firmware.FromXml(LoadFixture());
+            firmware.Components[0].RequiredFirmwareVersion = "2.4.0";
+
+            var reloaded = Firmware.FromXml(firmware.ToXml());
+
+            Assert.Equal("2.4.0", reloaded.Components[0].RequiredFirmwareVersion);
+        }
+
         [Fact]
         public void AFirmwareWithoutItsVersionIsRefused()
         {
