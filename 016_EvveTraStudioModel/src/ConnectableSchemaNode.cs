@@ -23,10 +23,10 @@ namespace EvveTra.Studio.Model
             // Entries and their signals are copied, so the clone does not share signal lists with
             // this node.
             clone.InputEntries = InputEntries.Select(e => (Entry) e.Clone()).ToList();
-            foreach (var sig in InputSignals.Where(s => s.ConnectableSchemaNode == this))
+            foreach (var sig in clone.InputSignals.Where(s => s.ConnectableSchemaNode == this))
                 sig.ConnectableSchemaNode = clone;
             clone.OutputEntries = OutputEntries.Select(e => (Entry) e.Clone()).ToList();
-            foreach (var sig in OutputSignals.Where(s => s.ConnectableSchemaNode == this))
+            foreach (var sig in clone.OutputSignals.Where(s => s.ConnectableSchemaNode == this))
                 sig.ConnectableSchemaNode = clone;
             return clone;
         }

@@ -62,6 +62,20 @@ namespace EvveTra.Tests.Model
             Assert.True(XNode.DeepEquals(saved.Elements().Single(), reloaded.ToXml()));
         }
 
+        // Copying a unit clones its channel nodes: the clone owns the copied signals and the
+        // original keeps its own.
+        [Fact]
+        public void AClonedNodeOwnsItsSignals()
+        {
+            var firmware = Firmware.FromXml(FirmwareDefinitionTests.LoadFixture());
+            var node = new ComponentNode(firmware.Components[0]);
+
+            var clone = (ComponentNode)node.Clone();
+
+            Assert.All(node.Signals, s => Assert.Same(node, s.ConnectableSchemaNode));
+            Assert.All(clone.Signals, s => Assert.Same(clone, s.ConnectableSchemaNode));
+        }
+
         // As the Studio evaluates them: a channel setting is offered where its visibility
         // expression holds for the channel (hwN: the channel's hardware, channelnr: its number),
         // and the master's unit type limits the components by its expression (hwN: the unit's
