@@ -246,6 +246,8 @@ namespace EvveTra.Studio.Model
                 LastUpdated = LastUpdated,
                 Published = Published,
                 PublicationDate = PublicationDate,
+                StudioVersion = StudioVersion,
+                OriginatesFromVersion = OriginatesFromVersion,
                 ComponentGroups = ComponentGroups.Select(cg => (ComponentInfoGroup) cg.Clone()).ToList(),
                 StandardUnits = StandardUnits.Select(su => (StandardUnit)su.Clone()).ToList(),
                 UnitTypeGroups = UnitTypeGroups.Select(utg => (UnitTypeGroup)utg.Clone()).ToList(),
