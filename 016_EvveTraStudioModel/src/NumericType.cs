@@ -169,6 +169,18 @@ namespace EvveTra.Studio.Model
 			return Boolean.TryParse(stringValue, out t);
 		}
 
+		public override object ConvertValue(object value)
+		{
+			if (!Validate(value))
+				return null;
+			var stringValue = Convert.ToString(value);
+			if (stringValue == "0")
+				return 0L;
+			if (stringValue == "1")
+				return 1L;
+			return Boolean.Parse(stringValue) ? 1L : 0L;
+		}
+
 
 		public override byte[] GetBytes(object o)
 		{
@@ -412,6 +424,14 @@ namespace EvveTra.Studio.Model
 			// group separators and similar forms are accepted.
 			return int.TryParse(Convert.ToString(value, CultureInfo.InvariantCulture), NumberStyles.Any, CultureInfo.InvariantCulture, out result)
 				   && ValidateRange(result);
+		}
+
+		public override object ConvertValue(object value)
+		{
+			int result;
+			if (Validate(value) && int.TryParse(Convert.ToString(value, CultureInfo.InvariantCulture), NumberStyles.Any, CultureInfo.InvariantCulture, out result))
+				return (long) result;
+			return null;
 		}
 
 		public override byte[] GetBytes(object o)

@@ -113,6 +113,15 @@ namespace EvveTra.Tests.Model
             Assert.Equal(new SemVersion(2, 0, 0), Firmware.GetFileFormatVersion(firmware.ToXml()));
         }
 
+        // Property values are read as text: a bit given as a word and a signed dword with a group
+        // separator, both of which their types accept.
+        [Fact]
+        public void TextThatADataTypeAcceptsIsConverted()
+        {
+            Assert.Equal(1L, new BitType().ConvertValue("True"));
+            Assert.Equal(-1000L, new DWordType().ConvertValue("-1,000"));
+        }
+
         // Firmware versions order by number.
         [Fact]
         public void VersionsCompareByNumber()
