@@ -31,7 +31,7 @@ namespace Math.Expressions.Common {
 		public static Dictionary<string, Operator> ValidOperatorsLookup;
 
 		static Token() {
-			// Precedences are spaced by factors of ten so each level sits clearly above or below
+			// Precedences are spaced widely so each level sits clearly above or below
 			// the next, from '!' down to '='. Where stack precedence is higher than ingoing, the
 			// operator groups left to right. '=' has a lower stack precedence, so it groups right
 			// to left.
@@ -48,7 +48,7 @@ namespace Math.Expressions.Common {
 				new Operator(">", 1000, 1001),
 				new Operator("==", 100, 101),
 				new Operator("!=", 100, 101),
-				new Operator("&&", 10, 11),
+				new Operator("&&", 50, 51),
 				new Operator("||", 10, 11),
 				new Operator("?", 3, 3, false, true),
 				new Operator(":", 3, 3, false, true),

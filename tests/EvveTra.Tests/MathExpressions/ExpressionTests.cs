@@ -46,6 +46,13 @@ namespace EvveTra.Tests.MathExpressions
             Assert.Equal(8L, Expression.Evaluate("1 == 2 || 2 > 1 ? 4 * 2 : 16"));
         }
 
+        // '&&' binds tighter than '||'.
+        [Fact]
+        public void AndBindsTighterThanOr()
+        {
+            Assert.Equal(true, Expression.Evaluate("true || true && false"));
+        }
+
         // '=' is allowed only after the variable that opens the expression: it assigns the value
         // of the right side to that (bound) variable.
         [Fact]
