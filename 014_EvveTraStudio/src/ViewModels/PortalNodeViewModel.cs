@@ -167,6 +167,12 @@ namespace EvveTra.Studio.ViewModels
             InitEntries(getConnectionViewModel);
             _getConnectionViewModel = getConnectionViewModel;
 
+            InputEntryWidthObserver = new PropertyObserver<EntryViewModel>(InputEntry)
+                .RegisterHandler(e => e.EntryBoundingWidth, e =>
+                {
+                    BoxPosX = e.EntryBoundingWidth;
+                });
+
             HandleToggleExpandPortals();
             Info.PropertyChanged -= Info_PropertyChanged;
             Info.PropertyChanged += Info_PropertyChanged;
