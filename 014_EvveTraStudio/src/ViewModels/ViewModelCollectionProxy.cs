@@ -44,10 +44,8 @@ namespace EvveTra.Studio.ViewModels
             IsInitialPopulate = true;
             foreach (var m in list)
             {
-                // The view model is subscribed here and again in InsertItem, so each one gets two
-                // handlers and raises CollectionItemPropertyChanged twice per change.
+                // InsertItem subscribes the view model, so each one gets one handler.
                 var vm = _createViewModel(m);
-                SubscribeToViewModelPropertyChangedEvent(vm);
                 Add(vm);
             }
 
