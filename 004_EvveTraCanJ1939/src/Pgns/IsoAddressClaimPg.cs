@@ -150,10 +150,9 @@ namespace EvveTra.Can.J1939.Pgns
                 case 2:
                     return ManufacturerCode;
                 case 3:
-                    return DeviceInstance;
+                    return (byte)(DeviceInstance & 0x07);
                 case 4:
-                    // This returns the upper 5 bits of DeviceInstance. Field 3, by contrast,
-                    // returns the whole byte and not only the low 3 bits.
+                    // This returns the upper 5 bits of DeviceInstance; field 3 returns the low 3.
                     return (byte)(DeviceInstance >> 3);
                 case 5:
                     return DeviceFunction;
