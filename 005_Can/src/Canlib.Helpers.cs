@@ -144,19 +144,19 @@ public static partial class Canlib
     /// </summary>
     public static unsafe canStatus canReadWait(int handle, out int id, byte[] msg, out int dlc, out int flag, out long time, long timeout)
     {
-        uint dlc2 = 0u, flag2 = 0u, time2 = 0u;
+        uint rawDlc = 0u, rawFlag = 0u, rawTime = 0u;
         id = 0;
-        canStatus num = canStatus.canERR_PARAM;
+        canStatus status = canStatus.canERR_PARAM;
         if (timeout >= 0 && msg != null && msg.Length >= CANFD_MAX_SIZE)
         {
-            fixed (byte* msg2 = msg)
+            fixed (byte* msgPtr = msg)
             {
-                num = ((!Environment.Is64BitProcess) ? CanLibDLL.canReadWait32(handle, out id, (IntPtr)msg2, out dlc2, out flag2, out time2, (uint)timeout) : CanLibDLL.canReadWait64(handle, out id, (IntPtr)msg2, out dlc2, out flag2, out time2, (uint)timeout));
+                status = ((!Environment.Is64BitProcess) ? CanLibDLL.canReadWait32(handle, out id, (IntPtr)msgPtr, out rawDlc, out rawFlag, out rawTime, (uint)timeout) : CanLibDLL.canReadWait64(handle, out id, (IntPtr)msgPtr, out rawDlc, out rawFlag, out rawTime, (uint)timeout));
             }
         }
-        dlc = (int)dlc2;
-        flag = (int)flag2;
-        time = time2;
-        return num;
+        dlc = (int)rawDlc;
+        flag = (int)rawFlag;
+        time = rawTime;
+        return status;
     }
 }

@@ -649,29 +649,29 @@ public static partial class Canlib
     public static unsafe canStatus canGetBusStatistics(int hnd, out canBusStatistics stat)
     {
         stat = new canBusStatistics();
-        CanLibDLL.canBusStatistics statistics32;
-        statistics32 = new CanLibDLL.canBusStatistics();
+        CanLibDLL.canBusStatistics nativeStatistics;
+        nativeStatistics = new CanLibDLL.canBusStatistics();
         // This initial value is always overwritten by one of the two branches below.
-        canStatus num = canStatus.canERR_NOMSG;
+        canStatus status = canStatus.canERR_NOMSG;
         if (Environment.Is64BitProcess)
         {
             // The 64-bit export takes the buffer size as a 64-bit value and the 32-bit export as a
             // 32-bit value. The size passed must be that of the native struct and not of the
             // public class, or the driver would write past the stack buffer or leave it short.
-            num = CanLibDLL.canGetBusStatistics64(hnd, ((IntPtr)(&statistics32)), (ulong)sizeof(CanLibDLL.canBusStatistics));
+            status = CanLibDLL.canGetBusStatistics64(hnd, ((IntPtr)(&nativeStatistics)), (ulong)sizeof(CanLibDLL.canBusStatistics));
         }
         else
         {
-            num = CanLibDLL.canGetBusStatistics32(hnd, ((IntPtr)(&statistics32)), (uint)sizeof(CanLibDLL.canBusStatistics));
+            status = CanLibDLL.canGetBusStatistics32(hnd, ((IntPtr)(&nativeStatistics)), (uint)sizeof(CanLibDLL.canBusStatistics));
         }
-        stat.stdData = statistics32.stdData;
-        stat.stdRemote = statistics32.stdRemote;
-        stat.extData = statistics32.extData;
-        stat.extRemote = statistics32.extRemote;
-        stat.errFrame = statistics32.errFrame;
-        stat.busLoad = statistics32.busLoad;
-        stat.overruns = statistics32.overruns;
-        return num;
+        stat.stdData = nativeStatistics.stdData;
+        stat.stdRemote = nativeStatistics.stdRemote;
+        stat.extData = nativeStatistics.extData;
+        stat.extRemote = nativeStatistics.extRemote;
+        stat.errFrame = nativeStatistics.errFrame;
+        stat.busLoad = nativeStatistics.busLoad;
+        stat.overruns = nativeStatistics.overruns;
+        return status;
     }
 
     /// <summary>
@@ -684,18 +684,18 @@ public static partial class Canlib
         // Fixed 1024-byte buffer passed with its own length, so the driver cannot write past it. A
         // longer message is cut to fit.
         var errorTextBytes = new byte[1024];
-        canStatus num = canStatus.canOK;
+        canStatus status = canStatus.canOK;
         if (Environment.Is64BitProcess)
         {
-            num = CanLibDLL.canGetErrorText64(err, errorTextBytes, (uint)errorTextBytes.Length);
+            status = CanLibDLL.canGetErrorText64(err, errorTextBytes, (uint)errorTextBytes.Length);
         }
         else
         {
-            num = CanLibDLL.canGetErrorText32(err, errorTextBytes, (uint)errorTextBytes.Length);
+            status = CanLibDLL.canGetErrorText32(err, errorTextBytes, (uint)errorTextBytes.Length);
         }
         // Only a zero status yields text. Decoding stops at the first zero byte.
-        buf_str = ((num != 0) ? null : GetUTF8String(errorTextBytes));
-        return num;
+        buf_str = ((status != 0) ? null : GetUTF8String(errorTextBytes));
+        return status;
     }
 
     /// <summary>
@@ -799,11 +799,11 @@ public static partial class Canlib
     /// </summary>
     public static canStatus canReadStatus(int handle, out long flags)
     {
-        uint num = 0u;
-        // num starts at zero, so flags is 0 if the native call leaves it untouched.
-        canStatus num2 = ((!Environment.Is64BitProcess) ? CanLibDLL.canReadStatus32(handle, out num) : CanLibDLL.canReadStatus64(handle, out num));
-        flags = num;
-        return num2;
+        uint rawFlags = 0u;
+        // rawFlags starts at zero, so flags is 0 if the native call leaves it untouched.
+        canStatus status = ((!Environment.Is64BitProcess) ? CanLibDLL.canReadStatus32(handle, out rawFlags) : CanLibDLL.canReadStatus64(handle, out rawFlags));
+        flags = rawFlags;
+        return status;
     }
 
     public static canStatus canRequestBusStatistics(int hnd)
@@ -870,14 +870,14 @@ public static partial class Canlib
         {
             return canStatus.canERR_PARAM;
         }
-        canStatus num;
-        fixed (byte* msg2 = msg)
+        canStatus status;
+        fixed (byte* msgPtr = msg)
         {
             // flag is cast from int to uint, so high flag bits such as canMSG_SINGLE_SHOT keep
             // their bit pattern unchanged.
-            num = ((!Environment.Is64BitProcess) ? CanLibDLL.canWrite32(handle, id, ((IntPtr)(void*)msg2), (uint)dlc, (uint)flag) : CanLibDLL.canWrite64(handle, id, ((IntPtr)(void*)msg2), (uint)dlc, (uint)flag));
+            status = ((!Environment.Is64BitProcess) ? CanLibDLL.canWrite32(handle, id, ((IntPtr)(void*)msgPtr), (uint)dlc, (uint)flag) : CanLibDLL.canWrite64(handle, id, ((IntPtr)(void*)msgPtr), (uint)dlc, (uint)flag));
         }
-        return num;
+        return status;
     }
 
     /// <summary>
@@ -912,8 +912,8 @@ public static partial class Canlib
     /// </summary>
     private static string GetUTF8String(byte[] bytes)
     {
-        int num = Array.IndexOf(bytes, (byte)0);
-        return System.Text.Encoding.UTF8.GetString(bytes, 0, (num == -1) ? bytes.Length : num);
+        int zeroIndex = Array.IndexOf(bytes, (byte)0);
+        return System.Text.Encoding.UTF8.GetString(bytes, 0, (zeroIndex == -1) ? bytes.Length : zeroIndex);
     }
 
     /// <summary>
