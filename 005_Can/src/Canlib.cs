@@ -683,7 +683,7 @@ public static partial class Canlib
 
         // Fixed 1024-byte buffer passed with its own length, so the driver cannot write past it. A
         // longer message is cut to fit.
-        var errorTextBytes = new byte[1024];
+        var errorTextBytes = new byte[CanLibDLL.MAX_STRING_SIZE32];
         canStatus status = canStatus.canOK;
         if (Environment.Is64BitProcess)
         {
