@@ -875,7 +875,7 @@ public static partial class Canlib
         {
             // flag is cast from int to uint, so high flag bits such as canMSG_SINGLE_SHOT keep
             // their bit pattern unchanged.
-            status = ((!Environment.Is64BitProcess) ? CanLibDLL.canWrite32(handle, id, ((IntPtr)(void*)msgPtr), (uint)dlc, (uint)flag) : CanLibDLL.canWrite64(handle, id, ((IntPtr)(void*)msgPtr), (uint)dlc, (uint)flag));
+            status = ((!Environment.Is64BitProcess) ? CanLibDLL.canWrite32(handle, id, (IntPtr)msgPtr, (uint)dlc, (uint)flag) : CanLibDLL.canWrite64(handle, id, (IntPtr)msgPtr, (uint)dlc, (uint)flag));
         }
         return status;
     }
