@@ -371,7 +371,7 @@ namespace EvveTra.Switching.Services.Firmware
 
                         byte[] packageData = flashPage.Data.Skip(i).Take(packetSize).ToArray();
 
-                        BootloadingApplicationDataTransferPg banl = new BootloadingApplicationDataTransferPg
+                        BootloadingApplicationDataTransferPg dataTransfer = new BootloadingApplicationDataTransferPg
                         {
                             SocketId = _parameters.ProductCode,
                             FlashPageStartAddress = flashPage.StartAddress,
@@ -386,7 +386,7 @@ namespace EvveTra.Switching.Services.Firmware
                         // The data packets are written straight to the broadcast address with no
                         // acknowledgement. Any loss shows up only when the unit checks the page
                         // CRC in the write-page request that follows.
-                        Communicator.Write(banl, 255);
+                        Communicator.Write(dataTransfer, 255);
                     }
 
                     BootloadingWritePagePg writePage = new BootloadingWritePagePg
