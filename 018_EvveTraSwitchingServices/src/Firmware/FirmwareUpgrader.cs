@@ -355,14 +355,14 @@ namespace EvveTra.Switching.Services.Firmware
                     // offsets run 0, 203, …, 2030, which makes eleven packets, and the last one is
                     // cut to 2048 - 2030 = 18 bytes. The loop assumes every page holds 2048 bytes,
                     // and the page CRC below is requested over the same 2048.
-                    for (ushort i = 0; i < 2048; i += _maxPacketSize)
+                    for (ushort i = 0; i < FlashPage.FlashPageSize; i += _maxPacketSize)
                     {
                         ushort packetSize;
-                        if (i + _maxPacketSize > 2048)
+                        if (i + _maxPacketSize > FlashPage.FlashPageSize)
                         {
                             // This shortens the last packet so it ends exactly at byte 2048. With
                             // i = 2030 the result is 203 - ((2030 + 203) - 2048) = 18.
-                            packetSize = (ushort)(_maxPacketSize - ((i + _maxPacketSize) - 2048));
+                            packetSize = (ushort)(_maxPacketSize - ((i + _maxPacketSize) - FlashPage.FlashPageSize));
                         }
                         else
                         {
@@ -393,7 +393,7 @@ namespace EvveTra.Switching.Services.Firmware
                     {
                         SocketId = _parameters.ProductCode,
                         StartAddress = flashPage.StartAddress,
-                        SizeToCalculateCrcOn = 2048,
+                        SizeToCalculateCrcOn = FlashPage.FlashPageSize,
                         CrcOfDataInPage = CalculateChecksum(flashPage.Data.ToArray()),
                         EvveTraSource = EvveTraAddress,
                         EvveTraDestination = 255,

@@ -26,7 +26,7 @@ public class FlashPageCollection
     /// Counts whole pages, so with 3 data pages the size is 6144 bytes even if the last page is
     /// partly filled.
     /// </summary>
-    public uint FlashDataSize => (uint)FlashPagesWithData.Count() * 2048;
+    public uint FlashDataSize => (uint)FlashPagesWithData.Count() * FlashPage.FlashPageSize;
 
     public void AddFlashPage(FlashPage flashPage)
     {

@@ -49,9 +49,9 @@ public class FlashPageCollectionFactory
     {
         for (var i = 0; i < _maxNumberOfFlashPages; i++)
         {
-            // The loop bound doubles as the page size: page i starts at 0x08000000 + i * 2048, so
-            // page 2 starts at 0x08001000.
-            var startAddress = (uint)(_flashMemoryBaseAddress + i * _maxNumberOfFlashPages);
+            // Page i starts at 0x08000000 + i * FlashPage.FlashPageSize (2048), so page 2 starts
+            // at 0x08001000.
+            var startAddress = (uint)(_flashMemoryBaseAddress + i * FlashPage.FlashPageSize);
             var flashPage = new FlashPage(startAddress);
             _flashPageCollection.AddFlashPage(flashPage);
             _flashPageByStartAddress.Add(startAddress, flashPage);
@@ -120,7 +120,7 @@ public class FlashPageCollectionFactory
         // still sent as whole pages.
         for (var address = _flashPageCollection.StartAddress;
             (uint)address < _flashPageCollection.StopAddress;
-            address += 2048)
+            address += FlashPage.FlashPageSize)
         {
             _flashPageByStartAddress[address].InitializeData();
         }
