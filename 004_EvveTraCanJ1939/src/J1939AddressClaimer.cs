@@ -88,7 +88,7 @@ namespace EvveTra.Can.J1939
                     _logger?.LogInformation($"Address claim battle won, wait another 250ms");
                     // Repeats our claim to assert the address and restarts the 250 ms wait before
                     // the address counts as ours.
-                    _host.Write(ourAddressClaim, 0xFF, ConnectionMethod.None, _addressToBeClaimed);
+                    _host.Write(ourAddressClaim, J1939.GlobalAddress, ConnectionMethod.None, _addressToBeClaimed);
                     AddDelayedAddressEvaluationCheck();
                     return;
                 }
@@ -126,7 +126,7 @@ namespace EvveTra.Can.J1939
 
             var ourAddrClaim = GetIsoAddressClaim((byte)_addressToBeClaimed);
             _logger?.LogInformation($"About to claim address {_addressToBeClaimed}");
-            _host.Write(ourAddrClaim, 0xFF, ConnectionMethod.None, _addressToBeClaimed);
+            _host.Write(ourAddrClaim, J1939.GlobalAddress, ConnectionMethod.None, _addressToBeClaimed);
         }
 
         void EvaluateAddressClaimed()

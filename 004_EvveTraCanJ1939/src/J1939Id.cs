@@ -218,7 +218,7 @@ namespace EvveTra.Can.J1939
             {
                 PS = da;
             }
-            else if( da != 0xFF)
+            else if( da != J1939.GlobalAddress)
             {
                 throw new InvalidIdentifierException(
                     Pgn, "PDU2 format cannot have a specific address");

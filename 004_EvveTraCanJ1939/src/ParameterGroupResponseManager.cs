@@ -90,7 +90,7 @@ namespace EvveTra.Can.J1939
             // One validator is created per address, and the request is written once to the global
             // address 255 so every listed device can answer.
             EnqueuRequest(request, sourceAddresses.Select(a => (int?)a), acceptResponse, timeout, retryCount);
-            _communicator.Write(request, 255);
+            _communicator.Write(request, J1939.GlobalAddress);
         }
 
         /// <summary>

@@ -189,7 +189,7 @@ namespace EvveTra.Can.J1939.Handlers
                 var pgn = ConnectionManagementBam.CreateFromPgnToTransfer(pg);
                 pgn.SourceAddress = pg.SourceAddress;
                 // BAM announcements are always sent to the global address 255.
-                pgn.DestinationAddress = 255;
+                pgn.DestinationAddress = J1939.GlobalAddress;
                 transmitCollection.TotalBytes = pgn.TotalMessageSize;
                 Write(pgn);
                 // Starts the timing reference for the first data frame's logged gap.

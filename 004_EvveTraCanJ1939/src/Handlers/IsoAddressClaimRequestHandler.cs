@@ -86,7 +86,7 @@ namespace EvveTra.Can.J1939.Handlers
                 DeviceClass = Configuration.DeviceClass,
                 SelfConfigurable = Configuration.SelfConfigurable,
                 SourceAddress = _host.GetAddress(),
-                DestinationAddress = 0xff
+                DestinationAddress = J1939.GlobalAddress
             };
         }
     }

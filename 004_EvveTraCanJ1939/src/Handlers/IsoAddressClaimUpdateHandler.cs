@@ -64,7 +64,7 @@ namespace EvveTra.Can.J1939.Handlers
                 var addressClaim = CreateAddressClaimPg(_host.GetAddress());
 
                 // The claim is broadcast to 0xff as a single frame with no transport connection.
-                _host.Write(addressClaim, 0xff, ConnectionMethod.None);
+                _host.Write(addressClaim, J1939.GlobalAddress, ConnectionMethod.None);
 
                 // Marked as handled only after the write, so a write that throws leaves the update
                 // unhandled.
@@ -99,7 +99,7 @@ namespace EvveTra.Can.J1939.Handlers
                 DeviceClass = Configuration.DeviceClass,
                 SelfConfigurable = Configuration.SelfConfigurable,
                 SourceAddress = address,
-                DestinationAddress = 0xff
+                DestinationAddress = J1939.GlobalAddress
             };
         }
     }

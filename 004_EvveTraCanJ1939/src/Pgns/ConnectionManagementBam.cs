@@ -35,7 +35,7 @@ namespace EvveTra.Can.J1939.Pgns
                TotalMessageSize = (ushort)length,
                FrameCount = (byte)frameCount,
                PgnToSend = pg.Pgn,  // der skal overføres PGN'et
-               DestinationAddress = 255, // required
+               DestinationAddress = J1939.GlobalAddress, // required
            };
         }
 
