@@ -80,11 +80,11 @@ namespace EvveTra.Can.Nmea2000.Handlers
                 : Array.Empty<ParameterErrorCode>();
 
             //* AcknowledgeGroupFunction
-            if (parameterGroup.DestinationAddress != 255)
+            if (parameterGroup.DestinationAddress != J1939.J1939.GlobalAddress)
             {
                 var acknowledgeGroupFunctionPg = new AcknowledgeGroupFunctionPg
                 {
-                    DestinationAddress = 255,
+                    DestinationAddress = J1939.J1939.GlobalAddress,
                     RequestedPgn = commandGroupFunctionPg.CommandedPgn,
                     PgnErrorCode = result.PgnErrorCode,
                     NumberOfRequestedParameters = commandGroupFunctionPg.NumberOfPairsOfCommandedParametersToFollow,
