@@ -86,7 +86,7 @@ public class EvveTraIdConfigurator
                 // acknowledgement is expected from the unit's NMEA address within five seconds.
                 var request = new WriteUnitConfigurationPg
                 {
-                    DestinationAddress = 255,
+                    DestinationAddress = J1939.GlobalAddress,
                     EvveTraSource = _parameters.ServiceEvveTraId,
                     EvveTraDestination = (byte) 255,
                     Parameters = new List<UnitConfigurationParameter>

@@ -289,7 +289,7 @@ namespace EvveTra.Switching.Services.Firmware
                 StopAddress = _flashPageCollection.StopAddress,
                 EvveTraSource = EvveTraAddress,
                 EvveTraDestination = 255,
-                DestinationAddress = 255
+                DestinationAddress = J1939.GlobalAddress
             };
 
             IEnumerable<int> sourceAddresses = _stateCollection.GetActiveStates().Select(v => v.NmeaDestinationAddress);
@@ -331,7 +331,7 @@ namespace EvveTra.Switching.Services.Firmware
 
                         EvveTraSource = EvveTraAddress,
                         EvveTraDestination = 255,
-                        DestinationAddress = 255
+                        DestinationAddress = J1939.GlobalAddress
                     };
 
                     // The request goes to broadcast address 255, and the acknowledgements are
@@ -386,7 +386,7 @@ namespace EvveTra.Switching.Services.Firmware
                         // The data packets are written straight to the broadcast address with no
                         // acknowledgement. Any loss shows up only when the unit checks the page
                         // CRC in the write-page request that follows.
-                        Communicator.Write(dataTransfer, 255);
+                        Communicator.Write(dataTransfer, J1939.GlobalAddress);
                     }
 
                     BootloadingWritePagePg writePage = new BootloadingWritePagePg
@@ -397,7 +397,7 @@ namespace EvveTra.Switching.Services.Firmware
                         CrcOfDataInPage = CalculateChecksum(flashPage.Data.ToArray()),
                         EvveTraSource = EvveTraAddress,
                         EvveTraDestination = 255,
-                        DestinationAddress = 255
+                        DestinationAddress = J1939.GlobalAddress
                     };
 
                     responseManager.EnqueueMultiResponseRequest<BootloadingAcknowledgePg>(writePage,
