@@ -244,7 +244,7 @@ namespace EvveTra.Can.Nmea2000.Pgns.EvveTra
         private bool IsEvveTraManufacturer(byte[] data)
         {
             var manuUint = (data[1] & 0x7) << 8 | data[0];
-            return manuUint == 304;
+            return manuUint == ManufacturingCodes.EvveTra;
         }
     }
 }
