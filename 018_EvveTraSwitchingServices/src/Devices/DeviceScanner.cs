@@ -4,6 +4,7 @@ using EvveTra.Can.Messaging;
 using EvveTra.Can.Nmea2000.Pgns;
 using EvveTra.Can.Nmea2000.Pgns.EvveTra;
 using EvveTra.Infrastructure.Logging;
+using EvveTra.Switching.Core;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Generic;
@@ -55,28 +56,28 @@ namespace EvveTra.Switching.Services.Devices
                 switch (filterType)
                 {
                     case DeviceCategoryFilter.EvvetraSwithing:
-                        _deviceFilters.Add(new DeviceFilter(304, null, FilterType.Include));
+                        _deviceFilters.Add(new DeviceFilter(ManufacturingCodes.EvveTra, null, FilterType.Include));
                         // The product 200 exclusion is only added when the Wdu category is not
                         // also requested. Otherwise it would override the Wdu include, since
                         // exclude filters win.
                         if (!deviceCategoryFilters.Any(d => d == DeviceCategoryFilter.EvveTraWdu))
                         {
-                            _deviceFilters.Add(new DeviceFilter(304, 200, FilterType.Exclude));
+                            _deviceFilters.Add(new DeviceFilter(ManufacturingCodes.EvveTra, ProductCodes.MFD, FilterType.Exclude));
                         }
 
                         if (!deviceCategoryFilters.Any(d => d == DeviceCategoryFilter.EvvetraProgrammingInterfaces))
                         {
-                            _deviceFilters.Add(new DeviceFilter(304, 102, FilterType.Exclude));
-                            _deviceFilters.Add(new DeviceFilter(304, 107, FilterType.Exclude));
+                            _deviceFilters.Add(new DeviceFilter(ManufacturingCodes.EvveTra, ProductCodes.ProgrammingInterface, FilterType.Exclude));
+                            _deviceFilters.Add(new DeviceFilter(ManufacturingCodes.EvveTra, ProductCodes.ProgrammingInterfacev2, FilterType.Exclude));
                         }
 
                         break;
                     case DeviceCategoryFilter.EvveTraWdu:
-                        _deviceFilters.Add(new DeviceFilter(304, 200, FilterType.Include));
+                        _deviceFilters.Add(new DeviceFilter(ManufacturingCodes.EvveTra, ProductCodes.MFD, FilterType.Include));
                         break;
 
                     case DeviceCategoryFilter.RMK6:
-                        _deviceFilters.Add(new DeviceFilter(1851, 1223, FilterType.Include));
+                        _deviceFilters.Add(new DeviceFilter(ManufacturingCodes.RayMarine, ProductCodes.RMK6, FilterType.Include));
                         break;
                 }
             }
@@ -261,7 +262,7 @@ namespace EvveTra.Switching.Services.Devices
 
                 // Manufacturer 304 devices are queried by bootloader info and all others by
                 // product information. The reply handlers depend on this split.
-                if (pg.ManufacturerCode == 304)
+                if (pg.ManufacturerCode == ManufacturingCodes.EvveTra)
                 {
                     _requestBootloaderInfo = true; // evvetra device start with get bootloader_info
                 }
@@ -295,7 +296,7 @@ namespace EvveTra.Switching.Services.Devices
 
                 // Manufacturer 304 devices are handled only by bootloader replies, which avoids
                 // two entries for one device.
-                if (addressClaim.ManufacturerCode == 304)
+                if (addressClaim.ManufacturerCode == ManufacturingCodes.EvveTra)
                 {
                     _logger?.LogDebug($"This is a evvetra device ignoring pg in favour of bootloading info {nameof(pg.SourceAddress)}: {pg.SourceAddress}, {nameof(addressClaim.ManufacturerCode)}: {addressClaim.ManufacturerCode}, {nameof(pg.ProductCode)}: {pg.ProductCode}");
                     return;
@@ -325,7 +326,7 @@ namespace EvveTra.Switching.Services.Devices
 
                 // Product 1223 is reported as 202 in ProductCode. OriginalProductCode keeps 1223
                 // for the duplicate check above.
-                var tempProductCode = pg.ProductCode == 1223 ? 202 : pg.ProductCode;
+                var tempProductCode = pg.ProductCode == ProductCodes.RMK6 ? ProductCodes.RMK6HackProductCode : pg.ProductCode;
 
                 // SingleOrDefault throws if two entries share a serial. Only this match-and-update
                 // path keeps serials unique.
