@@ -26,8 +26,7 @@ namespace EvveTra.Infrastructure.Http.Proxy
 
                 // Case-sensitive: an unknown name or empty text throws ArgumentException, and
                 // numeric text parses even when no member has that value.
-                var target = (TargetEnvironment)Enum.Parse(typeof(TargetEnvironment), stringTarget);
-                return target;
+                return (TargetEnvironment)Enum.Parse(typeof(TargetEnvironment), stringTarget);
             }
         }
     }

@@ -33,8 +33,7 @@ namespace EvveTra.Can.J1939.Handlers
                 return Enumerable.Empty<IParameterGroup>();
             }
 
-            IEnumerable<IParameterGroup> enumerable = new List<IParameterGroup> { pg };
-            return enumerable;
+            return new List<IParameterGroup> { pg };
         })
         {
         }

@@ -112,9 +112,7 @@ namespace EvveTra.Communication.Messages
             var dataArr = tempArray.ToArray();
 
             var crc32 = new Crc32(Crc32.STM32x);
-            var computeHash = crc32.ComputeHash(dataArr, 0, dataArr.Length);
-
-            return computeHash;
+            return crc32.ComputeHash(dataArr, 0, dataArr.Length);
         }
 
         public static void SetChecksum(byte[] messageData)
