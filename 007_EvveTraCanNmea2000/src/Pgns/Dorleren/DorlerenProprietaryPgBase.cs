@@ -33,7 +33,7 @@ namespace EvveTra.Can.Nmea2000.Pgns.Dorleren
             // This must mirror Populate byte for byte: id low, id high, source port, destination
             // port.
             return base.ToBytes().Concat(new[] { (byte)InstructionId, (byte)(InstructionId>>8)
-            , DorlerenSourcePort, (byte)DorlerenDestinationPort });
+            , DorlerenSourcePort, DorlerenDestinationPort });
         }
         public override IKeyValueCollection GetKeyValues() 
         {

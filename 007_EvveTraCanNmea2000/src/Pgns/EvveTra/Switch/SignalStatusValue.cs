@@ -29,7 +29,7 @@ namespace EvveTra.Can.Nmea2000.Pgns.EvveTra.Switch
                     ((ServiceUnavailable ? 1 : 0) << 7) |
                     ((FlashSignal ? 1 : 0) << 6) |
                     (0 << 0)),
-                (byte) DataItemFormat,
+                DataItemFormat,
                 (byte) (Value),
                 (byte) (Value >> 8),
                 (byte) (Value >> 16),
