@@ -131,7 +131,7 @@ namespace EvveTra.Can.Rv.Dgns
 				(byte) ((byte)PumpDirection & 0x3),
 				(byte) (0xFF & _voltage),
 				(byte) (0xFF & (_voltage >> 8)),
-				(byte)Current,
+				Current,
 				(byte)_motorTemperature,
 				0xFF,
 				0xFF

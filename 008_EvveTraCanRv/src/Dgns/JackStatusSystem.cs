@@ -504,12 +504,12 @@ namespace EvveTra.Can.Rv.Dgns
                 (byte)(0xFF & _pitch),
                 (byte)(0xFF & (_pitch >> 8)),
                 //roll
-                (byte)((byte)(0xFF) & _roll),
+                (byte)(0xFF & _roll),
                 (byte)(0xFF & (_roll >> 8)),
                 //secondary pitch
                 (byte)(0xFF & _secondaryPitch),
                 (byte)(0xFF & (_secondaryPitch >> 8)),
-                (byte)Instance };
+                Instance };
 
                 return data; 
         }
