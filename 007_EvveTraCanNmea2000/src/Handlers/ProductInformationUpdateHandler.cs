@@ -65,7 +65,7 @@ namespace EvveTra.Can.Nmea2000.Handlers
                 ModelVersion = _controllerConfiguration.ModelVersion,
                 CertificationLevel = _controllerConfiguration.CertificationLevel,
                 LoadEquivalency = _controllerConfiguration.LoadEquivalency,
-                DestinationAddress = (int)J1939.J1939.GlobalAddress,
+                DestinationAddress = J1939.J1939.GlobalAddress,
                 SourceAddress = address
             };
         }
