@@ -200,7 +200,7 @@ namespace EvveTra.Switching.Services.Devices
             {
                 _requestBootloaderInfo = false;
                 // Destination 255 sends the bootloader info request to all devices.
-                var request = new BootloadingGetBootloaderInfoPg { EvveTraDestination = (byte)255 };
+                var request = new BootloadingGetBootloaderInfoPg { EvveTraDestination = 255 };
 
                 _logger?.LogInformation("Request for Bootloader info");
                 _controller.Write(request);

@@ -88,7 +88,7 @@ public class EvveTraIdConfigurator
                 {
                     DestinationAddress = J1939.GlobalAddress,
                     EvveTraSource = _parameters.ServiceEvveTraId,
-                    EvveTraDestination = (byte) 255,
+                    EvveTraDestination = 255,
                     Parameters = new List<UnitConfigurationParameter>
                     {
                         new UnitConfigurationParameter(UnitConfigurationParameterIdType.EvveTraCanBusId, new[] { unit.EvveTraId })

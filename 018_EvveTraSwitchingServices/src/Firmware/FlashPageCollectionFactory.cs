@@ -101,7 +101,7 @@ public class FlashPageCollectionFactory
                 // A 32-bit address is the last extended linear address in the upper 16 bits and
                 // the offset below, e.g. upper 0x0800 and offset 0x1234 give 0x08001234.
                 var address = (uint) loadOffset[0] << 8 | loadOffset[1];
-                var physicalAddress = ((uint)upperAddress << 16) | address;
+                var physicalAddress = (upperAddress << 16) | address;
 
                 var flashPageStartAddress = GetFlashPageStartAddress(physicalAddress);
 
@@ -119,7 +119,7 @@ public class FlashPageCollectionFactory
         // Marks pages between the first and last data pages as used, so gaps in the image are
         // still sent as whole pages.
         for (var address = _flashPageCollection.StartAddress;
-            (uint)address < _flashPageCollection.StopAddress;
+            address < _flashPageCollection.StopAddress;
             address += FlashPage.FlashPageSize)
         {
             _flashPageByStartAddress[address].InitializeData();
