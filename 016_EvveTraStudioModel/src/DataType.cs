@@ -55,9 +55,9 @@ namespace EvveTra.Studio.Model
 			{
 				// Each concrete type needs a public parameterless constructor; a type without one
 				// makes the whole lookup throw.
-				var t2 = (DataType)Activator.CreateInstance(type);
+				var instance = (DataType)Activator.CreateInstance(type);
 				// Two types reporting the same Name make Add throw, so names must be unique.
-				registeredTypes.Add(t2.Name, type);
+				registeredTypes.Add(instance.Name, type);
 			}
 			return registeredTypes;
 		}
