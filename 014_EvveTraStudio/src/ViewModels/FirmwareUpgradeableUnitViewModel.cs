@@ -343,15 +343,15 @@ namespace EvveTra.Studio.ViewModels
             // this unit doesn't require isolated bootloading,
             // but other units may still require it, we need 
             // to see if they require it and deselect them
-            var others2 = others.Where(u => u.Settings.RequiresIsolatedBootloading)
+            var othersRequiringIsolation = others.Where(u => u.Settings.RequiresIsolatedBootloading)
                 .ToArray();
 
-            if (!others2.Any())
+            if (!othersRequiringIsolation.Any())
             {
                 return;
             }
 
-            foreach (var unit in others2)
+            foreach (var unit in othersRequiringIsolation)
             {
                 unit.IsSelected = false;
             }
