@@ -220,10 +220,10 @@ namespace EvveTra.Studio.Commands.Units
                 Request.Project.Units.Add(Result);
                 // Property id 2 on the existing master is set to 1 when a second master-flagged
                 // unit is added.
-                var setAsStandaloneMasterProperty = master.UnitNode.Properties.SingleOrDefault(p => p.Info.PropertyInfo.Id == 2);
-                if (setAsStandaloneMasterProperty != null)
+                var masterModuleProperty = master.UnitNode.Properties.SingleOrDefault(p => p.Info.PropertyInfo.Id == 2);
+                if (masterModuleProperty != null)
                 {
-                    setAsStandaloneMasterProperty.Value = 1;
+                    masterModuleProperty.Value = 1;
                 }
 
                 master.Refresh();

@@ -28,8 +28,8 @@ namespace EvveTra.Studio.Features.UpgradeFirmware
                 // The master setup adds hardware type 31 and sets the property with id 2 to 2.
                 // Single throws unless exactly one property has id 2.
                 unit.HardwareSupport.Add(new HardwareTypeSupport(new HardwareType { Id = 31 }));
-                var unitAddressProperty = unit.UnitNode.Properties.Single(p => p.PropertyInfo.Id == 2);
-                unitAddressProperty.Data.Value = 2;
+                var masterModuleProperty = unit.UnitNode.Properties.Single(p => p.PropertyInfo.Id == 2);
+                masterModuleProperty.Data.Value = 2;
             }
 
 
