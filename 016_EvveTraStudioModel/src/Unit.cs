@@ -88,7 +88,7 @@ namespace EvveTra.Studio.Model
                     return true;
                 }
 
-                return HardwareSupport.Any(hw => hw.HardwareType.Id == 30u && hw.IsSupported);
+                return HardwareSupport.Any(hw => hw.HardwareType.Id == HardwareType.WellKnownId.ActiveMasterFunctionEngaged && hw.IsSupported);
             }
         }
 
@@ -176,15 +176,15 @@ namespace EvveTra.Studio.Model
 
             // Property 2 holds the master mode; SingleOrDefault throws if the node carries it more
             // than once.
-            var master = UnitNode.Properties.SingleOrDefault(p => p.PropertyInfo.Id == 2u);
+            var master = UnitNode.Properties.SingleOrDefault(p => p.PropertyInfo.Id == PropertyInfo.WellKnownId.MasterModule);
             // Value 2 means project master; value 3, the stand-alone master case, also counts as
             // master.
-            return master != null && (Convert.ToInt32(master.Data.Value) == 2 || IsUnitProjectStandAloneMaster());
+            return master != null && (Convert.ToInt32(master.Data.Value) == PropertyInfo.WellKnownValue.MasterModuleProperty.MasterModule || IsUnitProjectStandAloneMaster());
         }
 
         private bool HasMasterModuleCapability()
         {
-            var isSupportedSomeMasterHW = HardwareSupport.Any(hw => hw.HardwareType.Id == 31u && hw.IsSupported);
+            var isSupportedSomeMasterHW = HardwareSupport.Any(hw => hw.HardwareType.Id == HardwareType.WellKnownId.MasterModuleCapability && hw.IsSupported);
             if (!isSupportedSomeMasterHW)
             {
                 return false;
@@ -269,7 +269,7 @@ namespace EvveTra.Studio.Model
                 return false;
             }
 
-            var master = UnitNode.Properties.SingleOrDefault(p => p.PropertyInfo.Id == 2u);
+            var master = UnitNode.Properties.SingleOrDefault(p => p.PropertyInfo.Id == PropertyInfo.WellKnownId.MasterModule);
             return master != null && (Convert.ToInt32(master.Data.Value) == 3);
         }
 
@@ -281,7 +281,7 @@ namespace EvveTra.Studio.Model
         private bool HasStandAloneMasterModuleCapability(HardwareTypeSupport hw)
         {
             // Only hardware type 2 on unit types 16, 17 or 19 qualifies.
-            if (hw.HardwareType.Id == 2u)
+            if (hw.HardwareType.Id == HardwareType.WellKnownId.ActiveStandAloneMasterFunctionEngaged)
             {
                 if (UnitType.Id == 16 || UnitType.Id == 17 || UnitType.Id == 19)
                 {
