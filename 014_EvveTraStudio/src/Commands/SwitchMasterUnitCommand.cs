@@ -28,10 +28,10 @@ public class SwitchMasterUnitCommand : Command
         if (_request.CurrentMasterUnit != null)
         {
             var prop = _request.CurrentMasterUnit.UnitNode.Properties
-                .SingleOrDefault(p => p.Info.PropertyInfo.Id == 2u);
+                .SingleOrDefault(p => p.Info.PropertyInfo.Id == Model.PropertyInfo.WellKnownId.MasterModule);
             if (prop != null)
             {
-                prop.Value = 1;
+                prop.Value = Model.PropertyInfo.WellKnownValue.MasterModuleProperty.Slave;
             }
 
             _request.CurrentMasterUnit.Refresh();

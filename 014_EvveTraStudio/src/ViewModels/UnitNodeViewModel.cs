@@ -71,7 +71,7 @@ namespace EvveTra.Studio.ViewModels
         {
             // Only hardware type 31 matters to the box text; the same id marks master capability
             // in UnitTypeViewModel.
-            if ( hardwareSupport.HardwareTypeId != 31 ) return;
+            if ( hardwareSupport.HardwareTypeId != HardwareType.WellKnownId.MasterModuleCapability ) return;
             this.RefreshBoxText();
         }
 

@@ -194,7 +194,7 @@ namespace EvveTra.Studio.ViewModels
             {
                 // master capability is determined by presence of master 
                 // (hardware support 31), in this unit type's supported hardware.
-                return UnitHardwareTypes.Any( ht => ht.Id == 31 );
+                return UnitHardwareTypes.Any( ht => ht.Id == HardwareType.WellKnownId.MasterModuleCapability );
             }
         }
 

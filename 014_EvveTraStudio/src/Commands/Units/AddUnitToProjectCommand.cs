@@ -220,10 +220,10 @@ namespace EvveTra.Studio.Commands.Units
                 Request.Project.Units.Add(Result);
                 // Property id 2 on the existing master is set to 1 when a second master-flagged
                 // unit is added.
-                var masterModuleProperty = master.UnitNode.Properties.SingleOrDefault(p => p.Info.PropertyInfo.Id == 2);
+                var masterModuleProperty = master.UnitNode.Properties.SingleOrDefault(p => p.Info.PropertyInfo.Id == PropertyInfo.WellKnownId.MasterModule);
                 if (masterModuleProperty != null)
                 {
-                    masterModuleProperty.Value = 1;
+                    masterModuleProperty.Value = PropertyInfo.WellKnownValue.MasterModuleProperty.Slave;
                 }
 
                 master.Refresh();

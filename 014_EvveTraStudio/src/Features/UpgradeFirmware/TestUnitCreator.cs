@@ -27,9 +27,9 @@ namespace EvveTra.Studio.Features.UpgradeFirmware
             {
                 // The master setup adds hardware type 31 and sets the property with id 2 to 2.
                 // Single throws unless exactly one property has id 2.
-                unit.HardwareSupport.Add(new HardwareTypeSupport(new HardwareType { Id = 31 }));
-                var masterModuleProperty = unit.UnitNode.Properties.Single(p => p.PropertyInfo.Id == 2);
-                masterModuleProperty.Data.Value = 2;
+                unit.HardwareSupport.Add(new HardwareTypeSupport(new HardwareType { Id = HardwareType.WellKnownId.MasterModuleCapability }));
+                var masterModuleProperty = unit.UnitNode.Properties.Single(p => p.PropertyInfo.Id == PropertyInfo.WellKnownId.MasterModule);
+                masterModuleProperty.Data.Value = PropertyInfo.WellKnownValue.MasterModuleProperty.MasterModule;
             }
 
 

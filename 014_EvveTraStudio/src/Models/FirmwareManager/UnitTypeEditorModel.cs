@@ -38,7 +38,7 @@ public class UnitTypeEditorModel : InfrastructureViewModel
     /// Checks the unit type's hardware list on each read. No change notification is raised when
     /// that list changes.
     /// </summary>
-    public bool IsMasterModeSettingsAccessible => UnitType.UnitHardwareTypes.Any(uht => uht.Id == 31u);
+    public bool IsMasterModeSettingsAccessible => UnitType.UnitHardwareTypes.Any(uht => uht.Id == HardwareType.WellKnownId.MasterModuleCapability);
 
     public byte Id
     {
