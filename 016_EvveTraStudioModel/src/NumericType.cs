@@ -233,8 +233,8 @@ namespace EvveTra.Studio.Model
 			return new[] {(byte) Convert.ToInt64(o)};
 		}
 
-		public override long UnderlyingMinValue => Convert.ToInt64((byte) 0);
-		public override long UnderlyingMaxValue => Convert.ToInt64((byte) 255);
+		public override long UnderlyingMinValue => Convert.ToInt64(byte.MinValue);
+		public override long UnderlyingMaxValue => Convert.ToInt64(byte.MaxValue);
 
 		public override object Clone()
 		{
@@ -272,8 +272,8 @@ namespace EvveTra.Studio.Model
 			return new[] {(byte) (long) o};
 		}
 
-		public override long UnderlyingMinValue => Convert.ToInt64((sbyte)-128);
-		public override long UnderlyingMaxValue => Convert.ToInt64((sbyte)127);
+		public override long UnderlyingMinValue => Convert.ToInt64(sbyte.MinValue);
+		public override long UnderlyingMaxValue => Convert.ToInt64(sbyte.MaxValue);
 
 		public override object Clone()
 		{
@@ -311,8 +311,8 @@ namespace EvveTra.Studio.Model
 			return BitConverter.GetBytes((ushort) (long) o);
 		}
 
-		public override long UnderlyingMinValue => Convert.ToInt64((ushort) 0);
-		public override long UnderlyingMaxValue => Convert.ToInt64((ushort) 65535);
+		public override long UnderlyingMinValue => Convert.ToInt64(ushort.MinValue);
+		public override long UnderlyingMaxValue => Convert.ToInt64(ushort.MaxValue);
 
 
 		public override object Clone()
@@ -351,8 +351,8 @@ namespace EvveTra.Studio.Model
 			return BitConverter.GetBytes((short) (long) o);
 		}
 
-		public override long UnderlyingMinValue => Convert.ToInt64((short) -32768);
-		public override long UnderlyingMaxValue => Convert.ToInt64((short) 32767);
+		public override long UnderlyingMinValue => Convert.ToInt64(short.MinValue);
+		public override long UnderlyingMaxValue => Convert.ToInt64(short.MaxValue);
 
 		public override object Clone()
 		{
