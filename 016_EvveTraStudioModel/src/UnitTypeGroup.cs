@@ -36,8 +36,7 @@ namespace EvveTra.Studio.Model
         /// </summary>
         public object Clone()
         {
-            var retVal = (UnitTypeGroup)MemberwiseClone();
-            return retVal;
+            return MemberwiseClone();
         }
 
         public XElement ToXml()
