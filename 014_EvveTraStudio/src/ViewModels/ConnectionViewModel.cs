@@ -501,8 +501,7 @@ namespace EvveTra.Studio.ViewModels
         /// </summary>
         public object Clone()
         {
-            var newCloned = (ConnectionViewModel)MemberwiseClone();
-            return newCloned;
+            return MemberwiseClone();
         }
 
         public void HandleClick(Point mousePosition, ModifierKeys modifierKeys, MouseButtonEventArgs e)

@@ -800,15 +800,11 @@ namespace EvveTra.Studio.ViewModels
 
         private SchemaDesignerViewModel CreateSchemaDesigner(SchemaViewModel schemaVm)
         {
-            var schemaDesigner = new SchemaDesignerViewModel(Project, schemaVm);
-
-            return schemaDesigner;
+            return new SchemaDesignerViewModel(Project, schemaVm);
         }
         private SchemaDesignerViewModel CreateSchemaDesigner(int schemaId)
         {
-            var schemaDesigner = new SchemaDesignerViewModel(Project, schemaId);
-
-            return schemaDesigner;
+            return new SchemaDesignerViewModel(Project, schemaId);
         }
 
         private void AddSchemaDesigner(SchemaDesignerViewModel schemaDesigner)

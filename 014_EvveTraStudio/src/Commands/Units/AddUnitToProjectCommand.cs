@@ -207,7 +207,7 @@ namespace EvveTra.Studio.Commands.Units
             byte id = 1;
             while (Request.Project.Units.Any(u => u.Id == id))
                 id++;
-            _unit.Id = (byte) id;
+            _unit.Id = id;
         }
 
         private void AddToProject()
