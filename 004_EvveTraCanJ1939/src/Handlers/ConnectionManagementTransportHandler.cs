@@ -26,8 +26,8 @@ namespace EvveTra.Can.J1939.Handlers
         private IParameterGroupTransportHandlerHost _host;
         private readonly List<J1939MultiPacketTransmitCollection> _transmitCollections = new List<J1939MultiPacketTransmitCollection>();
         /// <summary>
-        /// Keyed by collection id, so at most one receive transfer per id is live; a new BAM or RTS
-        /// with the same id replaces the old one.
+        /// Keyed by collection id, so at most one receive transfer per id is live; a new BAM with the
+        /// same id replaces the old one, and a new RTS is aborted.
         /// </summary>
         private readonly Dictionary<string, J1939MultiPacketCanFrameCollection> _receiveCollections = new Dictionary<string, J1939MultiPacketCanFrameCollection>();
         /// <summary>
