@@ -32,9 +32,13 @@ namespace EvveTra.Can.Messaging
         }
 
         /// <summary>
-        /// Unset, this is Priority0 rather than DefaultPriority.
+        /// Held in the shared identifier, so ToCanIdentifier and GetCanFrames carry it.
         /// </summary>
-        public Priority Priority { get; set; }
+        public Priority Priority
+        {
+            get => _id.Priority;
+            set => _id.Priority = value;
+        }
 
         public Priority DefaultPriority => Priority.Priority6;
         /// <summary>
