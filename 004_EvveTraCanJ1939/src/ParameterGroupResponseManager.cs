@@ -261,9 +261,9 @@ namespace EvveTra.Can.J1939
             _responseValidatorsLock.EnterWriteLock();
             try
             {
-                // The timer starts with the first validator. WaitAll stops it, and so does this
-                // method's tick once everything is done.
-                if (_responseValidators.Count == 0)
+                // The timer starts with a validator added while it is stopped. WaitAll stops it,
+                // and so does its tick once everything is done.
+                if (!_intervalTimer.Enabled)
                 {
                     _intervalTimer.Start();
                 }
