@@ -328,11 +328,11 @@ namespace EvveTra.Can.Nmea2000.Pgns.EvveTra
                     this.StatusData = this.FireAlarm.GetData().ToArray();
                     break;
                 case ChannelStatus.AnalogSignalType.Multiswitch:
-                    var bitArray = new BitArray(8);
+                    // One byte, or as many as the parsed payload had; a switch number past them
+                    // throws ArgumentOutOfRangeException.
+                    var bitArray = new BitArray(Math.Max(8, (this.StatusData?.Length ?? 0) * 8));
                     if (this.SwitchNumber.HasValue)
                     {
-                        // Only 0..7 fit the single byte written here; a larger number throws
-                        // ArgumentOutOfRangeException.
                         bitArray[this.SwitchNumber.Value] = true;
                     }
 
