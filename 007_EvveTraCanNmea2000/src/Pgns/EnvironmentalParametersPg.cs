@@ -55,12 +55,12 @@ namespace EvveTra.Can.Nmea2000.Pgns
         /// <value>
         /// The atmospheric pressure Pascal.
         /// </value>
-        public ushort AtmosphericPressure
+        public uint AtmosphericPressure
         {
-            // The raw value is in whole Pa and only 16 bits wide, so values above 65535 Pa cannot
-            // be held.
-            get { return (ushort)(_atmosphericPressure / 1); }
-            set { _atmosphericPressure = value; }
+            // The raw value is in 100 Pa steps, so sea-level pressure, about 101325 Pa, is raw
+            // 1013; the setter truncates to whole hectopascals.
+            get { return (uint)(_atmosphericPressure * 100); }
+            set { _atmosphericPressure = (ushort)(value / 100); }
         }
 
         /// <summary>
