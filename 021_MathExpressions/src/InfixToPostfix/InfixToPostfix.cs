@@ -14,9 +14,10 @@ namespace Math.Expressions.InfixToPostfix {
         /// </summary>
         /// <param name="input">Input infix expression</param>
         public IEnumerable<string> Convert(string input) {
-            // Keyed by operator text for the precedence comparisons below. Entries that are
-            // absent, such as "?:", would throw on lookup.
+            // Keyed by operator text for the precedence comparisons below. The "?:" pushed for a
+            // ternary ranks as its ':'.
             var validOperatorsLookup = Token.ValidOperators.ToDictionary(o => o.OperatorString);
+            validOperatorsLookup["?:"] = validOperatorsLookup[":"];
 
             // Records which parenthesis depths have a '?' still waiting for its ':'. This allows
             // one open ternary per depth, so a nested ternary needs its own parentheses.

@@ -44,6 +44,8 @@ namespace EvveTra.Tests.MathExpressions
             Assert.Equal(2L, expression.Evaluate());
 
             Assert.Equal(8L, Expression.Evaluate("1 == 2 || 2 > 1 ? 4 * 2 : 16"));
+            // An operator after the false branch belongs to that branch.
+            Assert.Equal(5L, Expression.Evaluate("1 > 2 ? 1 : 2 + 3"));
         }
 
         // '&&' binds tighter than '||'.
