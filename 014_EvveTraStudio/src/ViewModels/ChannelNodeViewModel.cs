@@ -13,7 +13,7 @@ namespace EvveTra.Studio.ViewModels
     public class ChannelNodeViewModel : ComponentNodeViewModel
     {
         private bool _isResettingHardwareSupportAndSettings;
-        private bool _handleMainChannelSettingChanges;
+        private bool _handleMainChannelSettingChanges = true;
 
         public ChannelViewModel Channel { get; }
 
@@ -43,9 +43,8 @@ namespace EvveTra.Studio.ViewModels
 
         public ChannelNodeViewModel()
         {
-            // Only the parameterless constructor sets this flag here; nodes made by the other
-            // constructors start with main setting changes ignored until
-            // ToggleMainChannelSettingChangeHandling(true) is called.
+            // Every node starts with main setting changes handled, until
+            // ToggleMainChannelSettingChangeHandling(false) is called.
             _handleMainChannelSettingChanges = true;
         }
 
