@@ -57,8 +57,7 @@ namespace EvveTra.Studio.ViewModels
 		}
 
 		/// <summary>
-		/// Each new portal node model gets its view model from a create command, not from a plain
-		/// constructor call.
+		/// Each portal node model already in the info gets a view model that wraps it.
 		/// </summary>
 		private void InitPortals(SchemaDesignerViewModel schemaDesigner, PortalInfo info)
 		{
@@ -66,7 +65,7 @@ namespace EvveTra.Studio.ViewModels
 			(
 				info.Portals,
 				vm => vm.Model,
-				model => Command(new CreatePortalNodeCommand { PortalInfo = this, SchemaDesigner = schemaDesigner })
+				model => new PortalNodeViewModel(schemaDesigner, model, this, null)
 			);
 
 			Portals.CollectionChanged += PortalCollectionChanged;
