@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Globalization;
+using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Data;
 using System.Windows.Interop;
@@ -16,9 +17,21 @@ namespace EvveTra.Studio.Controls.ValueConverters
             if (!(value is Bitmap bitmap))
                 throw new ApplicationException($"value was not of type Bitmap. Actual type: {value.GetType().Name}");
 
-            // An empty source rectangle means the whole bitmap is copied.
-            return Imaging.CreateBitmapSourceFromHBitmap(bitmap.GetHbitmap(), IntPtr.Zero, new Int32Rect(0, 0, 0, 0), BitmapSizeOptions.FromEmptyOptions());
+            // An empty source rectangle means the whole bitmap is copied. The image source holds
+            // its own copy, so the GDI handle is deleted once it is made.
+            var hBitmap = bitmap.GetHbitmap();
+            try
+            {
+                return Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, new Int32Rect(0, 0, 0, 0), BitmapSizeOptions.FromEmptyOptions());
+            }
+            finally
+            {
+                DeleteObject(hBitmap);
+            }
         }
+
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
