@@ -8,7 +8,8 @@ namespace EvveTra.Windows.Core
 {
     /// <summary>
     /// Runs a handler when a named property of the source changes; a change notice without a
-    /// property name runs every handler. The observer listens until it is disposed.
+    /// property name runs every handler. The observer listens until it is disposed; the source holds
+    /// it weakly, so an observer that nothing keeps stops with it.
     /// </summary>
     public class PropertyObserver<TPropertySource> : IDisposable where TPropertySource : INotifyPropertyChanged
     {
@@ -21,7 +22,7 @@ namespace EvveTra.Windows.Core
                 throw new ArgumentNullException(nameof(propertySource));
 
             _propertySource = propertySource;
-            _propertySource.PropertyChanged += OnPropertyChanged;
+            PropertyChangedEventManager.AddHandler(_propertySource, OnPropertyChanged, string.Empty);
         }
 
         /// <summary>
@@ -44,7 +45,7 @@ namespace EvveTra.Windows.Core
 
         public void Dispose()
         {
-            _propertySource.PropertyChanged -= OnPropertyChanged;
+            PropertyChangedEventManager.RemoveHandler(_propertySource, OnPropertyChanged, string.Empty);
         }
 
         private void OnPropertyChanged(object sender, PropertyChangedEventArgs e)

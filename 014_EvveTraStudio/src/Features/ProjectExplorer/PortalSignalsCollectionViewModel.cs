@@ -20,9 +20,9 @@ namespace EvveTra.Studio.Features.ProjectExplorer
             // NumberOfSignalsText changes.
             PortalObserver = new PropertyObserver<PortalInfoViewModel>(portal).RegisterHandler(
                 p => p.NumberOfSignalsText, p => RaisePropertyChanged(() => NumberOfSignalsText));
-            // The handler is never removed, so the portal keeps this view model alive while the
-            // portal lives.
-            portal.Signals.CollectionChanged += Signals_CollectionChanged;
+            // A weak handler: the tree builds this view model anew on each read of its portal
+            // list, and the portal must not keep the discarded ones alive.
+            CollectionChangedEventManager.AddHandler(portal.Signals, Signals_CollectionChanged);
 
          }
 
