@@ -13,6 +13,8 @@ namespace EvveTra.Studio.ViewModels
     public class ChannelNodeViewModel : ComponentNodeViewModel
     {
         private bool _isResettingHardwareSupportAndSettings;
+        // Every node starts with main setting changes handled, until
+        // ToggleMainChannelSettingChangeHandling(false) is called.
         private bool _handleMainChannelSettingChanges = true;
 
         public ChannelViewModel Channel { get; }
@@ -43,9 +45,6 @@ namespace EvveTra.Studio.ViewModels
 
         public ChannelNodeViewModel()
         {
-            // Every node starts with main setting changes handled, until
-            // ToggleMainChannelSettingChangeHandling(false) is called.
-            _handleMainChannelSettingChanges = true;
         }
 
         /// <summary>

@@ -1,4 +1,3 @@
-using EvveTra.Studio.Commands;
 using EvveTra.Studio.Features.ProjectExplorer;
 using EvveTra.Studio.Infrastructure;
 using EvveTra.Studio.Model;
